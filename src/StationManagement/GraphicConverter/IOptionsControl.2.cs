@@ -1,0 +1,16 @@
+using ABB.Robotics.RobotStudio;
+using ABB.Robotics.RobotStudio.Stations;
+
+namespace ValleTia.StationManagement.GraphicConverter
+{
+    /// <summary>
+    /// Options panel that supplies graphic export settings and adapts them to the object being
+    /// exported.
+    /// </summary>
+    public interface IOptionsControl
+    {
+        GraphicExportSettings GetSettings();
+        
+        void AdjustSettings(ProjectObject prjObject);
+    }
+}

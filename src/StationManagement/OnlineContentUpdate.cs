@@ -1,0 +1,17 @@
+using ABB.Robotics.RobotStudio.Documents;
+using RobotStudio.API.Internal;
+
+namespace ValleTia.StationManagement
+{
+	/// <summary>
+	/// Groups the provider, its gallery popup and folder info used when refreshing online content.
+	/// </summary>
+	internal class OnlineContentUpdate
+	{
+		public OnlineDocumentProvider Odp { get; set; }
+
+		public ABB.Robotics.RobotStudio.Environment.CommandBarGalleryPopup ProviderGallery { get; set; }
+
+		public FolderInfo FolderInfo { get; set; }
+	}
+}
