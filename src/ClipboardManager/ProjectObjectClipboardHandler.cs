@@ -14,7 +14,7 @@ using RobotStudio.API.Internal;
 using Logger = ABB.Robotics.RobotStudio.Logger;
 using System.Windows.Forms;
 using ValleTia.GUISupport;
-using ABB.Robotics.RobotStudio.Project;
+using static ABB.Robotics.RobotStudio.Project;
 
 
 namespace ValleTia.ClipboardManager

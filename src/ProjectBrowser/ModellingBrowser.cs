@@ -12,7 +12,7 @@ namespace ValleTia.ProjectBrowser
   /// Browser for the modelling tree. Its filter and show-hidden toggles are driven through the
   /// IObjectBrowser commands below.
   /// </summary>
-  public class ModellingBrowser : StationBrowserBase, IObjectBrowser
+  public class ModellingBrowser : StationBrowserBase, IStationBrowser, IObjectBrowser
   {
     public ModellingBrowser()
       : base("ModelingBrowser",

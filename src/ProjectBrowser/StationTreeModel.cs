@@ -16,10 +16,10 @@ using ValleTia.StationManagement.Browsers;
 using ABB.Robotics.Math;
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Environment;
-using ABB.Robotics.RobotStudio.Selection;
+using static ABB.Robotics.RobotStudio.Selection;
 using ABB.Robotics.RobotStudio.Stations;
 using ABB.Robotics.RobotStudio.Stations.Forms;
-using ABB.Robotics.RobotStudio.Project;
+using static ABB.Robotics.RobotStudio.Project;
 using ABB.Robotics.RobotStudio.UI;
 using RobotStudio.API.Internal;
 
@@ -170,7 +170,7 @@ namespace ValleTia.ProjectBrowser
             // is rebuilt and the per-object handling below is skipped.
             if (e.ChangedObject is ProjectObjectTag)
             {
-                if (e.ChangeType == ProjectObjectChangeType.PropertyChanged
+                if (e.ChangeType == ProjectObjectChangeType.PropertyChange
                   || e.ChangeType == ProjectObjectChangeType.StateChanged)
                 {
                     Refresh(true);

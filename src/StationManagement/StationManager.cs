@@ -62,7 +62,7 @@ namespace ValleTia.StationManagement
             InitializeCommands();
 
             // Init autosave
-            FileCommands.AutosaveHelper.Initialize();
+            ValleTia.FileCommands.AutosaveHelper.Initialize();
 
             // Init tool controls
             RobotStudio.API.Internal.Forms.ToolControlManagerInternal.Initialize();
@@ -89,7 +89,7 @@ namespace ValleTia.StationManagement
             // cancelled there.
             StationsHelper.OnClosingStation += StationServices_OnClosingStation;
 
-            FileCommands.FileCommandServices.Initialize();
+            ValleTia.FileCommands.FileCommandServices.Initialize();
 
             // Clipboard handlers.
             ClipboardManager.ProjectObjectClipboardHandler.Register();
@@ -285,7 +285,7 @@ namespace ValleTia.StationManagement
 
         private static void InitializeCommands()
         {
-            FileCommands.InitFileCommands.Initialize();
+            ValleTia.FileCommands.InitFileCommands.Initialize();
             LibGallerySupport.Initialize();
             RobotStudio.UI.Graphics.Main.InitializeFree();
             InitSimulationCommands.InitializeFree();

@@ -1,3 +1,4 @@
+using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Stations;
 
 namespace ValleTia.StationManagement.GraphicConverter
@@ -5,10 +6,12 @@ namespace ValleTia.StationManagement.GraphicConverter
 	/// <summary>
 	/// Options panel for one export format. Implementations must derive from UserControl, because
 	/// ExportPane adds them to its panel as UserControl.
+	/// Options panel that supplies graphic export settings and adapts them to the object being
+	/// exported.
 	/// </summary>
 	public interface IOptionsControl
 	{
 		GraphicExportSettings GetSettings();
-		void AdjustSettings(ABB.Robotics.RobotStudio.ProjectObject prjObject);
+		void AdjustSettings(ProjectObject prjObject);
 	}
 }

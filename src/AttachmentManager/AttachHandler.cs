@@ -1,0 +1,8 @@
+using System;
+
+namespace ValleTia.AttachmentManager
+{
+    public class AttachHandler
+    {
+    }
+}

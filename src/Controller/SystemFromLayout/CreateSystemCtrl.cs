@@ -1,0 +1,8 @@
+using System;
+
+namespace ValleTia.Controller.SystemFromLayout
+{
+    public class CreateSystemCtrl
+    {
+    }
+}

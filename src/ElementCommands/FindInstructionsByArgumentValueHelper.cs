@@ -1,0 +1,8 @@
+using System;
+
+namespace ValleTia.ElementCommands
+{
+    public class FindInstructionsByArgumentValueHelper
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace ValleTia.ElementToolControls
+{
+    public class Setup
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace ValleTia.GUISupport.Clipboard
+{
+    public interface IEditAction
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace ValleTia.GUISupport
+{
+    public interface IDelayLoadedWindowControl
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace ValleTia.ObjectToolControls
+{
+    public class Setup
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace ValleTia.SpecialNodes
+{
+    public class SpecialNodeReference
+    {
+    }
+}

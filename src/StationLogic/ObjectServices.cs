@@ -1,0 +1,8 @@
+using System;
+
+namespace ValleTia.StationLogic
+{
+    public class ObjectServices
+    {
+    }
+}

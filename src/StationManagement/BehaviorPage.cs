@@ -1,0 +1,8 @@
+using System;
+
+namespace ValleTia.StationManagement
+{
+    public class BehaviorPage
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace ValleTia.Wizards
+{
+    public class AdvancedWizard
+    {
+    }
+}

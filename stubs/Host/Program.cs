@@ -1,0 +1,9 @@
+using System;
+namespace Host
+{
+    static class Program
+    {
+        [STAThread]
+        static void Main() { }
+    }
+}

@@ -1,0 +1,9 @@
+// Host stand-in: types of the host application that the add-in uses.
+using System;
+
+namespace RobotStudio.Services.RapidSync
+{
+    public class RapidSyncService
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Host stand-in: types of the host application that the add-in uses.
+using System;
+
+namespace RobotStudio.Services.RobApi.Utils
+{
+    public static class NamespaceMarker { }
+}

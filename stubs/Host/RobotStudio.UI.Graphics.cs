@@ -1,0 +1,13 @@
+// Host stand-in: types of the host application that the add-in uses.
+using System;
+
+namespace RobotStudio.UI.Graphics
+{
+    public static class NamespaceMarker { }
+    public class GraphicWindow
+    {
+    }
+    public class Main
+    {
+    }
+}

@@ -1,0 +1,10 @@
+// Host stand-in: types of the host application that the add-in uses.
+using System;
+
+namespace RobotStudio.UI.Physics
+{
+    public static class NamespaceMarker { }
+    public class Setup
+    {
+    }
+}
