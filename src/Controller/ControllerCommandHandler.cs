@@ -2,7 +2,16 @@ using System;
 
 namespace ValleTia.Controller
 {
-    public class ControllerCommandHandler
+    /// <summary>
+    /// Start of the controller commands. The free level wires no controller command of its own.
+    /// </summary>
+    public static class ControllerCommandHandler
     {
+        public static bool Initialized { get; private set; }
+
+        public static void InitializeFree()
+        {
+            Initialized = true;
+        }
     }
 }

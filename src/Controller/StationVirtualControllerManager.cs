@@ -2,7 +2,17 @@ using System;
 
 namespace ValleTia.Controller
 {
-    public class StationVirtualControllerManager
+    /// <summary>
+    /// Start of the station's virtual controller handling. The free level adds nothing to the
+    /// controllers the host itself starts and stops with the station.
+    /// </summary>
+    public static class StationVirtualControllerManager
     {
+        public static bool Initialized { get; private set; }
+
+        public static void Init()
+        {
+            Initialized = true;
+        }
     }
 }

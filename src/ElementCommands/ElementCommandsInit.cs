@@ -2,7 +2,17 @@ using System;
 
 namespace ValleTia.ElementCommands
 {
-    public class ElementCommandsInit
+    /// <summary>
+    /// Start of the RAPID element commands. The free level wires no commands of its own: the
+    /// element commands run from the browsers' clipboard and drag-drop handling.
+    /// </summary>
+    public static class ElementCommandsInit
     {
+        public static bool Initialized { get; private set; }
+
+        public static void InitializeFree()
+        {
+            Initialized = true;
+        }
     }
 }

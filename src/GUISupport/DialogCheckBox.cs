@@ -1,8 +1,13 @@
-using System;
-
 namespace ValleTia.GUISupport
 {
-    public class DialogCheckBox
+    public class DialogCheckBox : DialogControl
     {
+        public DialogCheckBox(string text, bool isChecked)
+            : base(text)
+        {
+            Checked = isChecked;
+        }
+
+        public bool Checked { get; set; }
     }
 }

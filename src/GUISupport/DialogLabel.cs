@@ -1,8 +1,10 @@
-using System;
-
 namespace ValleTia.GUISupport
 {
-    public class DialogLabel
+    public class DialogLabel : DialogControl
     {
+        public DialogLabel(string text)
+            : base(text)
+        {
+        }
     }
 }

@@ -1,8 +1,13 @@
-using System;
-
 namespace ValleTia.GUISupport
 {
-    public class DialogTextBox
+    /// <summary>
+    /// A text box; Text is the value it holds.
+    /// </summary>
+    public class DialogTextBox : DialogControl
     {
+        public DialogTextBox(string text)
+            : base(text)
+        {
+        }
     }
 }

@@ -1,8 +1,10 @@
-using System;
-
 namespace ValleTia.GUISupport
 {
-    public interface IDialogPage
+    public interface IDialogPage : IDialogPageBase
     {
+        /// <summary>
+        /// Applies the page; false keeps the dialog open.
+        /// </summary>
+        bool Apply();
     }
 }

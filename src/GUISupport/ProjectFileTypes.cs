@@ -2,7 +2,15 @@ using System;
 
 namespace ValleTia.GUISupport
 {
-    public class ProjectFileTypes
+    [Flags]
+    public enum ProjectFileTypes
     {
+        Station = 1,
+        Packaged = 2,
+        PackAndGo = 4,
+        Program = 8,
+        Configuration = 16,
+        Solution = 32,
+        Library = 64
     }
 }

@@ -1,8 +1,15 @@
-using System;
+using System.Windows.Forms;
 
 namespace ValleTia.GUISupport
 {
-    public class ReadOnlyComboBox
+    /// <summary>
+    /// A combo box whose text can only be one of its items.
+    /// </summary>
+    public class ReadOnlyComboBox : ComboBox
     {
+        public ReadOnlyComboBox()
+        {
+            DropDownStyle = ComboBoxStyle.DropDownList;
+        }
     }
 }

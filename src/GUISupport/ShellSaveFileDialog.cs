@@ -1,8 +1,12 @@
-using System;
+using System.Windows.Forms;
 
 namespace ValleTia.GUISupport
 {
-    public class ShellSaveFileDialog
+    public class ShellSaveFileDialog : ShellFileDialog
     {
+        protected override FileDialog CreateDialog()
+        {
+            return new SaveFileDialog { OverwritePrompt = true };
+        }
     }
 }

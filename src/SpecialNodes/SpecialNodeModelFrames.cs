@@ -1,8 +1,26 @@
 using System;
+using ABB.Robotics.RobotStudio.Stations;
 
 namespace ValleTia.SpecialNodes
 {
-    public class SpecialNodeModelFrames
+    /// <summary>
+    /// The frames of a mechanism model (tool frames, mount frames).
+    /// </summary>
+    public class SpecialNodeModelFrames : SpecialNodeBase
     {
+        public SpecialNodeModelFrames(Mechanism mechanism)
+            : base(mechanism)
+        {
+        }
+
+        public Mechanism Mechanism
+        {
+            get { return Parent as Mechanism; }
+        }
+
+        public override object[] GetNodeChildren()
+        {
+            return ToArray(Mechanism.Frames);
+        }
     }
 }

@@ -1,8 +1,11 @@
-using System;
-
 namespace ValleTia.Wizards
 {
-    public class ButtonLayoutKind
+    /// <summary>
+    /// Order of the wizard's buttons, left to right.
+    /// </summary>
+    public enum ButtonLayoutKind
     {
+        BackNextFinishCancel,
+        CancelBackNextFinish
     }
 }

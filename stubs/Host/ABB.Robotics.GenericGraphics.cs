@@ -1,9 +1,11 @@
-// Host stand-in: types of the host application that the add-in uses.
+// Host stand-in: the host's generic graphics layer (objects that have a graphic representation).
 using System;
 
 namespace ABB.Robotics.GenericGraphics
 {
     public static class NamespaceMarker { }
+
+    /// <summary>An object with a graphic representation in the 3D view.</summary>
     public interface IGfxObject
     {
     }

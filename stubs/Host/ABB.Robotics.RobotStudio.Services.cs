@@ -1,4 +1,4 @@
-// Host stand-in: types of the host application that the add-in uses.
+// Host stand-in: services namespace of the host application (no types are used from it yet).
 using System;
 
 namespace ABB.Robotics.RobotStudio.Services

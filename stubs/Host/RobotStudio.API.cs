@@ -1,4 +1,4 @@
-// Host stand-in: types of the host application that the add-in uses.
+// Host stand-in: root namespace of the host API the add-in imports.
 using System;
 
 namespace RobotStudio.API

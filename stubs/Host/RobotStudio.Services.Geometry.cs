@@ -1,4 +1,4 @@
-// Host stand-in: types of the host application that the add-in uses.
+// Host stand-in: geometry service the add-in can create.
 using System;
 
 namespace RobotStudio.Services.Geometry

@@ -1,10 +1,13 @@
-// Host stand-in: types of the host application that the add-in uses.
+// Host stand-in: settings of the COLLADA geometry export.
 using System;
+using ABB.Robotics.RobotStudio.Stations;
 
 namespace RobotStudio.Services.GraphicConverters.Collada
 {
     public static class NamespaceMarker { }
-    public class ColladaSettings
+
+    public class ColladaSettings : GraphicExportSettings
     {
+        public bool IncludeInvisible { get; set; }
     }
 }

@@ -1,13 +1,24 @@
-// Host stand-in: types of the host application that the add-in uses.
+// Host stand-in: settings of the 2D (drawing) geometry export.
 using System;
+using ABB.Robotics.RobotStudio.Stations;
 
 namespace RobotStudio.Services.GraphicConverters.Support2d
 {
-    public class Viewpoint
-    {
-    }
     public static class NamespaceMarker { }
-    public class Export2dSettings
+
+    public enum Viewpoint
     {
+        Top,
+        Bottom,
+        Front,
+        Back,
+        Left,
+        Right,
+    }
+
+    public class Export2dSettings : GraphicExportSettings
+    {
+        public Viewpoint Viewpoint { get; set; }
+        public bool IncludeInvisible { get; set; }
     }
 }

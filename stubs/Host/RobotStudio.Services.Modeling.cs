@@ -1,9 +1,10 @@
-// Host stand-in: types of the host application that the add-in uses.
+// Host stand-in: modeling service the add-in creates at start-up.
 using System;
 
 namespace RobotStudio.Services.Modeling
 {
     public static class NamespaceMarker { }
+
     public class ModelingService
     {
     }

@@ -1,4 +1,4 @@
-// Host stand-in: types of the host application that the add-in uses.
+// Host stand-in: RAPID synchronisation service the add-in creates at start-up.
 using System;
 
 namespace RobotStudio.Services.RapidSync

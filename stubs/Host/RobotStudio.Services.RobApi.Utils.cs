@@ -1,4 +1,4 @@
-// Host stand-in: types of the host application that the add-in uses.
+// Host stand-in: namespace of RobApi helper extensions the add-in imports.
 using System;
 
 namespace RobotStudio.Services.RobApi.Utils

@@ -1,8 +1,19 @@
-using System;
+using System.Collections.Generic;
 
 namespace ValleTia.GUISupport.Clipboard
 {
+    /// <summary>
+    /// Paste and delete rules for one type of object, registered with
+    /// ClipboardHandler.RegisterAction.
+    /// </summary>
     public interface IEditAction
     {
+        bool CanPaste(List<PasteObjectData> objectsToPaste, object pasteTarget, PasteInfo pasteInfo);
+
+        void Paste(List<PasteObjectData> objectsToPaste, object pasteTarget, PasteInfo pasteInfo);
+
+        bool CanDelete(List<object> objectsToDelete);
+
+        void Delete(bool isMoving, List<object> objectsToDelete);
     }
 }

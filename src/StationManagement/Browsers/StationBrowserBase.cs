@@ -25,7 +25,7 @@ namespace ValleTia.StationManagement.Browsers
   /// Base for the station side panels: a WPF tree hosted in Windows Forms with a tool strip docked
   /// below it, whose tree model is rebuilt whenever the active station changes.
   /// </summary>
-  public abstract class StationBrowserBase : Control, IObjectBrowser
+  public abstract class StationBrowserBase : Control
   {
     protected WpfTreeView _treeView;
 
