@@ -30,6 +30,7 @@ namespace ValleTia.AppFramework
                 window = new RapidControllerTextEditorWindow(connection, string.IsNullOrEmpty(rapidUrl.ModuleName) ? rapidUrl.Root : rapidUrl.ModuleName);
                 UIEnvironment.Windows.Add(window);
             }
+            window.Url = rapidUrl.Url;
             if (activate)
                 DocumentWindow.ActiveDocumentWindow = window;
 

@@ -50,8 +50,9 @@ namespace ValleTia.ClipboardManager
                 targetsToDelete.Add(target);
             }
 
-            // All selected targets are removed in one call.
-            ElementCommandServices.RemoveJointTargets(targetsToDelete, true);
+            // All selected targets are removed in one call; the moves to them go only on a real
+            // delete, not as part of a move.
+            ElementCommandServices.RemoveJointTargets(targetsToDelete, !isMoving);
         }
 
         #endregion

@@ -415,7 +415,7 @@ namespace ValleTia.ClipboardManager
                 {
                     PasteInfo pasteInfo = new PasteInfo(true);
                     foreach (object o in objects)
-                        PasteObject(new PasteObjectData(o, null), target, pasteInfo);
+                        PasteObject(new PasteObjectData(o, TryGetParent(o)), target, pasteInfo);
                 }
             }
             catch (Exception)
@@ -502,8 +502,8 @@ namespace ValleTia.ClipboardManager
 
         private static bool CanCopyObject(object objectToCopy)
         {
-            // Outside the Admin feature level no ProjectObject may be copied.
-            if (AppConfiguration.FeatureLevel != FeatureLevel.Admin && objectToCopy is ProjectObject)
+            // At the Basic feature level no ProjectObject may be copied.
+            if (AppConfiguration.FeatureLevel == FeatureLevel.Basic && objectToCopy is ProjectObject)
                 return false;
 
             if (objectToCopy is SpecialNodeLinks ||
@@ -529,8 +529,8 @@ namespace ValleTia.ClipboardManager
 
         private static bool CanCutObject(object objectToCut)
         {
-            // Outside the Admin feature level no ProjectObject may be cut.
-            if (AppConfiguration.FeatureLevel != FeatureLevel.Admin && objectToCut is ProjectObject)
+            // At the Basic feature level no ProjectObject may be cut.
+            if (AppConfiguration.FeatureLevel == FeatureLevel.Basic && objectToCut is ProjectObject)
                 return false;
 
             if (objectToCut is SpecialNodeLinks ||

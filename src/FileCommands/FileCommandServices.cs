@@ -49,6 +49,7 @@ namespace ValleTia.FileCommands
       Project.ReferencedProjectFileNotFound += Project_ReferencedProjectFileNotFound;
       Project.ReferencedProjectFileNotSame += Project_ReferencedProjectFileNotSame;
       Project.AutoSaveAvailable += Project_AutoSaveAvailable;
+      Project.ProjectFileDifferentVersion += Project_ProjectFileDifferentVersion;
       Project.ActiveProjectChanged += Project_ActiveProjectChanged;
       StationsHelper.OnOpenStationInGUI += StationServices_OnOpenStationInGUI;
       StationsHelper.OnCreateStationInGUI += StationServices_OnCreateStationInGUI;
@@ -91,7 +92,7 @@ namespace ValleTia.FileCommands
       m_RenamedLibraries.Add("IRB940_M2000", "IRB940__01");
 
       m_RenamedLibraries.Add("IRB5350_01L_804_547_G_01", "IRB5350_01L_804_547_L_G_01");
-      m_RenamedLibraries.Add("IRB5350_01R_804_547_G_01", "IRB5350_01L_804_547_L_G_01");
+      m_RenamedLibraries.Add("IRB5350_01R_804_547_G_01", "IRB5350_01R_804_547_R_G_01");
 
       m_RenamedLibraries.Add(@"IRB6700_140_285_MH_0[1-9]", "IRB6700_140_285_MH6_02");
       m_RenamedLibraries.Add(@"IRB6700_140_285_SW_0[1-9]", "IRB6700_140_285_SW6_02");
@@ -304,7 +305,7 @@ namespace ValleTia.FileCommands
           var watch = Stopwatch.StartNew();
           try
           {
-            stn = await FileServices.LoadStationAsync(fileName, pg.CancellationToken);
+            stn = await FileServices.LoadStationAsync(fileName, loadGeometry, pg.CancellationToken);
           }
           catch (OperationCanceledException) { pg.Close(); return; }
           catch (Exception ex) { loadEx = ExceptionDispatchInfo.Capture(ex); pg.Close(); return; }
@@ -359,7 +360,7 @@ namespace ValleTia.FileCommands
       else if (e.SaveVersion < RobotStudioAPI.Version)
       {
         if (ShellTaskDialog.ShowHideableMessage(FileCommandsRes.MsgIncompatOlderVersion, null, MessageBoxButtons.OKCancel,
-            "MsgCompatNewerVersion", MessageBoxIcon.None, false, null) == DialogResult.Cancel)
+            "MsgIncompatOlderVersion", MessageBoxIcon.None, false, null) == DialogResult.Cancel)
         {
           e.Cancel = true;
           return;
@@ -800,7 +801,7 @@ namespace ValleTia.FileCommands
         if (File.Exists(lib))
         {
           e.FileName = lib;
-          Logger.AddMessage(new LogMessage(string.Format(Resources.LocalCopyNotFound, info.FileName, info.Provider)));
+          Logger.AddMessage(new LogMessage(string.Format(Resources.LocalCopy, info.FileName, info.Provider)));
           e.Cancel = false;
           return;
         }

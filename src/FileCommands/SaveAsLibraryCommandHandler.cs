@@ -179,8 +179,8 @@ namespace ValleTia.FileCommands
             }
             catch (Exception x)
             {
-                ShellTaskDialog.ShowErrorMessage(FileCommandsRes.SAVE_STATION_FAILED);
-                ApplicationLogger.LogException(FileCommandsRes.SAVE_STATION_FAILED, x);
+                ShellTaskDialog.ShowErrorMessage(FileCommandsRes.SAVE_LIBRARY_FAILED);
+                ApplicationLogger.LogException(FileCommandsRes.SAVE_LIBRARY_FAILED, x);
             }
             finally
             {

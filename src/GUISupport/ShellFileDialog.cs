@@ -84,8 +84,10 @@ namespace ValleTia.GUISupport
                 }
                 if (!string.IsNullOrEmpty(DefaultFileName))
                     dlg.FileName = DefaultFileName;
-                string initial = InitialDirectory ?? _places.FirstOrDefault();
-                if (!string.IsNullOrEmpty(initial) && Directory.Exists(initial))
+                // Without a folder of its own the dialog starts in the user's personal folder.
+                string initial = new[] { InitialDirectory, _places.FirstOrDefault(), Environment.GetFolderPath(Environment.SpecialFolder.Personal) }
+                    .FirstOrDefault(d => !string.IsNullOrEmpty(d) && Directory.Exists(d));
+                if (initial != null)
                     dlg.InitialDirectory = initial;
                 try
                 {
@@ -101,10 +103,79 @@ namespace ValleTia.GUISupport
                     OnFileNameChanged();
                 };
 
-                DialogResult result = owner != null ? dlg.ShowDialog(owner) : dlg.ShowDialog();
-                _fileNames = result == DialogResult.OK ? dlg.FileNames : new string[0];
-                return result;
+                // A dialog that is a form of this process (not a native one) gets the extra
+                // controls below its own ones once it shows.
+                var before = new HashSet<Form>(Application.OpenForms.Cast<Form>());
+                EventHandler addControls = null;
+                addControls = (s, e) =>
+                {
+                    Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && !before.Contains(f));
+                    if (form == null)
+                        return;
+                    Application.Idle -= addControls;
+                    AddControls(form);
+                };
+                if (_controls.Count > 0)
+                    Application.Idle += addControls;
+                try
+                {
+                    DialogResult result = owner != null ? dlg.ShowDialog(owner) : dlg.ShowDialog();
+                    _fileNames = result == DialogResult.OK ? dlg.FileNames : new string[0];
+                    return result;
+                }
+                finally
+                {
+                    Application.Idle -= addControls;
+                }
             }
+        }
+
+        private void AddControls(Form form)
+        {
+            FlowLayoutPanel panel = new FlowLayoutPanel
+            {
+                Name = "dialogControls",
+                Dock = DockStyle.Bottom,
+                FlowDirection = FlowDirection.TopDown,
+                WrapContents = false,
+                AutoSize = true,
+                Padding = new Padding(8, 0, 8, 8)
+            };
+            foreach (DialogControl c in _controls)
+            {
+                DialogControl dc = c;
+                Control control;
+                if (dc is DialogCheckBox)
+                {
+                    CheckBox box = new CheckBox { Checked = ((DialogCheckBox)dc).Checked, AutoSize = true };
+                    box.CheckedChanged += (s, e) => ((DialogCheckBox)dc).Checked = box.Checked;
+                    control = box;
+                }
+                else if (dc is DialogTextBox)
+                {
+                    TextBox box = new TextBox { Width = 300 };
+                    box.TextChanged += (s, e) => dc.Text = box.Text;
+                    control = box;
+                }
+                else
+                {
+                    control = new Label { AutoSize = true };
+                }
+                control.Text = dc.Text;
+                control.Enabled = dc.Enabled;
+                panel.Controls.Add(control);
+            }
+
+            form.SuspendLayout();
+            Panel own = new Panel { Bounds = form.ClientRectangle };
+            foreach (Control c in form.Controls.Cast<Control>().ToList())
+                own.Controls.Add(c);
+            form.Controls.Add(panel);
+            form.Controls.Add(own);
+            own.Dock = DockStyle.Fill;
+            own.BringToFront();
+            form.ClientSize = new System.Drawing.Size(form.ClientSize.Width, form.ClientSize.Height + panel.PreferredSize.Height);
+            form.ResumeLayout(true);
         }
 
         protected abstract FileDialog CreateDialog();

@@ -173,7 +173,7 @@ namespace ValleTia.ProjectBrowser
             else if (obj is Conveyor cnv)
             {
                 ret.Add(GetSpecialNodeCnvConnections(cnv));
-                if (cnv.Layout.ObjectSource != null && cnv.Layout.ObjectSource != null)
+                if (cnv.Layout != null && cnv.Layout.ObjectSource != null)
                     ret.Add(cnv.Layout.ObjectSource);
             }
             else if (obj is ConveyorObjectSource objectSource)

@@ -280,9 +280,8 @@ namespace ValleTia.ProjectBrowser
             {
                 // Check if body def of this body has any children
                 var bd = RobotStudio.API.Internal.AcisObjectManager.GetBodyDefinition((Body)obj);
-                // For a body, the answer comes from its body definition rather than from the faces
-                // setting.
-                return bd.HasChildren;
+                // Faces and curves are listed only while faces are shown, as GetNodeChildren does.
+                return _showFaces && bd.HasChildren;
             }
             else if (obj is Face || obj is Wire)
                 return false;

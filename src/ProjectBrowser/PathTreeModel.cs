@@ -708,7 +708,7 @@ namespace ValleTia.ProjectBrowser
 			try
 			{
 				// Set new node text
-				prjObj = (ProjectObject)obj;
+				prjObj = obj as ProjectObject;
 				if (prjObj == null)
 					return; // Not an ProjectObject, or object is now longer valid
 
@@ -761,9 +761,8 @@ namespace ValleTia.ProjectBrowser
 					RsWorkObject wobj = obj as RsWorkObject;
 
 					SpecialNodeWobjObjectFrame SpecialNodeWobjOFrame = GetSpecialNodeWobjObjectFrame(wobj);
-					// The frame node text is rebuilt from the work object name here, before that
-					// name is changed further down.
-					SpecialNodeWobjOFrame.Name = wobj.Name + ProjectBrowser.OF;		//modify the name of the ObjectFrame for the wobjs
+					// The frame node text is rebuilt from the new work object name.
+					SpecialNodeWobjOFrame.Name = newName + ProjectBrowser.OF;		//modify the name of the ObjectFrame for the wobjs
 
 					NamingManager.UpdateAllMoveInstructions(wobj, newName);
 				}

@@ -38,9 +38,18 @@ namespace ValleTia.StationLogic
             return ok;
         }
 
+        /// <summary>
+        /// Imports a library document from the file it is read from: its local copy when its
+        /// location keeps one, else its own path.
+        /// </summary>
         public static Task ImportComponent(DocumentInfo doc, bool loadGeometry = true, IHasGraphicComponents parent = null, string name = null)
         {
-            return ImportComponent(doc.FileName, loadGeometry, parent, name);
+            return ImportComponent(PathOf(doc), loadGeometry, parent, name);
+        }
+
+        private static string PathOf(DocumentInfo doc)
+        {
+            return ABB.Robotics.RobotStudio.Documents.DocumentManager.GetLocalCopy(doc) ?? doc.Url ?? doc.FileName;
         }
 
         /// <summary>
@@ -137,7 +146,7 @@ namespace ValleTia.StationLogic
             if (dataObj.GetDataPresent(System.Windows.DataFormats.FileDrop))
                 return (dataObj.GetData(System.Windows.DataFormats.FileDrop) as string[]) ?? new string[0];
             if (dataObj.GetDataPresent(typeof(DocumentInfo[])))
-                return ((DocumentInfo[])dataObj.GetData(typeof(DocumentInfo[]))).Select(d => d.FileName).ToArray();
+                return ((DocumentInfo[])dataObj.GetData(typeof(DocumentInfo[]))).Select(PathOf).ToArray();
             return new string[0];
         }
 

@@ -43,7 +43,7 @@ namespace ValleTia.StationManagement {
 
 			// Font choices are the file names, without extension, in the data directory's
 			// Graphics\Fonts folder. GetFiles throws if that folder is missing.
-			comboFont.Items.AddRange(System.IO.Directory.GetFiles(System.IO.Path.Combine(AppConfiguration.DataDirectory, @"Graphics\Fonts")).Select((string fn) => {
+			comboFont.Items.AddRange(System.IO.Directory.GetFiles(System.IO.Path.Combine(AppConfiguration.DataDirectory, "Graphics", "Fonts")).Select((string fn) => {
 				return System.IO.Path.GetFileNameWithoutExtension(fn);
 			}).ToArray());
 

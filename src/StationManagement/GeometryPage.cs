@@ -179,6 +179,7 @@ namespace ValleTia.StationManagement
 			this.checkBoxFine.Checked= (Boolean) Options.GetDefaultValue("RobotStudio", "Geometry.DetailFine.Enabled");
 			this.checkBoxMedium.Checked= (Boolean) Options.GetDefaultValue("RobotStudio", "Geometry.DetailMedium.Enabled");
 			this.checkBoxCoarse.Checked= (Boolean) Options.GetDefaultValue("RobotStudio", "Geometry.DetailCoarse.Enabled");
+			this.Modified = true;
 
 			m_settingValues=false;
 		}

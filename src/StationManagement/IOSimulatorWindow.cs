@@ -19,6 +19,14 @@ namespace ValleTia.StationManagement
 		}
 
 		private static  int num = 0;
+
+		public IOSimulatorWindow()
+			: base("IOSimulatorWindow" + (++num), "I/O Simulator")
+		{
+			Control = new IOSimulator();
+			Project.ActiveProjectChanged += Project_ActiveProjectChanged;
+			this.Closed += IOSimulatorWindow_Closed;
+		}
 		
 		public static void Init()
 		{

@@ -281,7 +281,7 @@ namespace ValleTia.StationManagement
 
 		private static void BuildAbbGallery(CommandBarGalleryPopup p, string dir, ExecuteCommandEventHandler handler)
 		{
-			string xmlFile = Path.Combine(AppConfiguration.ABBLibraryDirectory, dir + @"\LibraryTypes.xml");
+			string xmlFile = Path.Combine(AppConfiguration.ABBLibraryDirectory, dir, "LibraryTypes.xml");
 			BuildTypeGallery(p, xmlFile, true, handler);
 		}
 
@@ -398,7 +398,8 @@ namespace ValleTia.StationManagement
 						// Files named by variants are recorded so a Library wildcard in the same
 						// folder does not list them a second time as plain files.
 						foreach (XmlElement variant in variants)
-							matches.Add(Path.Combine(path, variant.InnerText));
+							foreach (string variantFile in variant.InnerText.Split(';'))
+								matches.Add(Path.Combine(path, variantFile));
 					}
 				}
 

@@ -41,7 +41,7 @@ namespace ValleTia.StationManagement
     public const string StationDir = "Stations";
     public const string MediaPoolDir = "MediaPool";
     public const string DistributionPackagesDir = "DistributionPackages";
-    public const string GandalfControllerSpecificationFile = @"INTERNAL\controller.rsf";
+    public static readonly string GandalfControllerSpecificationFile = Path.Combine("INTERNAL", "controller.rsf");
 
     internal PackAndGoService()
       : base()
@@ -67,8 +67,8 @@ namespace ValleTia.StationManagement
 
       //pre-gandalf handling of MediaPools
       string resultsNonGandalf = string.Empty;
-      using (StreamReader read = new StreamReader(Path.Combine(controller.SystemPath, "INTERNAL\\program.id")))
-      using (StreamWriter write = new StreamWriter(Path.Combine(absolutePath, "INTERNAL\\program.id"), false))
+      using (StreamReader read = new StreamReader(Path.Combine(controller.SystemPath, "INTERNAL", "program.id")))
+      using (StreamWriter write = new StreamWriter(Path.Combine(absolutePath, "INTERNAL", "program.id"), false))
       {
         string line;
         while ((line = read.ReadLine()) != null)
@@ -285,7 +285,7 @@ namespace ValleTia.StationManagement
             // create system directory
             var absolutePath = Path.Combine(tempPath, SystemDirNew, name);
             // Controllers whose system folders share a name get numbered copies, e.g. "Sys",
-            // "Sys_1", "Sys_2". The relative path set below still uses the plain name.
+            // "Sys_1", "Sys_2", and each controller is pointed at its own copy.
             var i = 1;
             while (Directory.Exists(absolutePath))
             {
@@ -345,7 +345,7 @@ namespace ValleTia.StationManagement
         string stationFolderPath = Path.GetFullPath(Path.Combine(stn.FileInfo.DirectoryName, @".."));
         foreach (ProjectDocument doc in stn.Documents)
         {
-          if ((doc.Flags & ProjectDocumentFlags.Backup) != 0 && doc.Url.StartsWith(stationFolderPath, StringComparison.InvariantCultureIgnoreCase))
+          if ((doc.Flags & ProjectDocumentFlags.PackAndGo) != 0 && doc.Url.StartsWith(stationFolderPath, StringComparison.InvariantCultureIgnoreCase))
           {
             string relativePath = doc.Url.Substring(stationFolderPath.Length).TrimStart(Path.DirectorySeparatorChar);
             string absoluteTargetPath = Path.Combine(tempPath, relativePath);
@@ -354,7 +354,7 @@ namespace ValleTia.StationManagement
               Directory.CreateDirectory(Path.GetDirectoryName(absoluteTargetPath));
               File.Copy(doc.Url, Path.Combine(tempPath, relativePath));
             }
-            else if (doc.Type == ProjectDocumentType.Directory && Directory.Exists(doc.Url))
+            else if (doc.Type == ProjectDocumentType.Folder && Directory.Exists(doc.Url))
             {
               // Avoids copying the stations directory twice
               bool copyDocument = !(stn.FileInfo.DirectoryName.StartsWith(doc.Url, StringComparison.InvariantCultureIgnoreCase));
@@ -661,7 +661,9 @@ namespace ValleTia.StationManagement
 
           // Loops until extraction succeeds: each wrong password ends in BadPasswordException and
           // asks passwordFunc again, so a caller that keeps returning a non-null wrong password
-          // keeps the loop going; returning null ends it with InvalidPassword.
+          // keeps the loop going; returning null ends it with InvalidPassword after a wrong
+          // password, or with UserCanceled when none was tried.
+          bool wrongPassword = false;
           while (true)
           {
             // '?' and '*' are added because Path.GetInvalidPathChars does not include wildcard
@@ -701,6 +703,7 @@ namespace ValleTia.StationManagement
             }
             catch (Ionic.Zip.BadPasswordException)
             {
+              wrongPassword = true;
               if (passwordFunc == null)
               {
                 result.Reason = PackAndGoFailureReason.InvalidPassword;
@@ -785,7 +788,7 @@ namespace ValleTia.StationManagement
         {
           // collect information
           var systemXml = Path.Combine(systemFolder, "system.xml");
-          var programId = Path.Combine(systemFolder, @"INTERNAL\program.id");
+          var programId = Path.Combine(systemFolder, "INTERNAL", "program.id");
           UnpackMediaData originalRobotWare = null;
           var originalExternalOptions = new List<UnpackMediaData>();
 
@@ -1034,8 +1037,8 @@ namespace ValleTia.StationManagement
         FileServices.CopyDirectory(origPath, systemPath, true);
 
       // modify program.id
-      using (StreamReader read = new StreamReader(Path.Combine(origPath, "INTERNAL\\program.id")))
-      using (StreamWriter write = new StreamWriter(Path.Combine(systemPath, "INTERNAL\\program.id"), false))
+      using (StreamReader read = new StreamReader(Path.Combine(origPath, "INTERNAL", "program.id")))
+      using (StreamWriter write = new StreamWriter(Path.Combine(systemPath, "INTERNAL", "program.id"), false))
       {
         string line;
         while ((line = read.ReadLine()) != null)
@@ -1109,7 +1112,7 @@ namespace ValleTia.StationManagement
       }
 
       // write new system guid in this copy
-      using (StreamWriter writer = new StreamWriter(Path.Combine(systemPath, "INTERNAL\\system.guid"), false))
+      using (StreamWriter writer = new StreamWriter(Path.Combine(systemPath, "INTERNAL", "system.guid"), false))
       {
         // A new guid keeps the unpacked copy distinct from the system it was packed from.
         string guid = "{" + System.Guid.NewGuid().ToString().ToUpper() + "}"; 

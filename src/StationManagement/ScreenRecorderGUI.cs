@@ -134,6 +134,7 @@ namespace ValleTia.StationManagement
 
             // Enum.Parse throws if the stored format names no ScreenRecorderFileFormat value.
             ABB.Robotics.RobotStudio.ScreenRecorder.FileFormat = (ABB.Robotics.RobotStudio.ScreenRecorderFileFormat)Enum.Parse(typeof(ABB.Robotics.RobotStudio.ScreenRecorderFileFormat), format);
+            ABB.Robotics.RobotStudio.ScreenRecorder.Compression = (string)ABB.Robotics.RobotStudio.Options.GetValue("RobotStudio", "Recorder.Compression");
             if (ScreenRecorder.FileFormat == ScreenRecorderFileFormat.Avi)
             {
                 // AVI no longer supported, select WMV
@@ -141,9 +142,6 @@ namespace ValleTia.StationManagement
                 ScreenRecorder.Compression = "WMV3"; // Force WMV3 codec
             }
 
-            // Overwrites the WMV3 set for Avi just above; the empty check below fills in WMV3
-            // again only when the stored value is empty.
-            ABB.Robotics.RobotStudio.ScreenRecorder.Compression = (string)ABB.Robotics.RobotStudio.Options.GetValue("RobotStudio", "Recorder.Compression");
             ABB.Robotics.RobotStudio.ScreenRecorder.StartTime = (double)ABB.Robotics.RobotStudio.Options.GetValue("RobotStudio", "Recorder.StartTime");
             ABB.Robotics.RobotStudio.ScreenRecorder.StopTime = (double)ABB.Robotics.RobotStudio.Options.GetValue("RobotStudio", "Recorder.StopTime");
             ABB.Robotics.RobotStudio.ScreenRecorder.IncludeMouseCursor = (bool)ABB.Robotics.RobotStudio.Options.GetValue("RobotStudio", "Recorder.IncludeMouseCursor");
@@ -226,6 +224,7 @@ namespace ValleTia.StationManagement
 
         static void appStart_ExecuteCommand(object sender, ExecuteCommandEventArgs e)
         {
+            showScreenTips = UIEnvironment.ShowScreenTips;
             currentFile = CreateFileName();
             ScreenRecorder.IncludeMouseCursor = (bool)ABB.Robotics.RobotStudio.Options.GetValue("RobotStudio", "Recorder.IncludeMouseCursor");
             ScreenRecorder.Start(currentFile, UIEnvironment.MainWindow.Handle, true);
@@ -262,7 +261,7 @@ namespace ValleTia.StationManagement
        
         static string CreateFileName()
         {
-            string format = (string)ABB.Robotics.RobotStudio.Options.GetValue("RobotStudio", "Recorder.FileFormat");
+            string format = ScreenRecorder.FileFormat == ScreenRecorderFileFormat.MP4 ? "mp4" : "wmv";
             string folder = (string)ABB.Robotics.RobotStudio.Options.GetValue("RobotStudio", "Recorder.FileLocation");
 
             // The folder comes from options and may be gone; creating it here lets Start write the
@@ -302,8 +301,7 @@ namespace ValleTia.StationManagement
                 graphicControl = null;
                 StudioAppFrameworkHost.ShowFullScreenButton(true);
             }
-            // The whole-application start never saves showScreenTips, so this restores whatever
-            // the last document or simulation start saved, or false if none ran.
+            // Every start saves showScreenTips, so this restores the value from before recording.
             UIEnvironment.ShowScreenTips = showScreenTips;
 
             m_recordSimulation = false;
@@ -331,7 +329,8 @@ namespace ValleTia.StationManagement
                 string droppedMsgStr = string.Format(Resources.RecorderDroppedFrames, dropped);
                 if (dropped > 25)
                     droppedMsgStr += " " + Resources.RecorderLowerFrameRate;
-                Logger.AddMessage(droppedMsgStr);
+                if (ScreenRecorder.DroppedFrames > 0)
+                    Logger.AddMessage(droppedMsgStr);
 
                 Trace.WriteLine("ScreenRecorder total frames: " + ScreenRecorder.TotalFrames);
                 Trace.WriteLine("ScreenRecorder dropped frames: " + ScreenRecorder.DroppedFrames);

@@ -15,6 +15,7 @@ namespace ValleTia.StationManagement {
     public class ScreenShotPage : System.Windows.Forms.UserControl, ABB.Robotics.RobotStudio.Environment.IOptionsPage {
 
 		private bool m_modified = false;
+		private bool m_settingValues = false;
 
 		#region Members
 		private System.Windows.Forms.RadioButton radioButtonAll;
@@ -73,8 +74,10 @@ namespace ValleTia.StationManagement {
 			// Both radio buttons are set so that a stored false for CaptureAll leaves the
 			// graphics-only option checked rather than neither.
 			radioButtonGfx.Checked = !radioButtonAll.Checked;
+			m_settingValues = true;
 			checkBoxClipboard.Checked = (bool)Options.GetValue("RobotStudio", "ScreenShot.Clipboard");
 			checkBoxFile.Checked = (bool)Options.GetValue("RobotStudio", "ScreenShot.SaveFile");
+			m_settingValues = false;
 			textBoxLocation.Text = (string)Options.GetValue("RobotStudio", "ScreenShot.FileLocation");
 			textBoxName.Text = (string)Options.GetValue("RobotStudio", "ScreenShot.FileName");
 			comboBoxFormat.Text = (string)Options.GetValue("RobotStudio", "ScreenShot.FileFormat");
@@ -89,8 +92,10 @@ namespace ValleTia.StationManagement {
 		public void SetDefault() {
 			radioButtonAll.Checked = (bool)Options.GetDefaultValue("RobotStudio", "ScreenShot.CaptureAll");
 			radioButtonGfx.Checked = !radioButtonAll.Checked;
+			m_settingValues = true;
 			checkBoxClipboard.Checked = (bool)Options.GetDefaultValue("RobotStudio", "ScreenShot.Clipboard");
 			checkBoxFile.Checked = (bool)Options.GetDefaultValue("RobotStudio", "ScreenShot.SaveFile");
+			m_settingValues = false;
 			textBoxLocation.Text = (string)Options.GetDefaultValue("RobotStudio", "ScreenShot.FileLocation");
 			textBoxName.Text = (string)Options.GetDefaultValue("RobotStudio", "ScreenShot.FileName");
 			comboBoxFormat.Text = (string)Options.GetDefaultValue("RobotStudio", "ScreenShot.FileFormat");
@@ -114,14 +119,15 @@ namespace ValleTia.StationManagement {
 		}
 
 		/// <summary>
-		/// Shared by both check boxes. At least one output must stay selected: if the change left
-		/// both unchecked, the box just unchecked is checked again. That assignment reenters this
-		/// handler, which then finds one box checked and goes no further.
+		/// Shared by both check boxes. At least one output must stay selected: if the user's change
+		/// left both unchecked, the box just unchecked is checked again. That assignment reenters
+		/// this handler, which then finds one box checked and goes no further. The rule is not
+		/// enforced while Reset and SetDefault load values.
 		/// </summary>
 		private void checkBox_CheckedChanged(object sender, EventArgs e) {
 			Modified = true;
 			// If no options are selected, enable the Clipboard option.
-			if (!checkBoxClipboard.Checked && !checkBoxFile.Checked) {
+			if (!m_settingValues && !checkBoxClipboard.Checked && !checkBoxFile.Checked) {
 				((CheckBox)sender).Checked = true;
 			}
 			// The folder, name and format only matter when saving to file, so their group is

@@ -99,7 +99,7 @@ namespace ValleTia.StationManagement
       checkBoxRiftMirror.Checked = (bool)Options.GetDefaultValue("RobotStudio", "Graphics.Rift.Mirror");
       trackBarRiftQuality.Value = (int)Options.GetDefaultValue("RobotStudio", "Graphics.Rift.Quality");
       checkBoxDisableAA.Checked = (bool)Options.GetDefaultValue("RobotStudio", "Graphics.Stereo.DisableAA");
-      Modified = false;
+      Modified = true;
     }
 
     #endregion

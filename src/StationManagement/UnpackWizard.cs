@@ -292,7 +292,11 @@ namespace ValleTia.StationManagement
                             MessageBox.Show(Resources.UNPACK_INVALID_FILE);
                             break;
                         case PackAndGoFailureReason.ArchiveIsEmpty:
+                        case PackAndGoFailureReason.OverwriteFailed:
                             MessageBox.Show(Resources.UNPACK_MSG_READONLY);
+                            break;
+                        case PackAndGoFailureReason.OverwriteRefused:
+                            MessageBox.Show(Resources.UNPACK_ERROR_SLN);
                             break;
                         case PackAndGoFailureReason.TargetPathTooLong:
                             MessageBox.Show(string.Format(Resources.UnpackTooLongPath, _result.MaxTargetPathLength));

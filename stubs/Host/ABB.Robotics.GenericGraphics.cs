@@ -3,7 +3,6 @@ using System;
 
 namespace ABB.Robotics.GenericGraphics
 {
-    public static class NamespaceMarker { }
 
     /// <summary>An object with a graphic representation in the 3D view.</summary>
     public interface IGfxObject

@@ -3,7 +3,6 @@ using System;
 
 namespace ABB.Robotics.Math
 {
-    public static class NamespaceMarker { }
 
     public struct Vector3
     {

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 
 namespace ABB.Robotics.RobotStudio.Controllers
 {
-    public static class NamespaceMarker { }
 
     public static class ControllerManager
     {

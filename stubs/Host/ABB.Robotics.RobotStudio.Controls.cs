@@ -1,6 +1,4 @@
-// Host stand-in: types of the host application that the add-in uses.
-using System;
-
+// Host stand-in: a host namespace the add-in imports but takes no type from; the marker type keeps it in the assembly.
 namespace ABB.Robotics.RobotStudio.Controls
 {
     public static class NamespaceMarker { }

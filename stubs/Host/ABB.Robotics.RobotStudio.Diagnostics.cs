@@ -5,7 +5,6 @@ using System.Diagnostics;
 
 namespace ABB.Robotics.RobotStudio.Diagnostics
 {
-    public static class NamespaceMarker { }
 
     /// <summary>
     /// Logs exceptions and information: every entry is traced and kept; exceptions shown to the

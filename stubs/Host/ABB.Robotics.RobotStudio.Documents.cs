@@ -13,18 +13,22 @@ using System.Xml.Linq;
 
 namespace ABB.Robotics.RobotStudio.Documents
 {
-    public static class NamespaceMarker { }
 
+    /// <summary>
+    /// How a location shows in its gallery menu: not at all, as nested menus (one per folder), or as
+    /// one flat gallery of every document below it. The other names are the same two styles under
+    /// the names the configuration pages and the built-in locations use.
+    /// </summary>
     public enum GalleryStyle
     {
-        None,
-        List,
-        Standard,
-        Menus,
-        Flat,
-        Studio,
-        Menu,
-        Gallery,
+        None = 0,
+        Menu = 1,
+        Gallery = 2,
+        Menus = Menu,
+        Standard = Menu,
+        Studio = Menu,
+        Flat = Gallery,
+        List = Gallery,
     }
 
     public enum LocalCopyStatus
@@ -340,6 +344,8 @@ namespace ABB.Robotics.RobotStudio.Documents
                     Type = DocumentInfo.TypeFromExtension(fi.Extension),
                 };
             }
+            if (string.IsNullOrEmpty(info.Title))
+                info.Title = Path.GetFileNameWithoutExtension(path);
             info.Url = Path.GetFullPath(path);
             info.Provider = provider;
             info.Online = online;

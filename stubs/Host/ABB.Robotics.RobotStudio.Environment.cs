@@ -12,7 +12,6 @@ using System.Windows.Forms;
 
 namespace ABB.Robotics.RobotStudio.Environment
 {
-    public static class NamespaceMarker { }
 
     public delegate void UpdateCommandUIEventHandler(object sender, UpdateCommandUIEventArgs e);
     public delegate void ExecuteCommandEventHandler(object sender, ExecuteCommandEventArgs e);
@@ -504,6 +503,11 @@ namespace ABB.Robotics.RobotStudio.Environment
                 throw new ArgumentException(pageType + " is not an options page.", nameof(pageType));
             if (!_types.Contains(pageType))
                 _types.Add(pageType);
+        }
+
+        public bool Remove(Type pageType)
+        {
+            return _types.Remove(pageType);
         }
 
         public int Count { get { return _types.Count; } }

@@ -4,7 +4,6 @@ using System.Globalization;
 
 namespace ABB.Robotics.RobotStudio.Quantity
 {
-    public static class NamespaceMarker { }
 
     /// <summary>A display unit: SI values are multiplied by Factor and shown with the abbreviation.</summary>
     public class MeasuringUnit

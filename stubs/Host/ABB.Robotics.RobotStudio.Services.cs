@@ -1,6 +1,4 @@
-// Host stand-in: services namespace of the host application (no types are used from it yet).
-using System;
-
+// Host stand-in: a host namespace the add-in imports but takes no type from; the marker type keeps it in the assembly.
 namespace ABB.Robotics.RobotStudio.Services
 {
     public static class NamespaceMarker { }

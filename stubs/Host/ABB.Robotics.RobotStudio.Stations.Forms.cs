@@ -7,7 +7,6 @@ using System.Windows.Forms;
 
 namespace ABB.Robotics.RobotStudio.Stations.Forms
 {
-    public static class NamespaceMarker { }
 
     public enum GraphicDetailLevel
     {

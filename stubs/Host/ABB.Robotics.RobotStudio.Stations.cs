@@ -14,7 +14,6 @@ using RobotStudio.Services.RobApi;
 
 namespace ABB.Robotics.RobotStudio.Stations
 {
-    public static class NamespaceMarker { }
 
     /// <summary>Owned objects of a station object, also found by name.</summary>
     public class StationObjectCollection<T> : ProjectObjectCollection<T> where T : ProjectObject
@@ -233,15 +232,69 @@ namespace ABB.Robotics.RobotStudio.Stations
         /// <summary>Loads a station written by Save/SaveAs; the station is not activated.</summary>
         public static Station Load(string fileName)
         {
+            return Load(fileName, true);
+        }
+
+        /// <summary>
+        /// Loads a station (without the parts' geometry when <paramref name="loadGeometry"/> is false),
+        /// asking through the project events about a lock, autosave data and linked libraries.
+        /// </summary>
+        public static Station Load(string fileName, bool loadGeometry)
+        {
             Project.OnBeforeLoadProjectFile(fileName);
-            XElement root = XDocument.Load(fileName).Root;
+            bool locked;
+            string source = ProjectFileLoading.BeforeLoad(fileName, out locked);
+            XElement root = XDocument.Load(source).Root;
             ProjectObjectXml.CheckVersion(root, "Station");
-            var station = ProjectObjectXml.Read<Station>(root);
+            Station station;
+            LibraryLocations.StationFolder = Path.GetDirectoryName(Path.GetFullPath(fileName));
+            try
+            {
+                station = ProjectObjectXml.Read<Station>(root);
+            }
+            finally
+            {
+                LibraryLocations.StationFolder = null;
+            }
+            LibraryLocations.ResolveSystemPaths(station, Path.GetDirectoryName(Path.GetFullPath(fileName)));
+            if (!loadGeometry)
+                ProjectFileLoading.RemoveGeometry(station);
             station.FileName = Path.GetFullPath(fileName);
             if (string.IsNullOrEmpty(station.Name))
                 station.Name = Path.GetFileNameWithoutExtension(fileName);
-            station.IsDirty = false;
+            station.ReadOnly = locked;
+            station.IsDirty = source != fileName;
+            if (!locked)
+                ProjectFileLoading.TakeLock(station);
+            Solution.ActiveSolutionFolder = ProjectFileLoading.SolutionFolderOf(station.FileName);
             return station;
+        }
+
+        public override bool Save()
+        {
+            if (!base.Save())
+                return false;
+            ProjectFileLoading.DeleteAutoSave(FileName);
+            return true;
+        }
+
+        public override bool SaveAs(string fileName)
+        {
+            base.SaveAs(fileName);
+            FileName = Path.GetFullPath(fileName);
+            ReadOnly = false;
+            ProjectFileLoading.DeleteAutoSave(FileName);
+            ProjectFileLoading.TakeLock(this);
+            Solution.ActiveSolutionFolder = ProjectFileLoading.SolutionFolderOf(FileName) ?? Solution.ActiveSolutionFolder;
+            return true;
+        }
+
+        public override bool Close()
+        {
+            ProjectFileLoading.ReleaseLock(this);
+            if (FileName != null && Solution.ActiveSolutionFolder != null && ProjectFileLoading.SolutionFolderOf(FileName) == Solution.ActiveSolutionFolder)
+                Solution.ActiveSolutionFolder = null;
+            return base.Close();
         }
 
         protected internal override void WriteFile(string fileName)
@@ -700,6 +753,7 @@ namespace ABB.Robotics.RobotStudio.Stations
             _objects.Add(obj);
             if (!_visible)
                 obj.SetHiddenByTag(this, true);
+            Project.UndoContext.RecordChange(() => RemoveObject(obj), () => AddObject(obj));
             RaiseChanged(this, ProjectObjectChangeType.PropertyChange);
         }
 
@@ -714,6 +768,7 @@ namespace ABB.Robotics.RobotStudio.Stations
             if (!_objects.Remove(obj))
                 return;
             obj.SetHiddenByTag(this, false);
+            Project.UndoContext.RecordChange(() => AddObject(obj), () => RemoveObject(obj));
             RaiseChanged(this, ProjectObjectChangeType.PropertyChange);
         }
     }
@@ -1012,7 +1067,6 @@ namespace ABB.Robotics.RobotStudio.Stations
     {
         File,
         Folder,
-        Directory,
         EmbeddedFile
     }
 
@@ -1022,8 +1076,7 @@ namespace ABB.Robotics.RobotStudio.Stations
         None = 0,
         ReadOnly = 1,
         PackAndGo = 2,
-        Recursive = 4,
-        Backup = 8
+        Recursive = 4
     }
 
     /// <summary>A document of a station: a file or folder reference, or a file embedded in the station.</summary>
@@ -1411,6 +1464,7 @@ namespace ABB.Robotics.RobotStudio.Stations
     public class RsTarget : ProjectObject, IHasTransform
     {
         private RsWorkObject _workObject;
+        private RsRobTarget _robTarget;
 
         public RsTarget()
         {
@@ -1426,8 +1480,19 @@ namespace ABB.Robotics.RobotStudio.Stations
 
         public Transform Transform { get; }
 
-        public RsRobTarget RobTarget { get; set; }
+        public RsRobTarget RobTarget
+        {
+            get { return _robTarget; }
+            set
+            {
+                RsRobTarget old = _robTarget;
+                _robTarget = value;
+                if (old != value)
+                    Project.UndoContext.RecordChange(() => RobTarget = old, () => RobTarget = value);
+            }
+        }
 
+        /// <summary>The work object the target is placed in; a change is undoable and reported.</summary>
         public RsWorkObject WorkObject
         {
             get { return _workObject; }
@@ -1436,7 +1501,10 @@ namespace ABB.Robotics.RobotStudio.Stations
                 RsWorkObject old = _workObject;
                 _workObject = value;
                 if (old != value)
+                {
+                    Project.UndoContext.RecordChange(() => WorkObject = old, () => WorkObject = value);
                     HostEvent.Raise(WorkObjectChanged, this, new ProjectObjectPropertyChangedEventArgs(this, "WorkObject", old, value));
+                }
             }
         }
 
@@ -1695,18 +1763,28 @@ namespace ABB.Robotics.RobotStudio.Stations
             return e;
         }
 
-        /// <summary>Reports a file saved by another version; throws when the user refuses to open it.</summary>
+        /// <summary>
+        /// Reports a file saved by another version (compatible: the same major version); cancels the
+        /// load when the user refuses, and for an incompatible file of a newer version, which cannot be read.
+        /// </summary>
         public static void CheckVersion(XElement root, string projectType)
         {
             Version saved;
             if (!Version.TryParse((string)root.Attribute("Version") ?? string.Empty, out saved) || saved == RobotStudioAPI.Version)
                 return;
-            if (!Project.OnProjectFileDifferentVersion(projectType, saved, saved <= RobotStudioAPI.Version))
+            bool compatible = saved.Major == RobotStudioAPI.Version.Major;
+            if (!Project.OnProjectFileDifferentVersion(projectType, saved, compatible))
                 throw new OperationCanceledException("Opening a file saved by version " + saved + " was cancelled.");
+            if (!compatible && saved > RobotStudioAPI.Version)
+                throw new OperationCanceledException("The file was saved by version " + saved + " and cannot be read by version " + RobotStudioAPI.Version + ".");
         }
+
+        [ThreadStatic]
+        private static ProjectType s_containing;
 
         public static T Read<T>(XElement element) where T : ProjectObject
         {
+            s_containing = typeof(GraphicComponentLibrary).IsAssignableFrom(typeof(T)) ? ProjectType.Library : ProjectType.Station;
             var byId = new Dictionary<string, ProjectObject>();
             var pending = new List<Action>();
             var obj = (T)ReadObject(element, byId, pending);
@@ -1803,6 +1881,14 @@ namespace ABB.Robotics.RobotStudio.Stations
                 e.Add(new XElement("Attribute", new XAttribute("Key", key),
                     new XAttribute("Type", v?.GetType().FullName ?? typeof(string).FullName),
                     new XAttribute("Value", Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture) ?? string.Empty)));
+            }
+            var linked = obj as GraphicComponent;
+            if (linked != null && linked.Library != null && !string.IsNullOrEmpty(linked.Library.FileName) && !ids.ContainsKey(linked.Library)
+                && File.Exists(linked.Library.FileName))
+            {
+                e.SetAttributeValue("LibraryFile", linked.Library.FileName);
+                e.SetAttributeValue("LibraryStamp", ProjectFileLoading.Stamp(linked.Library.FileName));
+                e.SetAttributeValue("LibraryRelative", global::RobotStudio.API.Internal.StationsHelper.GetRelativeLocation(linked.Library));
             }
             var hasTransform = obj as IHasTransform;
             if (hasTransform != null && !(obj is Station))
@@ -1907,6 +1993,20 @@ namespace ABB.Robotics.RobotStudio.Stations
                     ReadProperty(obj, p, e, byId, pending);
             }
             byId[(string)e.Attribute("id")] = obj;
+            var linked = obj as GraphicComponent;
+            string libraryFile = (string)e.Attribute("LibraryFile");
+            if (linked != null && libraryFile != null)
+            {
+                string stamp = (string)e.Attribute("LibraryStamp");
+                string chosen = LibraryLocations.Choose(libraryFile, (string)e.Attribute("LibraryRelative"));
+                if (chosen != libraryFile)
+                {
+                    libraryFile = chosen;
+                    stamp = null;
+                }
+                ProjectType containing = s_containing;
+                pending.Add(() => ProjectFileLoading.LinkLibrary(linked, libraryFile, stamp, containing));
+            }
             var tag = obj as ProjectObjectTag;
             XElement objects = e.Element("Objects");
             if (tag != null && objects != null)

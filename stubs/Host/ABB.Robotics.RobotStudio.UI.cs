@@ -9,7 +9,6 @@ using System.Windows.Media;
 
 namespace ABB.Robotics.RobotStudio.UI
 {
-    public static class NamespaceMarker { }
 
     [Flags]
     public enum TreeImageOverlay

@@ -12,7 +12,6 @@ using System.Xml.Linq;
 
 namespace ABB.Robotics.RobotStudio
 {
-    public static class NamespaceMarker { }
 
     /// <summary>Raises host events one handler at a time; a handler that throws is logged and the next one runs.</summary>
     internal static class HostEvent
@@ -382,10 +381,9 @@ namespace ABB.Robotics.RobotStudio
         {
             FileName = fileName;
             ContainingProjectType = containingProjectType;
-            Cancel = true;
         }
 
-        /// <summary>The missing file; a handler sets it to a replacement and clears Cancel.</summary>
+        /// <summary>The missing file; a handler sets it to a replacement, or sets Cancel to stop the load.</summary>
         public string FileName { get; set; }
         public ProjectType ContainingProjectType { get; }
         public bool Cancel { get; set; }
@@ -474,6 +472,19 @@ namespace ABB.Robotics.RobotStudio
                     return;
                 s_activeProject = value;
                 HostEvent.Raise(ActiveProjectChanged, null, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>A project's name is one of its properties: a rename is also reported as a property change.</summary>
+        public override string Name
+        {
+            get { return base.Name; }
+            set
+            {
+                if (base.Name == value)
+                    return;
+                base.Name = value;
+                OnChanged(ProjectObjectChangeType.PropertyChange);
             }
         }
 
@@ -1390,12 +1401,14 @@ namespace ABB.Robotics.RobotStudio
     }
 
     /// <summary>
-    /// Records a window to a video file. The stand-in writes a plain frame log: a header line with
-    /// format, codec, frame rate and size, then one line per frame with its time and the window size.
+    /// Records a window to a video file. The stand-in's container is plain: a header line with
+    /// format, codec, frame rate, size and cursor flag, then per frame a line
+    /// "frame &lt;seconds&gt; &lt;width&gt;x&lt;height&gt; &lt;bytes&gt;" followed by that many bytes of PNG, a picture of the
+    /// window taken when the frame was added (scaled down to MaxWidth/MaxHeight).
     /// </summary>
     public static class ScreenRecorder
     {
-        private static StreamWriter s_writer;
+        private static FileStream s_file;
         private static IntPtr s_window;
         private static System.Windows.Forms.Timer s_timer;
         private static DateTime s_startTime;
@@ -1438,14 +1451,14 @@ namespace ABB.Robotics.RobotStudio
         {
             if (State != RecorderState.Stopped)
                 throw new InvalidOperationException("The recorder is already running.");
-            s_writer = new StreamWriter(fileName, false);
+            s_file = new FileStream(fileName, FileMode.Create, FileAccess.Write);
             s_window = window;
             s_realTime = realTime;
             TotalFrames = 0;
             DroppedFrames = 0;
             s_startTime = DateTime.Now;
-            Size size = WindowSize();
-            s_writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "frames format={0} codec={1} fps={2} size={3}x{4} cursor={5}",
+            Size size = FrameSize(WindowControl()?.Size ?? Size.Empty);
+            WriteLine(string.Format(CultureInfo.InvariantCulture, "frames format={0} codec={1} fps={2} size={3}x{4} cursor={5}",
                 FileFormat, Compression, FrameRate, size.Width, size.Height, IncludeMouseCursor));
             State = RecorderState.Running;
             if (realTime && FrameRate > 0)
@@ -1456,7 +1469,7 @@ namespace ABB.Robotics.RobotStudio
             }
         }
 
-        /// <summary>Adds one frame of the recorded window.</summary>
+        /// <summary>Adds one frame: a picture of the recorded window.</summary>
         public static void AddFrame()
         {
             if (State != RecorderState.Running)
@@ -1470,8 +1483,9 @@ namespace ABB.Robotics.RobotStudio
                     if (expected > TotalFrames + DroppedFrames + 1)
                         DroppedFrames = expected - TotalFrames - 1;
                 }
-                Size size = WindowSize();
-                s_writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0:0.000} {1}x{2}", CurrentTime, size.Width, size.Height));
+                byte[] png = Picture(out Size size);
+                WriteLine(string.Format(CultureInfo.InvariantCulture, "frame {0:0.000} {1}x{2} {3}", CurrentTime, size.Width, size.Height, png.Length));
+                s_file.Write(png, 0, png.Length);
                 TotalFrames++;
             }
             catch (Exception ex)
@@ -1496,20 +1510,59 @@ namespace ABB.Robotics.RobotStudio
                 s_timer.Dispose();
                 s_timer = null;
             }
-            s_writer?.Dispose();
-            s_writer = null;
+            s_file?.Dispose();
+            s_file = null;
             State = RecorderState.Stopped;
         }
 
-        private static Size WindowSize()
+        private static void WriteLine(string line)
         {
-            System.Windows.Forms.Control c = s_window == IntPtr.Zero ? null : System.Windows.Forms.Control.FromHandle(s_window);
-            Size size = c != null ? c.ClientSize : Size.Empty;
+            byte[] bytes = System.Text.Encoding.ASCII.GetBytes(line + "\n");
+            s_file.Write(bytes, 0, bytes.Length);
+        }
+
+        private static System.Windows.Forms.Control WindowControl()
+        {
+            return s_window == IntPtr.Zero ? null : System.Windows.Forms.Control.FromHandle(s_window);
+        }
+
+        /// <summary>The window's size scaled down, keeping its proportions, to fit MaxWidth x MaxHeight (0 = no limit).</summary>
+        private static Size FrameSize(Size size)
+        {
+            double scale = 1;
             if (MaxWidth > 0 && size.Width > MaxWidth)
-                size.Width = MaxWidth;
-            if (MaxHeight > 0 && size.Height > MaxHeight)
-                size.Height = MaxHeight;
-            return size;
+                scale = (double)MaxWidth / size.Width;
+            if (MaxHeight > 0 && size.Height * scale > MaxHeight)
+                scale = (double)MaxHeight / size.Height;
+            return new Size(System.Math.Max(1, (int)(size.Width * scale)), System.Math.Max(1, (int)(size.Height * scale)));
+        }
+
+        private static byte[] Picture(out Size size)
+        {
+            System.Windows.Forms.Control c = WindowControl();
+            Size full = c != null && c.Width > 0 && c.Height > 0 ? c.Size : new Size(1, 1);
+            size = FrameSize(full);
+            using (var shot = new Bitmap(full.Width, full.Height))
+            using (var frame = new Bitmap(size.Width, size.Height))
+            {
+                if (c != null)
+                    c.DrawToBitmap(shot, new Rectangle(Point.Empty, full));
+                using (Graphics g = Graphics.FromImage(frame))
+                {
+                    g.DrawImage(shot, new Rectangle(Point.Empty, size));
+                    if (IncludeMouseCursor && c != null)
+                    {
+                        Point p = c.PointToClient(System.Windows.Forms.Control.MousePosition);
+                        if (new Rectangle(Point.Empty, full).Contains(p))
+                            System.Windows.Forms.Cursors.Arrow.Draw(g, new Rectangle((int)(p.X * size.Width / (double)full.Width), (int)(p.Y * size.Height / (double)full.Height), 16, 16));
+                    }
+                }
+                using (var ms = new MemoryStream())
+                {
+                    frame.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                    return ms.ToArray();
+                }
+            }
         }
     }
 }

@@ -76,7 +76,8 @@ namespace Host
 
             foreach (Control page in pages)
             {
-                _list.Items.Add(Get<string>(page, "Caption") ?? page.GetType().Name);
+                string caption = Get<string>(page, "Caption");
+                _list.Items.Add(string.IsNullOrEmpty(caption) ? page.GetType().Name : caption);
                 Control p = page;
                 Subscribe(p, "CanApplyChanged", () => { if (Current == p) UpdateCreate(); });
                 Subscribe(p, "Activated", () => { if (Current == p) ApplyCurrent(); });
@@ -279,8 +280,11 @@ namespace Host
                 return false;
             }
             bool ok = true;
-            foreach (IOptionsPage page in _pages.Where(p => SafeGet(() => p.Modified)))
+            IOptionsPage[] modified = _pages.Where(p => SafeGet(() => p.Modified)).ToArray();
+            foreach (IOptionsPage page in modified)
                 ok &= Run(page, p => p.Apply(), "Apply");
+            if (modified.Length > 0 && Options.RestartRequired)
+                MessageBox.Show(this, "Some changes take effect when the program is restarted.", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
             return ok;
         }
 

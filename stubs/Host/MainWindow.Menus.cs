@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Environment;
 
 namespace Host
@@ -20,7 +21,19 @@ namespace Host
             file.DropDownItems.Add(new ToolStripSeparator());
             file.DropDownItems.Add(new ToolStripMenuItem("E&xit", null, (s, e) => Close()));
 
+            var edit = new ToolStripMenuItem("&Edit");
+            var undo = new ToolStripMenuItem("&Undo", null, (s, e) => Project.UndoContext.Undo());
+            var redo = new ToolStripMenuItem("&Redo", null, (s, e) => Project.UndoContext.Redo());
+            edit.DropDownItems.Add(undo);
+            edit.DropDownItems.Add(redo);
+            edit.DropDownOpening += (s, e) =>
+            {
+                undo.Enabled = Project.UndoContext.CanUndo;
+                redo.Enabled = Project.UndoContext.CanRedo;
+            };
+
             _menu.Items.Add(file);
+            _menu.Items.Add(edit);
             _menu.Items.Add(LazyMenu("&Commands", FillCommands));
             _menu.Items.Add(LazyMenu("&Menus", FillPopups));
             _menu.Items.Add(LazyMenu("&Tabs", FillTabs));

@@ -1,6 +1,4 @@
-// Host stand-in: namespace of the host's environment API; the add-in only names it in a using alias.
-using System;
-
+// Host stand-in: a host namespace the add-in imports but takes no type from; the marker type keeps it in the assembly.
 namespace RobotStudio.API.Internal.Environment
 {
     public static class NamespaceMarker { }

@@ -8,7 +8,6 @@ using RobotStudio.Services.Systems.Gandalf;
 
 namespace RobotStudio.API.Internal.ExtensionManagement
 {
-    public static class NamespaceMarker { }
 
     public class ExtensionManager
     {

@@ -7,7 +7,6 @@ using ABB.Robotics.RobotStudio.Environment;
 
 namespace RobotStudio.API.Internal.Forms
 {
-    public static class NamespaceMarker { }
 
     /// <summary>A strip of command buttons under a browser; a click runs the button's command.</summary>
     public class ToolHostControl : UserControl

@@ -23,7 +23,6 @@ using RobotStudio.Services.Simulation;
 
 namespace RobotStudio.API.Internal
 {
-    public static class NamespaceMarker { }
 
     public static class WpfElementExtensions
     {
@@ -183,11 +182,16 @@ namespace RobotStudio.API.Internal
             HostEvent.Raise(OnCreateStationInGUI, null, EventArgs.Empty);
         }
 
-        /// <summary>Asks the listeners whether the station may close; true when none cancelled.</summary>
+        /// <summary>Asks the listeners in turn whether the station may close; the first refusal ends the asking. True when none cancelled.</summary>
         public static bool ClosingStation()
         {
             var e = new CancelEventArgs();
-            HostEvent.Raise(OnClosingStation, null, e);
+            foreach (Delegate listener in OnClosingStation?.GetInvocationList() ?? new Delegate[0])
+            {
+                HostEvent.Raise(listener, null, e);
+                if (e.Cancel)
+                    break;
+            }
             return !e.Cancel;
         }
 
@@ -292,9 +296,10 @@ namespace RobotStudio.API.Internal
             controller.SystemPath = systemPath;
         }
 
+        /// <summary>Removes a station task (not one of a controller) from its station.</summary>
         public static void RemoveTaskFromStation(RsTask task)
         {
-            (task.Parent as RsIrc5Controller)?.Tasks.Remove(task);
+            (task.Parent as Station)?.Tasks.Remove(task);
         }
     }
 
@@ -628,12 +633,18 @@ namespace RobotStudio.API.Internal
         /// <summary>Loads the station on the calling thread (the load raises project events the UI answers).</summary>
         public static Task<Station> LoadStationAsync(string fileName, CancellationToken cancellationToken)
         {
+            return LoadStationAsync(fileName, true, cancellationToken);
+        }
+
+        /// <summary>As above; without the parts' geometry when <paramref name="loadGeometry"/> is false.</summary>
+        public static Task<Station> LoadStationAsync(string fileName, bool loadGeometry, CancellationToken cancellationToken)
+        {
             if (cancellationToken.IsCancellationRequested)
                 return Task.FromCanceled<Station>(cancellationToken);
             PimDocument.CurrentlyLoadingDocument = fileName;
             try
             {
-                return Task.FromResult(Station.Load(fileName));
+                return Task.FromResult(Station.Load(fileName, loadGeometry));
             }
             catch (Exception ex)
             {
@@ -691,11 +702,12 @@ namespace RobotStudio.API.Internal
         public bool Success => Reason == PackAndGoFailureReason.None;
     }
 
+    /// <summary>How Pack &amp; Go handles the libraries of the station; the default copies them along.</summary>
     public enum PackAndGoLibraryCopyOptions
     {
-        DontPackLibraries,
-        DisconnectLibraries,
         CopyAndConnectLibraries,
+        DisconnectLibraries,
+        DontPackLibraries,
     }
 
     /// <summary>What an opened Pack &amp; Go archive holds between opening it and unpacking it.</summary>

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 namespace RobotStudio.API.Persistence
 {
-    public static class NamespaceMarker { }
 
     public enum LibraryLoadPolicy
     {

@@ -1,6 +1,4 @@
-// Host stand-in: root namespace of the host API the add-in imports.
-using System;
-
+// Host stand-in: a host namespace the add-in imports but takes no type from; the marker type keeps it in the assembly.
 namespace RobotStudio.API
 {
     public static class NamespaceMarker { }

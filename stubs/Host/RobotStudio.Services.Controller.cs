@@ -5,7 +5,6 @@ using RobotStudio.Services.RobApi;
 
 namespace RobotStudio.Services.Controller
 {
-    public static class NamespaceMarker { }
 
     public class ControllerService
     {

@@ -4,7 +4,6 @@ using ABB.Robotics.RobotStudio.Stations;
 
 namespace RobotStudio.Services.GraphicConverters.Collada
 {
-    public static class NamespaceMarker { }
 
     public class ColladaSettings : GraphicExportSettings
     {

@@ -4,7 +4,6 @@ using ABB.Robotics.RobotStudio.Stations;
 
 namespace RobotStudio.Services.GraphicConverters.Support2d
 {
-    public static class NamespaceMarker { }
 
     public enum Viewpoint
     {

@@ -8,7 +8,6 @@ using ABB.Robotics.RobotStudio.Stations;
 
 namespace RobotStudio.Services.GraphicConverters
 {
-    public static class NamespaceMarker { }
 
     public class GraphicConverterService
     {

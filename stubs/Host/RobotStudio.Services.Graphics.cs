@@ -3,7 +3,6 @@ using System;
 
 namespace RobotStudio.Services.Graphics
 {
-    public static class NamespaceMarker { }
 
     public class GfxService
     {

@@ -3,7 +3,6 @@ using System;
 
 namespace RobotStudio.Services.Modeling
 {
-    public static class NamespaceMarker { }
 
     public class ModelingService
     {

@@ -6,7 +6,6 @@ using ABB.Robotics.RobotStudio.Stations;
 
 namespace RobotStudio.Services.Physics
 {
-    public static class NamespaceMarker { }
 
     public enum PhysicsMotionControl
     {

@@ -7,7 +7,6 @@ using RobotStudio.Services.Rapid;
 
 namespace RobotStudio.Services.Rapid.Language
 {
-    public static class NamespaceMarker { }
 
     public static class RapidLanguageUtils
     {

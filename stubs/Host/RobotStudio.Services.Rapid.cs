@@ -3,7 +3,6 @@ using System;
 
 namespace RobotStudio.Services.Rapid
 {
-    public static class NamespaceMarker { }
 
     public class RapidUrl
     {

@@ -1,6 +1,4 @@
-// Host stand-in: namespace of RobApi helper extensions the add-in imports.
-using System;
-
+// Host stand-in: a host namespace the add-in imports but takes no type from; the marker type keeps it in the assembly.
 namespace RobotStudio.Services.RobApi.Utils
 {
     public static class NamespaceMarker { }

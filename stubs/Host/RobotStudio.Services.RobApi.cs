@@ -8,7 +8,6 @@ using System.Xml.Linq;
 
 namespace RobotStudio.Services.RobApi
 {
-    public static class NamespaceMarker { }
 
     public class RobControllerInfo
     {

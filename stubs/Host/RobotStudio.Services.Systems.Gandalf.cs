@@ -9,7 +9,6 @@ using RobotStudio.API.Internal;
 
 namespace RobotStudio.Services.Systems.Gandalf
 {
-    public static class NamespaceMarker { }
 
     public class DistributionPackageNotAvailableException : Exception
     {

@@ -8,7 +8,6 @@ using RobotStudio.Services.Systems.Gandalf;
 
 namespace RobotStudio.Services.Systems.SystemBuilder
 {
-    public static class NamespaceMarker { }
 
     public static class SystemBuilderFactory
     {

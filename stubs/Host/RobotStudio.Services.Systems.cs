@@ -10,7 +10,6 @@ using RobotStudio.Services.Systems.Gandalf;
 
 namespace RobotStudio.Services.Systems
 {
-    public static class NamespaceMarker { }
 
     public class RobotWareInfo
     {
@@ -74,8 +73,15 @@ namespace RobotStudio.Services.Systems
         {
             if (required == null || candidate == null)
                 return false;
-            var r = required.Version;
+            // Missing parts count as 0, so "6.12.0" and "6.12.0.0" are the same release.
+            var r = Full(required.Version);
+            candidate = Full(candidate);
             return r.Major == candidate.Major && r.Minor == candidate.Minor && candidate >= r;
+        }
+
+        private static Version Full(Version v)
+        {
+            return new Version(v.Major, v.Minor, Math.Max(v.Build, 0), Math.Max(v.Revision, 0));
         }
 
         /// <summary>The lowest compatible RobotWare of the list; null if none is compatible.</summary>

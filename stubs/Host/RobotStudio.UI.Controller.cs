@@ -8,7 +8,6 @@ using RobotStudio.Services.Systems;
 
 namespace RobotStudio.UI.Controller
 {
-    public static class NamespaceMarker { }
 
     /// <summary>A drop-down list of the RobotWare versions found in the media pool.</summary>
     public class SelectRobotWareComboBox : ComboBox

@@ -8,7 +8,6 @@ using ABB.Robotics.RobotStudio.Stations.Forms;
 
 namespace RobotStudio.UI.Graphics
 {
-    public static class NamespaceMarker { }
 
     /// <summary>A document window showing one view of a station.</summary>
     public class GraphicWindow : DocumentWindow

@@ -10,7 +10,6 @@ using RobotStudio.API.Internal.Forms;
 
 namespace RobotStudio.UI.Modeling
 {
-    public static class NamespaceMarker { }
 
     public static class Setup
     {

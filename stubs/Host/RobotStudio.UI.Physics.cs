@@ -4,7 +4,6 @@ using ABB.Robotics.RobotStudio.Environment;
 
 namespace RobotStudio.UI.Physics
 {
-    public static class NamespaceMarker { }
 
     public static class Setup
     {

@@ -6,7 +6,6 @@ using RobotStudio.Services.RobApi;
 
 namespace RobotStudio.UI.Rapid
 {
-    public static class NamespaceMarker { }
 
     /// <summary>A text editor of one controller's program, shown as a document.</summary>
     public class RapidControllerTextEditorWindow : DocumentWindow
@@ -23,6 +22,9 @@ namespace RobotStudio.UI.Rapid
         public RobControllerConnection Connection { get; }
 
         public RichTextBox SyntaxEditor { get; }
+
+        /// <summary>The RAPID address ("RAPID/task/module/name") the editor was last opened at.</summary>
+        public string Url { get; set; }
 
         /// <summary>True when the text changed since it was loaded or saved.</summary>
         public bool Modified { get; set; }

@@ -5,7 +5,6 @@ using ABB.Robotics.RobotStudio.Stations;
 
 namespace RobotStudio.UI.Simulation
 {
-    public static class NamespaceMarker { }
 
     public static class InitSimulationCommands
     {

@@ -10,7 +10,7 @@ namespace ValleTia.Tests
         [Fact]
         public void HostStartRegistersFileCommandsAndFreeOptionPages()
         {
-            Host.Program.Start();
+            TestHost.Start();
 
             foreach (string id in new[] { "FileOpen", "FileClose", "FileUnpackAndWork" })
                 Assert.True(CommandBarButton.FromID(id).HasExecuteHandler, id);

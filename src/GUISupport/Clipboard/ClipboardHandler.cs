@@ -7,15 +7,21 @@ namespace ValleTia.GUISupport.Clipboard
 {
     /// <summary>
     /// The application's object clipboard and the registry of edit actions per object type.
-    /// Cut objects stay where they are, marked as cut, until they are pasted (moved) or the
-    /// clipboard gets other objects; ObjectCut is raised (sender = the object) whenever an
-    /// object's cut mark changes.
+    /// Cut objects stay where they are, marked as cut, until they are pasted (moved, i.e. added
+    /// under a parent again), deleted, or the clipboard gets other objects; ObjectCut is raised
+    /// (sender = the object) whenever an object's cut mark changes. Paste actions are looked up
+    /// by the paste target's type, delete actions by the deleted object's type.
     /// </summary>
     public static class ClipboardHandler
     {
         private static readonly Dictionary<Type, IEditAction> s_actions = new Dictionary<Type, IEditAction>();
         private static readonly List<PasteObjectData> s_clipboard = new List<PasteObjectData>();
         private static readonly HashSet<object> s_cut = new HashSet<object>();
+
+        static ClipboardHandler()
+        {
+            ProjectObject.ProjectObjectChanged += ProjectObject_ProjectObjectChanged;
+        }
 
         public static event EventHandler ObjectCut;
 
@@ -60,15 +66,21 @@ namespace ValleTia.GUISupport.Clipboard
             return s_clipboard.ToArray();
         }
 
+        /// <summary>
+        /// An object with an edit action may be cut when the action would let it be removed;
+        /// other project objects are left to the edit handler's own rules.
+        /// </summary>
         public static bool CanCutObject(object obj)
         {
+            if (obj == null)
+                return false;
             IEditAction action = GetAction(obj);
-            return action != null && action.CanDelete(new List<object> { obj });
+            return action != null ? action.CanDelete(new List<object> { obj }) : obj is ProjectObject;
         }
 
         public static bool CanCopyObject(object obj)
         {
-            return GetAction(obj) != null;
+            return obj != null && (GetAction(obj) != null || obj is ProjectObject);
         }
 
         public static bool CanDeleteObject(object obj)
@@ -87,15 +99,18 @@ namespace ValleTia.GUISupport.Clipboard
             SetClipboard(selection, false);
         }
 
+        /// <summary>
+        /// Pasting is decided by the action registered for the paste target's type.
+        /// </summary>
         public static bool CanPaste(PasteObjectData objectToPaste, object target, PasteInfo pasteInfo)
         {
-            IEditAction action = GetAction(objectToPaste.Object);
-            return action != null && action.CanPaste(new List<PasteObjectData> { objectToPaste }, target, pasteInfo);
+            IEditAction action = GetAction(target);
+            return action != null && objectToPaste != null && action.CanPaste(new List<PasteObjectData> { objectToPaste }, target, pasteInfo);
         }
 
         public static void PasteObject(PasteObjectData objectToPaste, object target, PasteInfo pasteInfo)
         {
-            IEditAction action = GetAction(objectToPaste.Object);
+            IEditAction action = GetAction(target);
             if (action != null)
                 action.Paste(new List<PasteObjectData> { objectToPaste }, target, pasteInfo);
             if (pasteInfo.FromClipboard && !pasteInfo.Copy)
@@ -159,17 +174,19 @@ namespace ValleTia.GUISupport.Clipboard
             return ShellTaskDialog.ShowQuestionYesNo("Do you want to delete the selected objects?") == System.Windows.Forms.DialogResult.Yes;
         }
 
+        /// <summary>
+        /// Pastes the objects through the target's action when it accepts all of them.
+        /// </summary>
         private static bool TryPaste(PasteObjectData[] objects, object target, PasteInfo pasteInfo)
         {
-            if (objects.Length == 0 || objects.Any(pod => GetAction(pod.Object) == null))
+            IEditAction action = GetAction(target);
+            if (action == null || objects.Length == 0)
                 return false;
 
-            var groups = objects.GroupBy(pod => GetAction(pod.Object)).Select(g => new { Action = g.Key, Objects = g.ToList() }).ToList();
-            if (!groups.All(g => g.Action.CanPaste(g.Objects, target, pasteInfo)))
+            List<PasteObjectData> list = objects.ToList();
+            if (!action.CanPaste(list, target, pasteInfo))
                 return false;
-
-            foreach (var g in groups)
-                g.Action.Paste(g.Objects, target, pasteInfo);
+            action.Paste(list, target, pasteInfo);
             return true;
         }
 
@@ -207,6 +224,12 @@ namespace ValleTia.GUISupport.Clipboard
                 ClipboardKeepsObjects = false;
             if (s_cut.Remove(obj))
                 OnObjectCut(obj);
+        }
+
+        private static void ProjectObject_ProjectObjectChanged(object sender, ProjectObjectChangedEventArgs e)
+        {
+            if (e.ChangeType == ProjectObjectChangeType.AddChild && s_cut.Contains(e.ChangedObject))
+                Forget(e.ChangedObject);
         }
 
         private static object ParentOf(object obj)

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using ABB.Robotics.RobotStudio;
@@ -99,6 +100,27 @@ namespace ValleTia.GUISupport.Clipboard
             }
         }
 
+        /// <summary>
+        /// A delete is one undo step, rolled back when it fails part way.
+        /// </summary>
+        private static void DeleteSelection(DefaultEditHandler handler)
+        {
+            Project.UndoContext.BeginUndoStep("Delete");
+            try
+            {
+                handler.DeleteSelection();
+            }
+            catch (Exception ex)
+            {
+                Project.UndoContext.CancelUndoStep(CancelUndoStepType.Rollback);
+                Logger.AddMessage(new ExceptionLogMessage("Delete failed.", ex));
+            }
+            finally
+            {
+                Project.UndoContext.EndUndoStep();
+            }
+        }
+
         private static void Command_ExecuteCommand(object sender, ExecuteCommandEventArgs e)
         {
             if (e.Id == "EditRename")
@@ -127,7 +149,7 @@ namespace ValleTia.GUISupport.Clipboard
                     handler.PasteClipboardObjectsToSelectedNode(PasteTarget());
                     break;
                 case "EditDelete":
-                    handler.DeleteSelection();
+                    DeleteSelection(handler);
                     break;
             }
         }

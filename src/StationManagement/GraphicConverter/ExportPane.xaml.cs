@@ -95,6 +95,7 @@ namespace ValleTia.StationManagement.GraphicConverter
 			{
 				this.Options.Children.Clear();
 			}
+			_currentOptionsControl = null;
 
 			if (this.FileFormat.SelectedIndex == -1)
 			{
@@ -121,7 +122,7 @@ namespace ValleTia.StationManagement.GraphicConverter
 			CancellationTokenSource cts = null;
 			ProgressDialog progressDlg = null;
 			GraphicExportSettings settings = null;
-			// Settings stay null when no panel was ever shown, and Export then receives null.
+			// Settings stay null when the chosen format has no panel, and Export then receives null.
 			if (_currentOptionsControl != null)
 			{
 				settings = _currentOptionsControl.GetSettings();

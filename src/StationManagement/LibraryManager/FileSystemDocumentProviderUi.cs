@@ -198,15 +198,15 @@ namespace ValleTia.StationManagement.LibraryManager
       // Fills a default only when the box is empty; for the name "Parts" this gives
       // <UserRobotStudioDirectory>\LibraryCache\Parts.
       if (string.IsNullOrEmpty(textBoxCacheDir.Text))
-        textBoxCacheDir.Text = System.IO.Path.Combine(AppConfiguration.UserRobotStudioDirectory, "LibraryCache\\" + textBoxName.Text);
+        textBoxCacheDir.Text = System.IO.Path.Combine(AppConfiguration.UserRobotStudioDirectory, "LibraryCache", textBoxName.Text);
     }
 
     private void textBoxName_TextChanged(object sender, EventArgs e)
     {
       // Only a cache path under the LibraryCache folder checked here follows the name, so a folder
       // the user picked elsewhere is kept.
-      if (checkBoxCache.Checked && textBoxCacheDir.Text.StartsWith(System.IO.Path.Combine(AppConfiguration.UserProjectDirectory, "LibraryCache"), StringComparison.InvariantCultureIgnoreCase))
-        textBoxCacheDir.Text = System.IO.Path.Combine(AppConfiguration.UserRobotStudioDirectory, "LibraryCache\\" + textBoxName.Text);
+      if (checkBoxCache.Checked && textBoxCacheDir.Text.StartsWith(System.IO.Path.Combine(AppConfiguration.UserRobotStudioDirectory, "LibraryCache"), StringComparison.InvariantCultureIgnoreCase))
+        textBoxCacheDir.Text = System.IO.Path.Combine(AppConfiguration.UserRobotStudioDirectory, "LibraryCache", textBoxName.Text);
       ValidateInput();
     }
 

@@ -1724,7 +1724,7 @@ namespace ValleTia.StationManagement.LibraryManager
 					File.Delete(tempFile);
 				}
 
-				Project.UndoContext.BeginUndoStep(tsFileReference.Text);
+				Project.UndoContext.BeginUndoStep(tsEmbeddedFile.Text);
 				try
 				{
 					ProjectDocument pd = new ProjectDocument(Path.GetFileName(d.FileName), data);
