@@ -71,6 +71,7 @@ namespace ValleTia.GUISupport
 
         public DialogResult ShowDialog(IWin32Window owner)
         {
+            var before = new HashSet<Form>(Application.OpenForms.Cast<Form>());
             using (FileDialog dlg = CreateDialog())
             {
                 if (Title != null)
@@ -105,7 +106,6 @@ namespace ValleTia.GUISupport
 
                 // A dialog that is a form of this process (not a native one) gets the extra
                 // controls below its own ones once it shows.
-                var before = new HashSet<Form>(Application.OpenForms.Cast<Form>());
                 EventHandler addControls = null;
                 addControls = (s, e) =>
                 {

@@ -72,7 +72,7 @@ namespace ValleTia.StationManagement
             // 
             resources.ApplyResources(this.labelAutoSaveInterval, "labelAutoSaveInterval");
             this.labelAutoSaveInterval.Location = new System.Drawing.Point(25, 44);
-            this.labelAutoSaveInterval.Size = new System.Drawing.Size(200, 13);
+            this.labelAutoSaveInterval.Size = new System.Drawing.Size(200, 17);
             this.labelAutoSaveInterval.TabIndex = 2;
             this.labelAutoSaveInterval.Name = "labelAutoSaveInterval";
             // 
@@ -100,7 +100,7 @@ namespace ValleTia.StationManagement
             // 
             resources.ApplyResources(this.labelStationBackups, "labelStationBackups");
             this.labelStationBackups.Location = new System.Drawing.Point(25, 95);
-            this.labelStationBackups.Size = new System.Drawing.Size(200, 13);
+            this.labelStationBackups.Size = new System.Drawing.Size(200, 17);
             this.labelStationBackups.TabIndex = 5;
             this.labelStationBackups.Name = "labelStationBackups";
             // 

@@ -316,7 +316,7 @@ namespace ValleTia.StationManagement
             // The restore action is queued before the path is changed, so the finally block can
             // put back every path that was already rewritten, even if a later controller fails.
             pathRestoreCollection.Add(delegate() { ControllerHelper.SetSystemPathNoBackup(controller, origPath); });
-            string relPath = Path.Combine("..", SystemDirNew, name);
+            string relPath = Path.Combine("..", SystemDirNew, Path.GetFileName(absolutePath));
             // The station is saved below with this relative path, which points from Stations to
             // Systems inside the archive.
             ControllerHelper.SetSystemPathNoBackup(controller, relPath);
@@ -692,7 +692,7 @@ namespace ValleTia.StationManagement
               }
               else
               {
-                result.Reason = PackAndGoFailureReason.InvalidPassword;
+                result.Reason = passwordFunc == null || wrongPassword ? PackAndGoFailureReason.InvalidPassword : PackAndGoFailureReason.UserCanceled;
                 return result;
               }
             }

@@ -289,6 +289,8 @@ namespace ValleTia.StationManagement
                             break;
                         case PackAndGoFailureReason.ChecksumFailed:
                         case PackAndGoFailureReason.InvalidFile: 
+                        case PackAndGoFailureReason.RspagCorrupt:
+                        case PackAndGoFailureReason.StationLoadFailed:
                             MessageBox.Show(Resources.UNPACK_INVALID_FILE);
                             break;
                         case PackAndGoFailureReason.ArchiveIsEmpty:

@@ -192,11 +192,11 @@ namespace ABB.Robotics.RobotStudio.Environment
             return Caption ?? Id ?? GetType().Name;
         }
 
-        /// <summary>The registered control of type T with this id, created and registered when there is none.</summary>
+        /// <summary>The registered control of type T with this id, created and registered when there is none; null for no id.</summary>
         internal static T FromID<T>(string id, Func<T> create) where T : CommandBarControl
         {
             if (string.IsNullOrEmpty(id))
-                throw new ArgumentException("A command id is required.", nameof(id));
+                return null;
             CommandBarControl existing = UIEnvironment.CommandBarControls[id];
             if (existing != null)
                 return existing as T;

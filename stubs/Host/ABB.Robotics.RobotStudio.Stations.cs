@@ -500,7 +500,7 @@ namespace ABB.Robotics.RobotStudio.Stations
             Part part = conv != null ? conv.Import(fileName) : new Part();
             part.Name = Path.GetFileNameWithoutExtension(fileName);
             part.Source = fileName;
-            part.SourceDateTime = File.GetLastWriteTime(fileName);
+            part.SourceDateTime = File.GetLastWriteTimeUtc(fileName);
             if (part.Bodies.Count == 0)
                 part.Bodies.Add(new Body { Name = part.Name });
             return part;

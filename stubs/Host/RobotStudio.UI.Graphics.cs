@@ -2,6 +2,7 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
+using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using ABB.Robotics.RobotStudio.Stations.Forms;
@@ -24,6 +25,16 @@ namespace RobotStudio.UI.Graphics
             GraphicControl = new GraphicControl { RootObject = station };
             Control = GraphicControl;
             UpdateCaptionFromProjectName(station?.Name);
+            ProjectObject.ProjectObjectChanged += Station_Changed;
+        }
+
+        /// <summary>The view closes with its station.</summary>
+        private void Station_Changed(object sender, ProjectObjectChangedEventArgs e)
+        {
+            if (e.ChangeType != ProjectObjectChangeType.Disposing || e.ChangedObject != Tag)
+                return;
+            ProjectObject.ProjectObjectChanged -= Station_Changed;
+            Close();
         }
 
         public int ViewIndex { get; }

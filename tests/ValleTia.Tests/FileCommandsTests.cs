@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Configuration;
 using System.IO;
 using System.Linq;
@@ -61,15 +60,15 @@ namespace ValleTia.Tests
             }
         }
 
+        /// <summary>Sets an appSetting of the running program (the loaded configuration, not its file).</summary>
         static void SetSetting(string key, string value)
         {
-            NameValueCollection settings = ConfigurationManager.AppSettings;
-            PropertyInfo readOnly = typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance);
-            readOnly.SetValue(settings, false);
-            if (value == null)
-                settings.Remove(key);
-            else
-                settings[key] = value;
+            string unused = ConfigurationManager.AppSettings[key];
+            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var config = (Configuration)system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
+            config.AppSettings.Settings.Remove(key);
+            if (value != null)
+                config.AppSettings.Settings.Add(key, value);
         }
 
         /// <summary>The user settings are read again from the (redirected) settings folder.</summary>
@@ -166,7 +165,14 @@ namespace ValleTia.Tests
             {
                 ComboBox name = All(f).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown);
                 proposed?.Add(name.Text);
-                extra?.Invoke(f);
+                if (extra != null)
+                {
+                    // The extra controls join the dialog once it is idle.
+                    var wait = System.Diagnostics.Stopwatch.StartNew();
+                    while (!All(f).Any(c => c.Name == "dialogControls") && wait.ElapsedMilliseconds < 3000)
+                        Application.DoEvents();
+                    extra(f);
+                }
                 name.Text = path;
                 All(f).OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
             });

@@ -434,5 +434,97 @@ namespace ValleTia.Tests
             Call(window, "tsRemove_Click", null, EventArgs.Empty);
             Assert.Equal(new[] { "readme.txt", "notes.txt" }, station.Documents.Select(d => d.Name).ToArray());
         }
+
+        // ---------------------------------------------------------------- document locations (G5) and local copies
+
+        [Fact]
+        public void LocationsExportImportRoundTripAndReset()
+        {
+            LibraryWindow();
+            var exported = AddProvider("LibTestExport", _dir, "*.stl", "MenuGeometry", GalleryStyle.Gallery);
+            exported.IncludeInSearch = false;
+            exported.LocalDirectory = Path.Combine(_dir, "cache");
+            var locations = new ValleTia.StationManagement.LibraryManager.DocumentLocations();
+            ListView list = Get<ListView>(locations, "listView1");
+            IntPtr handle = list.Handle;
+            list.Items.Cast<ListViewItem>().Single(i => i.Tag == exported).Selected = true;
+
+            string xml = Path.Combine(_dir, "locations.xml");
+            AnswerFileDialog(xml);
+            Call(locations, "exportItem_Click", null, EventArgs.Empty);
+            DocumentManager.Providers.Remove(exported);
+
+            AnswerFileDialog(xml);
+            Call(locations, "importItem_Click", null, EventArgs.Empty);
+            var imported = (FileSystemDocumentProvider)DocumentManager.Providers["LibTestExport"];
+            _providers.Add(imported);
+            Assert.NotSame(exported, imported);
+            Assert.Equal(new object[] { "LibTestExport location", _dir, "*.stl", "MenuGeometry", GalleryStyle.Gallery, false, exported.LocalDirectory },
+                new object[] { imported.DisplayName, imported.Url, imported.Filter, imported.GalleryMenu, imported.GalleryStyle, imported.IncludeInSearch, imported.LocalDirectory });
+
+            // The same id again: "No" keeps the one there.
+            AnswerFileDialog(xml);
+            TestHost.Answer(DialogResult.No);
+            Call(locations, "importItem_Click", null, EventArgs.Empty);
+            Assert.Same(imported, DocumentManager.Providers["LibTestExport"]);
+
+            Call(locations, "resetItem_Click", null, EventArgs.Empty);
+            Assert.False(DocumentManager.Providers.Contains("LibTestExport"));
+            Assert.True(DocumentManager.Providers.Contains("UserLibrary") && DocumentManager.Providers.Contains("ABBLibrary"));
+            Assert.Equal(DocumentManager.Providers.Count(), list.Items.Count);
+        }
+
+        [Fact]
+        public void AddLocationThroughTheFileSystemPage()
+        {
+            LibraryWindow();
+            var locations = new ValleTia.StationManagement.LibraryManager.DocumentLocations();
+            var add = Get<ToolStripDropDownButton>(locations, "toolStripAdd").DropDownItems.Cast<ToolStripItem>()
+                .Single(i => (Type)i.Tag == typeof(FileSystemDocumentProvider));
+            TestHost.Answer(f =>
+            {
+                var page = Find<ValleTia.StationManagement.LibraryManager.FileSystemDocumentProviderUi>(f).Single();
+                Get<TextBox>(page, "textBoxName").Text = "Parts";
+                Get<TextBox>(page, "textBoxDir").Text = _dir;
+                Get<ComboBox>(page, "comboBoxFilter").Text = "*.rslib";
+                Find<Button>(f).Single(b => b.Name == "buttonOK").PerformClick();
+            });
+            Call(locations, "addItem_Click", add, EventArgs.Empty);
+
+            DocumentProvider added = DocumentManager.Providers.Single(p => p.DisplayName == "Parts");
+            _providers.Add(added);
+            Assert.Equal(new[] { _dir, "*.rslib" }, new[] { added.Url, added.Filter });
+        }
+
+        [Fact]
+        public void CacheFolderFollowsTheLocationName()
+        {
+            LibraryWindow();
+            var provider = new FileSystemDocumentProvider("LibTestCache", _dir, "Parts", "*.rslib");
+            var page = new ValleTia.StationManagement.LibraryManager.FileSystemDocumentProviderUi(provider);
+            Get<CheckBox>(page, "checkBoxCache").Checked = true;
+            string cacheRoot = Path.Combine(ValleTia.GUISupport.AppConfiguration.UserRobotStudioDirectory, "LibraryCache");
+            Assert.Equal(Path.Combine(cacheRoot, "Parts"), Get<TextBox>(page, "textBoxCacheDir").Text);
+
+            Get<TextBox>(page, "textBoxName").Text = "Fixtures";
+            Assert.Equal(Path.Combine(cacheRoot, "Fixtures"), Get<TextBox>(page, "textBoxCacheDir").Text);
+        }
+
+        [Fact]
+        public void OutdatedLocalCopyIsRefreshedBeforeItLoadsWhenTheUserAgrees()
+        {
+            LibraryWindow();
+            string source = MakeLibrary(Path.Combine("src", "part.rslib"), "New revision");
+            string local = MakeLibrary(Path.Combine("cache", "part.rslib"), "Old revision");
+            File.SetLastWriteTimeUtc(local, File.GetLastWriteTimeUtc(source).AddHours(-1));
+            var provider = AddProvider("LibTestLocal", Path.GetDirectoryName(source), "*.rslib", string.Empty, GalleryStyle.None);
+            provider.LocalDirectory = Path.GetDirectoryName(local);
+
+            TestHost.Answer(DialogResult.Yes);
+            GraphicComponentLibrary lib = GraphicComponentLibrary.Load(local);
+
+            Assert.Equal("New revision", lib.DocumentInfo.Title);
+            Assert.Equal(File.ReadAllText(source), File.ReadAllText(local));
+        }
 }
 }

@@ -77,10 +77,14 @@ namespace ValleTia.Tests
                 Control page = All(dialog).Single(c => c.GetType().Name == typeName && c.Visible);
                 edit(page);
                 edited = true;
-                foreach (string text in buttons)
-                    All(dialog).OfType<Button>().First(b => b.Text == text).PerformClick();
-                if (dialog.Visible)
-                    dialog.DialogResult = DialogResult.Cancel;
+                // Pressed after this answer returns, so a message box the buttons open can be answered too.
+                dialog.BeginInvoke((Action)(() =>
+                {
+                    foreach (string text in buttons)
+                        All(dialog).OfType<Button>().First(b => b.Text == text).PerformClick();
+                    if (dialog.Visible)
+                        dialog.DialogResult = DialogResult.Cancel;
+                }));
             });
             UIEnvironment.ApplicationMenu.LaunchOptionsPage(id);
             Assert.True(edited, "the Options dialog did not show " + typeName);
@@ -115,7 +119,11 @@ namespace ValleTia.Tests
         public void AppearancePageStoresFontFromDataFolder()
         {
             Options.RestartRequired = false;
-            RoundTrip("AppearancePage", p => Find<ComboBox>(p, "comboFont").SelectedItem = "Courier New",
+            RoundTrip("AppearancePage", p =>
+                {
+                    Find<ComboBox>(p, "comboFont").SelectedItem = "Courier New";
+                    TestHost.Answer(DialogResult.OK); // "takes effect after a restart"
+                },
                 "Graphics.DefaultFont", "Courier New", p => Find<ComboBox>(p, "comboFont").SelectedItem);
             Assert.True(Options.RestartRequired);
         }
