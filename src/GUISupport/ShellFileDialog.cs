@@ -106,26 +106,21 @@ namespace ValleTia.GUISupport
 
                 // A dialog that is a form of this process (not a native one) gets the extra
                 // controls below its own ones once it shows.
-                EventHandler addControls = null;
-                addControls = (s, e) =>
+                using (Timer watch = new Timer { Interval = 20 })
                 {
-                    Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && !before.Contains(f));
-                    if (form == null)
-                        return;
-                    Application.Idle -= addControls;
-                    AddControls(form);
-                };
-                if (_controls.Count > 0)
-                    Application.Idle += addControls;
-                try
-                {
+                    watch.Tick += (s, e) =>
+                    {
+                        Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && !before.Contains(f));
+                        if (form == null)
+                            return;
+                        watch.Stop();
+                        AddControls(form);
+                    };
+                    if (_controls.Count > 0)
+                        watch.Start();
                     DialogResult result = owner != null ? dlg.ShowDialog(owner) : dlg.ShowDialog();
                     _fileNames = result == DialogResult.OK ? dlg.FileNames : new string[0];
                     return result;
-                }
-                finally
-                {
-                    Application.Idle -= addControls;
                 }
             }
         }
@@ -138,7 +133,6 @@ namespace ValleTia.GUISupport
                 Dock = DockStyle.Bottom,
                 FlowDirection = FlowDirection.TopDown,
                 WrapContents = false,
-                AutoSize = true,
                 Padding = new Padding(8, 0, 8, 8)
             };
             foreach (DialogControl c in _controls)
@@ -166,6 +160,7 @@ namespace ValleTia.GUISupport
                 panel.Controls.Add(control);
             }
 
+            panel.Height = panel.Padding.Vertical + panel.Controls.Cast<Control>().Sum(c => c.PreferredSize.Height + c.Margin.Vertical);
             form.SuspendLayout();
             Panel own = new Panel { Bounds = form.ClientRectangle };
             foreach (Control c in form.Controls.Cast<Control>().ToList())
@@ -174,7 +169,7 @@ namespace ValleTia.GUISupport
             form.Controls.Add(own);
             own.Dock = DockStyle.Fill;
             own.BringToFront();
-            form.ClientSize = new System.Drawing.Size(form.ClientSize.Width, form.ClientSize.Height + panel.PreferredSize.Height);
+            form.MinimumSize = new System.Drawing.Size(form.MinimumSize.Width, form.MinimumSize.Height + panel.Height);
             form.ResumeLayout(true);
         }
 

@@ -776,15 +776,16 @@ namespace ABB.Robotics.RobotStudio
 
     // ---------------------------------------------------------------- undo
 
+    /// <summary>How CancelUndoStep ends the open step; the step stays open until the caller's EndUndoStep.</summary>
     public enum CancelUndoStepType
     {
-        /// <summary>Undoes the changes of the current step and closes it.</summary>
+        /// <summary>Undoes the changes of the current step and empties it.</summary>
         Rollback,
-        /// <summary>Closes the current step and keeps its changes, which can then not be undone.</summary>
+        /// <summary>Keeps the changes of the current step, which can then not be undone.</summary>
         DoNotRollback,
-        /// <summary>Closes the current step, keeps its changes and forgets the step.</summary>
+        /// <summary>Keeps the changes and forgets the step.</summary>
         Discard,
-        /// <summary>Closes the current step without undoing it and forgets it.</summary>
+        /// <summary>Keeps the changes and forgets the step.</summary>
         AbortCurrentStep,
         /// <summary>Closes every open step, keeps the changes and clears the undo history.</summary>
         CancelAll,
@@ -877,9 +878,11 @@ namespace ABB.Robotics.RobotStudio
             }
             if (_open.Count == 0)
                 return;
-            Step step = _open.Pop();
+            // The step stays open: the caller's EndUndoStep (in its finally) closes it, now empty.
+            Step step = _open.Peek();
             if (type == CancelUndoStepType.Rollback)
                 Replay(step, true);
+            step.Records.Clear();
         }
 
         /// <summary>Records one change of the open step; changes made outside a step cannot be undone.</summary>

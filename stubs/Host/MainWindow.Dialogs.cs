@@ -179,7 +179,10 @@ namespace Host
             {
                 try
                 {
-                    _pages.Add((IOptionsPage)Activator.CreateInstance(type));
+                    // Each page is made and then shows the stored values (Reset), as on every opening.
+                    var page = (IOptionsPage)Activator.CreateInstance(type);
+                    page.Reset();
+                    _pages.Add(page);
                 }
                 catch (Exception ex)
                 {

@@ -195,9 +195,18 @@ namespace RobotStudio.API.Internal
             return !e.Cancel;
         }
 
+        /// <summary>Asks the add-in to delete the selection, as one undo step.</summary>
         public static void DeleteSelection()
         {
-            HostEvent.Raise(OnDeleteSelection, null, EventArgs.Empty);
+            Project.UndoContext.BeginUndoStep("Delete");
+            try
+            {
+                HostEvent.Raise(OnDeleteSelection, null, EventArgs.Empty);
+            }
+            finally
+            {
+                Project.UndoContext.EndUndoStep();
+            }
         }
 
         public static int NumViews(Station station)

@@ -64,7 +64,7 @@ namespace RobotStudio.Services.RobApi
             _connection = connection;
         }
 
-        /// <summary>Copies the system folder to <paramref name="backupPath"/> and records the RobotWare version in BACKINFO/version.xml.</summary>
+        /// <summary>Copies the system folder to <paramref name="backupPath"/> and records the controller software version in BACKINFO/version.xml.</summary>
         public Task BackupAsync(string backupPath, CancellationToken cancellationToken, IProgress<string> progress = null)
         {
             return Task.Run(() =>
@@ -157,7 +157,7 @@ namespace RobotStudio.Services.RobApi
             return error;
         }
 
-        /// <summary>Builds a system folder from a backup: the backup's files, and INTERNAL/program.id naming the RobotWare and the options.</summary>
+        /// <summary>Builds a system folder from a backup: the backup's files, and INTERNAL/program.id naming the controller software and the options.</summary>
         public static Task CreateSystemFromBackup(string systemPath, string backupPath, string robotWarePath, string[] options)
         {
             return Task.Run(() =>

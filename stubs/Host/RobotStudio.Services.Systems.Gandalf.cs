@@ -93,7 +93,7 @@ namespace RobotStudio.Services.Systems.Gandalf
 
     public static class RpkDependencyResolver
     {
-        /// <summary>The installed packages of the products a backup's INTERNAL/controller.rsf lists, the RobotWare package first.</summary>
+        /// <summary>The installed packages of the products a backup's INTERNAL/controller.rsf lists, the controller software package first.</summary>
         public static Task<IEnumerable<RpkInfo>> ResolveProductDistributionsAsync(string backupPath, RpkInfo robotWare)
         {
             var result = new List<RpkInfo>();

@@ -1,4 +1,4 @@
-// Host stand-in: RobotWare installations found in a media pool folder, and system backups.
+// Host stand-in: controller software installations found in a media pool folder, and system backups.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,7 +23,7 @@ namespace RobotStudio.Services.Systems
         public string Path { get; }
         public Version Version { get; }
 
-        /// <summary>RobotWare 7 and later is installed as distribution packages.</summary>
+        /// <summary>controller software 7 and later is installed as distribution packages.</summary>
         public bool IsGandalf => Version.Major >= 7;
 
         public RpkInfo RpkInfo { get; }
@@ -41,7 +41,7 @@ namespace RobotStudio.Services.Systems
 
     public static class RobotWareHelper
     {
-        /// <summary>The folder searched for RobotWare installations (sub-folders named "RobotWare_&lt;version&gt;").</summary>
+        /// <summary>The folder searched for controller software installations (sub-folders named "RobotWare_&lt;version&gt;").</summary>
         public static string MediaPool { get; set; } = System.IO.Path.Combine(
             System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "MediaPool");
 
@@ -84,7 +84,7 @@ namespace RobotStudio.Services.Systems
             return new Version(v.Major, v.Minor, Math.Max(v.Build, 0), Math.Max(v.Revision, 0));
         }
 
-        /// <summary>The lowest compatible RobotWare of the list; null if none is compatible.</summary>
+        /// <summary>The lowest compatible controller software of the list; null if none is compatible.</summary>
         public static RobotWareInfo SelectCompatibleRobotWare(IEnumerable<RobotWareInfo> robotWares, RobMediaVersion required)
         {
             return robotWares?.Where(rw => CheckVersionCompatibility(required, rw.Version)).OrderBy(rw => rw.Version).FirstOrDefault();

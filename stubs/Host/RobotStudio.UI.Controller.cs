@@ -1,4 +1,4 @@
-// Host stand-in: the combo box listing the installed RobotWare versions.
+// Host stand-in: the combo box listing the installed controller software versions.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +9,7 @@ using RobotStudio.Services.Systems;
 namespace RobotStudio.UI.Controller
 {
 
-    /// <summary>A drop-down list of the RobotWare versions found in the media pool.</summary>
+    /// <summary>A drop-down list of the controller software versions found in the media pool.</summary>
     public class SelectRobotWareComboBox : ComboBox
     {
         public SelectRobotWareComboBox()
@@ -46,7 +46,7 @@ namespace RobotStudio.UI.Controller
             }
         }
 
-        /// <summary>Selects the lowest listed RobotWare compatible with the version; none when nothing fits.</summary>
+        /// <summary>Selects the lowest listed controller software compatible with the version; none when nothing fits.</summary>
         public void SelectCompatibleMedia(RobMediaVersion version)
         {
             SelectedRobotWare = RobotWareHelper.SelectCompatibleRobotWare(Items.OfType<RobotWareInfo>(), version);

@@ -319,6 +319,8 @@ namespace ValleTia.Tests
             StationsHelper.DeleteSelection();
             TestHost.AssertAllAnswered();
             Assert.Empty(_station.Frames);
+            Assert.True(Project.UndoContext.Undo());
+            Assert.Same(frame, _station.Frames.Single());
 
             Select(_station.Irc5Controllers[0]);
             StationsHelper.DeleteSelection();
@@ -474,6 +476,19 @@ namespace ValleTia.Tests
             Select(robot);
             Assert.False(Enabled("EditDelete"));
             Assert.False(Enabled("EditCopy"));
+            var track = new Mechanism { Name = "Track" };
+            _station.GraphicComponents.Add(track);
+            Select(track);
+            Assert.True(Enabled("EditDelete"));
+            ValleTia.Controller.SystemFromLayout.SystemFromLayoutWizard.Working = true;
+            try
+            {
+                Assert.False(Enabled("EditDelete"));
+            }
+            finally
+            {
+                ValleTia.Controller.SystemFromLayout.SystemFromLayoutWizard.Working = false;
+            }
             Select(_task);
             Assert.False(Enabled("EditDelete") || Enabled("EditCopy"));
             Select(_station.Irc5Controllers[0]);

@@ -92,7 +92,7 @@ namespace ValleTia.Tests
             FileCommandServices.OpenStation(MakeStation("Cell_3"), true);
             string target = Path.Combine(Dir, "Cell_4.rsstn");
             var proposed = new List<string>();
-            AnswerFileDialog(target, proposed, f => All(f).OfType<TextBox>().Single().Text = "Moved the fence");
+            AnswerFileDialog(target, proposed, f => Extra(f).OfType<TextBox>().Single().Text = "Moved the fence");
 
             Execute("FileSaveAs");
 
@@ -111,7 +111,7 @@ namespace ValleTia.Tests
             Select(box);
             string target = Path.Combine(Dir, "Box.rslib");
             var proposed = new List<string>();
-            AnswerFileDialog(target, proposed, f => All(f).OfType<TextBox>().First().Text = "Blue box");
+            AnswerFileDialog(target, proposed, f => Extra(f).OfType<TextBox>().First().Text = "Blue box");
 
             Execute("FileSaveAsLibrary");
 
@@ -133,7 +133,7 @@ namespace ValleTia.Tests
             File.WriteAllText(target, "in use");
             var texts = new List<string>();
             AnswerFileDialog(target);
-            AnswerMessage(DialogResult.Yes, texts);
+            AnswerMessage(DialogResult.OK, texts);
             AnswerMessage(DialogResult.OK, texts);
             using (new FileStream(target, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
                 Execute("FileSaveAsLibrary");
@@ -187,7 +187,7 @@ namespace ValleTia.Tests
         {
             string stl = WriteStl(Path.Combine(Dir, "Bracket.stl"), "Plate");
             FileCommandServices.OpenStation(MakeStation("Geometry"), true);
-            AnswerFileDialog(stl, null, f => All(f).OfType<CheckBox>().Single(c => c.Text == Res("LinkGeometry")).Checked = true);
+            AnswerFileDialog(stl, null, f => Extra(f).OfType<CheckBox>().Single(c => c.Text == Res("LinkGeometry")).Checked = true);
 
             Execute("FileImportGeometry");
 

@@ -131,6 +131,12 @@ namespace ValleTia.Tests
             }
         }
 
+        /// <summary>The controls a file dialog shows below its own ones (ShellFileDialog's extra controls).</summary>
+        protected static IEnumerable<Control> Extra(Form f)
+        {
+            return All(All(f).Single(c => c.Name == "dialogControls"));
+        }
+
         /// <summary>The message a dialog shows (a message box's text or the labels of a form).</summary>
         protected static string TextOf(Form f)
         {
@@ -174,7 +180,9 @@ namespace ValleTia.Tests
                     extra(f);
                 }
                 name.Text = path;
-                All(f).OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
+                // Clicked after this answer returns, so a question the click raises can be answered too.
+                Button confirm = All(f).OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save");
+                f.BeginInvoke(new Action(confirm.PerformClick));
             });
         }
 
@@ -231,7 +239,7 @@ namespace ValleTia.Tests
         public void OpenWithLoadGeometryClearedLoadsPartsWithoutGeometry()
         {
             string file = MakeStation("NoGeo");
-            AnswerFileDialog(file, null, f => All(f).OfType<CheckBox>().Single(c => c.Text == ValleTia.GUISupport.Strings.LoadGeometry).Checked = false);
+            AnswerFileDialog(file, null, f => Extra(f).OfType<CheckBox>().Single(c => c.Text == ValleTia.GUISupport.Strings.LoadGeometry).Checked = false);
 
             Execute("FileOpen");
 

@@ -26,6 +26,7 @@ namespace ValleTia.Tests
             Directory.CreateDirectory(Folder);
             _oldUserFile = Options.UserFile;
             Options.UserFile = Path.Combine(Folder, "Options.user.xml");
+            Options.RestartRequired = false;
         }
 
         public virtual void Dispose()
@@ -59,7 +60,9 @@ namespace ValleTia.Tests
         /// <summary>A new page of the named class, as the Options dialog makes it.</summary>
         protected static Control NewPage(string typeName)
         {
-            return (Control)Activator.CreateInstance(typeof(StationManager).Assembly.GetType("ValleTia.StationManagement." + typeName, true));
+            var page = (Control)Activator.CreateInstance(typeof(StationManager).Assembly.GetType("ValleTia.StationManagement." + typeName, true));
+            ((IOptionsPage)page).Reset();
+            return page;
         }
 
         /// <summary>
@@ -71,12 +74,28 @@ namespace ValleTia.Tests
             string id;
             using (Control probe = NewPage(typeName))
                 id = ((IOptionsPage)probe).Id;
+            InDialog(typeName, edit, buttons, () => UIEnvironment.ApplicationMenu.LaunchOptionsPage(id));
+        }
+
+        /// <summary>As above; <paramref name="open"/> opens the dialog (a command, a menu item).</summary>
+        protected static void InDialog(string typeName, Action<Control> edit, string[] buttons, Action open)
+        {
+            Exception failed = null;
             bool edited = false;
             TestHost.Answer(dialog =>
             {
-                Control page = All(dialog).Single(c => c.GetType().Name == typeName && c.Visible);
-                edit(page);
-                edited = true;
+                try
+                {
+                    Control page = All(dialog).Single(c => c.GetType().Name == typeName && c.Visible);
+                    edit(page);
+                    edited = true;
+                }
+                catch (Exception ex)
+                {
+                    failed = ex;
+                    dialog.DialogResult = DialogResult.Cancel;
+                    return;
+                }
                 // Pressed after this answer returns, so a message box the buttons open can be answered too.
                 dialog.BeginInvoke((Action)(() =>
                 {
@@ -86,7 +105,9 @@ namespace ValleTia.Tests
                         dialog.DialogResult = DialogResult.Cancel;
                 }));
             });
-            UIEnvironment.ApplicationMenu.LaunchOptionsPage(id);
+            open();
+            if (failed != null)
+                throw new Exception("Editing " + typeName + " in the Options dialog failed", failed);
             Assert.True(edited, "the Options dialog did not show " + typeName);
         }
 
@@ -118,7 +139,6 @@ namespace ValleTia.Tests
         [Fact]
         public void AppearancePageStoresFontFromDataFolder()
         {
-            Options.RestartRequired = false;
             RoundTrip("AppearancePage", p =>
                 {
                     Find<ComboBox>(p, "comboFont").SelectedItem = "Courier New";
@@ -126,6 +146,7 @@ namespace ValleTia.Tests
                 },
                 "Graphics.DefaultFont", "Courier New", p => Find<ComboBox>(p, "comboFont").SelectedItem);
             Assert.True(Options.RestartRequired);
+            Options.RestartRequired = false;
         }
 
         [Fact]
@@ -184,6 +205,157 @@ namespace ValleTia.Tests
                 TestHost.Answer(DialogResult.OK);
             }, "OK");
             Assert.Equal(false, Get("Graphics.ShowFloor"));
+        }
+    }
+
+    /// <summary>The pages behind the licence (InitOptionsFull is hidden): the test adds them as it would.</summary>
+    public class LicensedOptionsTests : OptionsTestBase
+    {
+        static readonly Type[] Pages =
+        {
+            typeof(GeometryPage), typeof(MechanismPage), typeof(RapidPage), typeof(RecorderPage),
+            typeof(ScreenShotPage), typeof(StereoOptionsPage), typeof(SynchronizationPage),
+        };
+
+        public LicensedOptionsTests()
+        {
+            // The file pages refuse folders that do not exist.
+            Set("ScreenShot.FileLocation", Folder);
+            Set("Recorder.FileLocation", Folder);
+            foreach (Type t in Pages)
+                UIEnvironment.ApplicationMenu.OptionsPages.Add(t);
+        }
+
+        public override void Dispose()
+        {
+            foreach (Type t in Pages)
+                UIEnvironment.ApplicationMenu.OptionsPages.Remove(t);
+            base.Dispose();
+        }
+
+        [Fact]
+        public void GeometryPageKeepsOneDetailLevel()
+        {
+            RoundTrip("GeometryPage", p =>
+            {
+                foreach (string box in new[] { "checkBoxFine", "checkBoxMedium", "checkBoxCoarse" })
+                    Find<CheckBox>(p, box).Checked = false;
+                Assert.True(Find<CheckBox>(p, "checkBoxCoarse").Checked);
+            }, "Geometry.DetailFine.Enabled", false, p => Find<CheckBox>(p, "checkBoxFine").Checked);
+            Assert.Equal(false, Get("Geometry.DetailMedium.Enabled"));
+            Assert.Equal(true, Get("Geometry.DetailCoarse.Enabled"));
+
+            InDialog("GeometryPage", p => { }, "Defaults", "OK");
+            Assert.Equal(true, Get("Geometry.DetailFine.Enabled"));
+        }
+
+        [Fact]
+        public void MechanismPageRefusesSameOrOppositeAxis()
+        {
+            InDialog("MechanismPage", p =>
+            {
+                Find<ComboBox>(p, "comboBoxVecApproach").SelectedIndex = 1;
+                Find<ComboBox>(p, "comboBoxVecTravel").SelectedIndex = 4;
+                Assert.True(((IOptionsPage)p).HasErrors());
+                TestHost.Answer(DialogResult.OK); // "has errors"
+            }, "OK");
+            Assert.Equal(2, Get("Mechanism.ApproachVector"));
+
+            RoundTrip("MechanismPage", p =>
+            {
+                Find<ComboBox>(p, "comboBoxVecApproach").SelectedIndex = 1;
+                Find<ComboBox>(p, "comboBoxVecTravel").SelectedIndex = 5;
+            }, "Mechanism.TravelVector", 5, p => Find<ComboBox>(p, "comboBoxVecTravel").SelectedIndex);
+            Assert.Equal(1, Get("Mechanism.ApproachVector"));
+        }
+
+        [Fact]
+        public void RapidPageStoresSetToolAsActive()
+        {
+            RoundTrip("RapidPage", p => Find<CheckBox>(p, "checkBoxSetToolAsActive").Checked = false,
+                "CreateToolDataTool.SetToolAsActive", false, p => Find<CheckBox>(p, "checkBoxSetToolAsActive").Checked);
+        }
+
+        [Fact]
+        public void RecorderPageStoresFrameRateAndChecksFolderAndName()
+        {
+            RoundTrip("RecorderPage", p => Find<NumericUpDown>(p, "numericUpDownFPS").Value = 30,
+                "Recorder.FrameRate", 30, p => (int)Find<NumericUpDown>(p, "numericUpDownFPS").Value);
+
+            using (Control p = NewPage("RecorderPage"))
+            {
+                Assert.False(((IOptionsPage)p).HasErrors());
+                Find<TextBox>(p, "textBoxLocation").Text = Path.Combine(Folder, "missing");
+                Assert.True(((IOptionsPage)p).HasErrors());
+                Find<TextBox>(p, "textBoxLocation").Text = Folder;
+                Find<TextBox>(p, "textBoxName").Text = "a/b";
+                Assert.True(((IOptionsPage)p).HasErrors());
+            }
+        }
+
+        [Fact]
+        public void ScreenShotPageKeepsOneOutputAndChecksFolder()
+        {
+            RoundTrip("ScreenShotPage", p =>
+            {
+                Find<CheckBox>(p, "checkBoxClipboard").Checked = false;
+                Assert.True(Find<CheckBox>(p, "checkBoxClipboard").Checked);
+                Find<CheckBox>(p, "checkBoxFile").Checked = true;
+                Find<CheckBox>(p, "checkBoxClipboard").Checked = false;
+            }, "ScreenShot.SaveFile", true, p => Find<CheckBox>(p, "checkBoxFile").Checked);
+            Assert.Equal(false, Get("ScreenShot.Clipboard"));
+
+            using (Control p = NewPage("ScreenShotPage"))
+            {
+                Find<TextBox>(p, "textBoxLocation").Text = Path.Combine(Folder, "missing");
+                Assert.True(((IOptionsPage)p).HasErrors());
+            }
+        }
+
+        [Fact]
+        public void ScreenShotPageResetShowsStoredOutputs()
+        {
+            Set("ScreenShot.Clipboard", true);
+            Set("ScreenShot.SaveFile", false);
+            using (Control p = NewPage("ScreenShotPage"))
+            {
+                Set("ScreenShot.Clipboard", false);
+                Set("ScreenShot.SaveFile", true);
+                ((IOptionsPage)p).Reset();
+                Assert.False(Find<CheckBox>(p, "checkBoxClipboard").Checked);
+                Assert.True(Find<CheckBox>(p, "checkBoxFile").Checked);
+
+                ((IOptionsPage)p).SetDefault();
+                Assert.True(Find<CheckBox>(p, "checkBoxClipboard").Checked);
+                Assert.False(Find<CheckBox>(p, "checkBoxFile").Checked);
+            }
+        }
+
+        [Fact]
+        public void StereoPageDefaultsAreApplied()
+        {
+            RoundTrip("StereoOptionsPage", p => Find<CheckBox>(p, "checkBoxRiftMirror").Checked = false,
+                "Graphics.Rift.Mirror", false, p => Find<CheckBox>(p, "checkBoxRiftMirror").Checked);
+
+            Set("Graphics.Rift.Quality", 60);
+            InDialog("StereoOptionsPage", p => { }, "Defaults", "OK");
+            Assert.Equal(100, Get("Graphics.Rift.Quality"));
+            Assert.Equal(true, Get("Graphics.Rift.Mirror"));
+        }
+
+        [Fact]
+        public void SynchronizationPageChecksModuleNames()
+        {
+            RoundTrip("SynchronizationPage", p => Find<TextBox>(p, "textBoxPathLocation").Text = "PathModule",
+                "SyncDataPath.ModuleName", "PathModule", p => Find<TextBox>(p, "textBoxPathLocation").Text);
+
+            InDialog("SynchronizationPage", p =>
+            {
+                Find<TextBox>(p, "textBoxTargetsLocation").Text = "1Targets";
+                Assert.True(((IOptionsPage)p).HasErrors());
+                TestHost.Answer(DialogResult.OK); // "has errors"
+            }, "OK");
+            Assert.Equal("Module1", Get("SyncDataTarget.ModuleName"));
         }
     }
 }

@@ -28,7 +28,7 @@ namespace ValleTia.Tests
                 s_registered = true;
             }
             Set("Recorder.FileName", "Clip");
-            Set("Recorder.FileLocation", Path.Combine(Folder, "Videos"));
+            Set("Recorder.FileLocation", Directory.CreateDirectory(Path.Combine(Folder, "Videos")).FullName);
             ScreenRecorderGUI.InitOptions();
         }
 
@@ -134,7 +134,7 @@ namespace ValleTia.Tests
 
                 Assert.True(view.ShowButtons);
                 Assert.True(UIEnvironment.ShowScreenTips);
-                Assert.Equal(new Size(300, 200), ReadFrames(Video("", "mp4"), out _)[0].Size);
+                Assert.Equal(view.Size, ReadFrames(Video("", "mp4"), out _)[0].Size);
             }
             finally
             {
@@ -256,24 +256,18 @@ namespace ValleTia.Tests
         public void RecorderOptionsCommandOpensRecorderPage()
         {
             UIEnvironment.ApplicationMenu.OptionsPages.Add(typeof(RecorderPage));
-            bool shown = false;
             try
             {
-                TestHost.Answer(dialog =>
+                InDialog("RecorderPage", page =>
                 {
-                    RecorderPage page = All(dialog).OfType<RecorderPage>().Single();
-                    shown = page.Visible;
                     Find<NumericUpDown>(page, "numericUpDownFPS").Value = 30;
                     Find<ComboBox>(page, "comboBoxFileFormat").SelectedItem = "WMV";
-                    All(dialog).OfType<Button>().First(b => b.Text == "OK").PerformClick();
-                });
-                Command("OptionsScreenRecorder").Execute();
+                }, new[] { "OK" }, () => Command("OptionsScreenRecorder").Execute());
             }
             finally
             {
                 UIEnvironment.ApplicationMenu.OptionsPages.Remove(typeof(RecorderPage));
             }
-            Assert.True(shown);
             Assert.Equal(30, ScreenRecorder.FrameRate);
             Assert.Equal("Windows_Media_Format", Get("Recorder.FileFormat"));
             Assert.Equal("WMV3", ScreenRecorder.Compression);
