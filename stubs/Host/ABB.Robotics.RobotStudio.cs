@@ -1407,7 +1407,7 @@ namespace ABB.Robotics.RobotStudio
     /// Records a window to a video file. The stand-in's container is plain: a header line with
     /// format, codec, frame rate, size and cursor flag, then per frame a line
     /// "frame &lt;seconds&gt; &lt;width&gt;x&lt;height&gt; &lt;bytes&gt;" followed by that many bytes of PNG, a picture of the
-    /// window taken when the frame was added (scaled down to MaxWidth/MaxHeight).
+    /// window's client area taken when the frame was added (scaled down to MaxWidth/MaxHeight).
     /// </summary>
     public static class ScreenRecorder
     {
@@ -1460,7 +1460,7 @@ namespace ABB.Robotics.RobotStudio
             TotalFrames = 0;
             DroppedFrames = 0;
             s_startTime = DateTime.Now;
-            Size size = FrameSize(WindowControl()?.Size ?? Size.Empty);
+            Size size = FrameSize(WindowControl()?.ClientSize ?? Size.Empty);
             WriteLine(string.Format(CultureInfo.InvariantCulture, "frames format={0} codec={1} fps={2} size={3}x{4} cursor={5}",
                 FileFormat, Compression, FrameRate, size.Width, size.Height, IncludeMouseCursor));
             State = RecorderState.Running;
@@ -1540,15 +1540,21 @@ namespace ABB.Robotics.RobotStudio
             return new Size(System.Math.Max(1, (int)(size.Width * scale)), System.Math.Max(1, (int)(size.Height * scale)));
         }
 
+        /// <summary>A window on screen is copied from the screen; one not shown is drawn into the picture.</summary>
         private static byte[] Picture(out Size size)
         {
             System.Windows.Forms.Control c = WindowControl();
-            Size full = c != null && c.Width > 0 && c.Height > 0 ? c.Size : new Size(1, 1);
+            Size full = c != null && c.ClientSize.Width > 0 && c.ClientSize.Height > 0 ? c.ClientSize : new Size(1, 1);
             size = FrameSize(full);
             using (var shot = new Bitmap(full.Width, full.Height))
             using (var frame = new Bitmap(size.Width, size.Height))
             {
-                if (c != null)
+                if (c != null && c.Visible && c.FindForm()?.Visible == true)
+                {
+                    using (Graphics g = Graphics.FromImage(shot))
+                        g.CopyFromScreen(c.PointToScreen(Point.Empty), Point.Empty, full);
+                }
+                else if (c != null)
                     c.DrawToBitmap(shot, new Rectangle(Point.Empty, full));
                 using (Graphics g = Graphics.FromImage(frame))
                 {

@@ -105,7 +105,25 @@ namespace ValleTia.Tests
                         dialog.DialogResult = DialogResult.Cancel;
                 }));
             });
-            open();
+            // A dialog nobody answers is cancelled after a while, and the test fails.
+            bool timedOut = false;
+            var watchdog = new Timer { Interval = 15000 };
+            watchdog.Tick += (s, e) =>
+            {
+                timedOut = true;
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).Reverse().ToList())
+                    f.DialogResult = DialogResult.Cancel;
+            };
+            watchdog.Start();
+            try
+            {
+                open();
+            }
+            finally
+            {
+                watchdog.Dispose();
+            }
+            Assert.False(timedOut, "a dialog was left unanswered");
             if (failed != null)
                 throw new Exception("Editing " + typeName + " in the Options dialog failed", failed);
             Assert.True(edited, "the Options dialog did not show " + typeName);

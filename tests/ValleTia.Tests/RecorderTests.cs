@@ -109,7 +109,7 @@ namespace ValleTia.Tests
             Assert.StartsWith("frames format=MP4 codec=H264", header);
             Assert.True(frames.Length > 0);
             Assert.Equal(ScreenRecorder.TotalFrames, frames.Length);
-            Assert.Equal(UIEnvironment.MainWindow.Size, frames[0].Size);
+            Assert.Equal(UIEnvironment.MainWindow.ClientSize, frames[0].Size);
             Assert.Contains(LogSince(log), t => t.Contains(file));
             Assert.Equal(Path.Combine(Folder, "Videos"), Get("Recorder.FileLocation"));
             Assert.True(Command("FileCapturePlay").QueryState().Enabled);
@@ -134,7 +134,7 @@ namespace ValleTia.Tests
 
                 Assert.True(view.ShowButtons);
                 Assert.True(UIEnvironment.ShowScreenTips);
-                Assert.Equal(view.Size, ReadFrames(Video("", "mp4"), out _)[0].Size);
+                Assert.Equal(view.ClientSize, ReadFrames(Video("", "mp4"), out _)[0].Size);
             }
             finally
             {
