@@ -32,6 +32,7 @@ namespace ValleTia.ElementCommands
             newTask.DataDeclarations.Add(rt);
             RsTarget copy = new RsTarget(workObject, rt);
             copy.Name = rt.Name;
+            copy.Transform.Matrix = target.Transform.Matrix;
             newTask.Targets.Add(copy);
         }
 

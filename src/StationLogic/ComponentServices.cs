@@ -54,10 +54,11 @@ namespace ValleTia.StationLogic
 
         /// <summary>
         /// Imports one file into the parent (the active station when null), under a name unique
-        /// there.
+        /// there, in one undo step.
         /// </summary>
         public static Task<GraphicComponent> ImportComponent(string fileName, bool loadGeometry = true, IHasGraphicComponents parent = null, string name = null, bool quiet = false)
         {
+            Project.UndoContext.BeginUndoStep("Import");
             try
             {
                 return Task.FromResult(Import(fileName, loadGeometry, parent, name, GeoImportOptions.None, false, null));
@@ -67,6 +68,10 @@ namespace ValleTia.StationLogic
                 if (!quiet)
                     Logger.AddMessage(new ExceptionLogMessage("Import of '" + fileName + "' failed.", ex));
                 return Task.FromException<GraphicComponent>(ex);
+            }
+            finally
+            {
+                Project.UndoContext.EndUndoStep();
             }
         }
 

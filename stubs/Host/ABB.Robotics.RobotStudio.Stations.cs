@@ -244,7 +244,16 @@ namespace ABB.Robotics.RobotStudio.Stations
             Project.OnBeforeLoadProjectFile(fileName);
             bool locked;
             string source = ProjectFileLoading.BeforeLoad(fileName, out locked);
-            XElement root = XDocument.Load(source).Root;
+            XElement root;
+            try
+            {
+                root = XDocument.Load(source).Root;
+            }
+            catch (System.Xml.XmlException ex)
+            {
+                // The host reports a file it cannot read as a station as an I/O failure.
+                throw new IOException("'" + fileName + "' is not a station file.", ex);
+            }
             ProjectObjectXml.CheckVersion(root, "Station");
             Station station;
             LibraryLocations.StationFolder = Path.GetDirectoryName(Path.GetFullPath(fileName));
@@ -499,7 +508,6 @@ namespace ABB.Robotics.RobotStudio.Stations
             GraphicConverter conv = GraphicConverter.BuiltIn.FirstOrDefault(c => c.SupportsImport && c.Extensions.Contains(ext, StringComparer.OrdinalIgnoreCase));
             Part part = conv != null ? conv.Import(fileName) : new Part();
             part.Name = Path.GetFileNameWithoutExtension(fileName);
-            part.Source = fileName;
             part.SourceDateTime = File.GetLastWriteTimeUtc(fileName);
             if (part.Bodies.Count == 0)
                 part.Bodies.Add(new Body { Name = part.Name });

@@ -194,7 +194,7 @@ namespace ValleTia.Tests
         // ------------------------------------------------------------------ jobs
 
         [Fact]
-        public void CopyPathThenPasteOnPathsNodeAddsCopyUnderNewNameInOneUndoStep()
+        public void CopyThenPasteAddsPathCopyInOneUndoStepAndTargetCopyInPlace()
         {
             Select(PathProc("Path_10"));
             Run("EditCopy");
@@ -209,6 +209,15 @@ namespace ValleTia.Tests
 
             Assert.True(Project.UndoContext.Undo());
             Assert.Equal(new[] { "Path_10", "Path_20" }, _task.PathProcedures.Select(p => p.Name).ToArray());
+
+            // A copied target stands where its source stands.
+            Select(Target("Target_10"));
+            Run("EditCopy");
+            Select(Target("Target_20"));
+            Run("EditPaste");
+            RsTarget copied = _task.Targets.Last();
+            Assert.NotSame(Target("Target_10"), copied);
+            Assert.Equal(300, copied.Transform.Matrix.Translation.x, 6);
         }
 
         [Fact]

@@ -187,6 +187,11 @@ namespace ValleTia.Tests
         {
             string stl = WriteStl(Path.Combine(Dir, "Bracket.stl"), "Plate");
             FileCommandServices.OpenStation(MakeStation("Geometry"), true);
+            AnswerFileDialog(WriteStl(Path.Combine(Dir, "Pin.stl"), "Pin"));
+
+            Execute("FileImportGeometry");
+
+            Assert.Null(Station.ActiveStation.GraphicComponents.OfType<Part>().Single(p => p.Name == "Pin").Source);
             AnswerFileDialog(stl, null, f => Extra(f).OfType<CheckBox>().Single(c => c.Text == Res("LinkGeometry")).Checked = true);
 
             Execute("FileImportGeometry");

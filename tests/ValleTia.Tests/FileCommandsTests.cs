@@ -223,6 +223,16 @@ namespace ValleTia.Tests
         [Fact]
         public void OpenCommandOpensChosenStationShowsItsNameAndAddsItToRecentList()
         {
+            string notStation = Path.Combine(Dir, "Notes.rsstn");
+            File.WriteAllText(notStation, "not a station");
+            var texts = new List<string>();
+            AnswerFileDialog(notStation);
+            AnswerMessage(DialogResult.OK, texts);
+
+            Execute("FileOpen");
+
+            Assert.Equal(new[] { Res("OPEN_STATION_ERROR_NOT_STATION_FILE") }, texts);
+            Assert.Null(Station.ActiveStation);
             string file = MakeStation("Cell");
             AnswerFileDialog(file);
 

@@ -211,6 +211,11 @@ namespace ValleTia.Tests
 
             Button(geometry.GalleryControls, "block").Raise(ExecuteCommandReason.User).Wait();
             Assert.Equal(new[] { "block" }, Names(station));
+            Button(sub.GalleryControls, "pin").Raise(ExecuteCommandReason.User).Wait();
+
+            // Each import is an undo step of its own.
+            Assert.True(Project.UndoContext.Undo());
+            Assert.Equal(new[] { "block" }, Names(station));
         }
     
         // ---------------------------------------------------------------- the library window (G4, behind the licence)
