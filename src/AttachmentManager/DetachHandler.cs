@@ -9,11 +9,6 @@ namespace ValleTia.AttachmentManager
     /// </summary>
     public static class DetachHandler
     {
-        public static bool CanDetach(object obj)
-        {
-            return obj is ProjectObject po && AttachmentSupport.GetAttachment(po) != null;
-        }
-
         public static void DoDetach(object obj)
         {
             ProjectObject child = obj as ProjectObject;

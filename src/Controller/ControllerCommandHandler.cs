@@ -7,11 +7,8 @@ namespace ValleTia.Controller
     /// </summary>
     public static class ControllerCommandHandler
     {
-        public static bool Initialized { get; private set; }
-
         public static void InitializeFree()
         {
-            Initialized = true;
         }
     }
 }

@@ -8,11 +8,8 @@ namespace ValleTia.Controller
     /// </summary>
     public static class StationVirtualControllerManager
     {
-        public static bool Initialized { get; private set; }
-
         public static void Init()
         {
-            Initialized = true;
         }
     }
 }

@@ -8,11 +8,8 @@ namespace ValleTia.ElementCommands
     /// </summary>
     public static class ElementCommandsInit
     {
-        public static bool Initialized { get; private set; }
-
         public static void InitializeFree()
         {
-            Initialized = true;
         }
     }
 }

@@ -26,8 +26,6 @@ namespace ValleTia.GUISupport
 
         public string InitialDirectory { get; set; }
 
-        internal IList<string> Places { get { return _places; } }
-
         internal IList<DialogControl> Controls { get { return _controls; } }
 
         public string FileName

@@ -631,7 +631,6 @@ namespace ABB.Robotics.RobotStudio.Documents
         public static event EventHandler<FolderEventArgs> Progress;
         public static event EventHandler<ResultEventArgs> SearchComplete;
         public static event EventHandler<ResultEventArgs> BrowseComplete;
-        public static event EventHandler<DocumentActivatedEventArgs> DocumentActivated;
 
         public static DocumentProviderCollection Providers { get; } = new DocumentProviderCollection();
 
@@ -762,7 +761,6 @@ namespace ABB.Robotics.RobotStudio.Documents
 
         public static void RaiseDocumentActivated(DocumentActivatedEventArgs e)
         {
-            HostEvent.Raise(DocumentActivated, null, e);
         }
 
         /// <summary>Lists a folder of a provider, raising the results before it returns.</summary>

@@ -24,11 +24,6 @@ namespace ABB.Robotics.RobotStudio.Quantity
             return value * Factor;
         }
 
-        public double ConvertToSI(double value)
-        {
-            return value / Factor;
-        }
-
         public string ConvertFromSIToDisplayString(double value)
         {
             return System.Math.Round(ConvertFromSI(value), Decimals).ToString(CultureInfo.CurrentCulture) + " " + Abbreviation;

@@ -1251,14 +1251,6 @@ namespace ABB.Robotics.RobotStudio
             HostEvent.Raise(SectionChanged, null, new SectionChangedEventArgs(section));
         }
 
-        /// <summary>Forgets the user's values (back to the defaults) without raising events.</summary>
-        public static void ResetAll()
-        {
-            EnsureLoaded();
-            s_values.Clear();
-            Save();
-        }
-
         private static string Key(string category, string key)
         {
             return category + "|" + key;

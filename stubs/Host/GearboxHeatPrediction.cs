@@ -1,5 +1,4 @@
 // Host stand-in: the gearbox heat prediction add-in module, which the station manager initializes at start.
-using System;
 
 namespace GearboxHeatPrediction
 {
@@ -8,14 +7,11 @@ namespace GearboxHeatPrediction
         /// <summary>True once the module has been initialized.</summary>
         public static bool Initialized { get; private set; }
 
-        public static event EventHandler InitializedChanged;
-
         public static void InitializeFree()
         {
             if (Initialized)
                 return;
             Initialized = true;
-            InitializedChanged?.Invoke(null, EventArgs.Empty);
         }
     }
 }

@@ -85,17 +85,6 @@ namespace RobotStudio.API.Internal
         {
             _typeDisplayNames[type] = displayName;
         }
-
-        /// <summary>The registered name of the type or of its nearest registered base type; else the type name.</summary>
-        public static string GetTypeDisplayName(Type type)
-        {
-            for (Type t = type; t != null; t = t.BaseType)
-            {
-                if (_typeDisplayNames.TryGetValue(t, out string name))
-                    return name;
-            }
-            return type?.Name;
-        }
     }
 
     /// <summary>A station-wide lock held while a station is opened, saved or closed.</summary>
@@ -225,11 +214,6 @@ namespace RobotStudio.API.Internal
             if (!_views.TryGetValue(station, out var list))
                 _views[station] = list = new List<KeyValuePair<string, GraphicControl>>();
             list.Add(new KeyValuePair<string, GraphicControl>(caption, control));
-        }
-
-        public static IEnumerable<string> GetViewCaptions(Station station)
-        {
-            return station != null && _views.TryGetValue(station, out var list) ? list.Select(v => v.Key).ToArray() : new string[0];
         }
 
         public static void Highlight(ProjectObject obj, bool highlight)
@@ -386,14 +370,9 @@ namespace RobotStudio.API.Internal
     {
         private static readonly Stack<System.Windows.Forms.Control> _toolControls = new Stack<System.Windows.Forms.Control>();
 
-        public static System.Windows.Forms.Control ActiveToolControl => _toolControls.Count > 0 ? _toolControls.Peek() : null;
-
-        public static event EventHandler ActiveToolControlChanged;
-
         public static void ShowToolControl(System.Windows.Forms.Control control, object owner, object helpContext)
         {
             _toolControls.Push(control);
-            HostEvent.Raise(ActiveToolControlChanged, control, EventArgs.Empty);
         }
 
         public static void CloseActiveToolControl()
@@ -401,7 +380,6 @@ namespace RobotStudio.API.Internal
             if (_toolControls.Count == 0)
                 return;
             var control = _toolControls.Pop();
-            HostEvent.Raise(ActiveToolControlChanged, control, EventArgs.Empty);
             control.Dispose();
         }
     }
@@ -639,13 +617,7 @@ namespace RobotStudio.API.Internal
             }
         }
 
-        /// <summary>Loads the station on the calling thread (the load raises project events the UI answers).</summary>
-        public static Task<Station> LoadStationAsync(string fileName, CancellationToken cancellationToken)
-        {
-            return LoadStationAsync(fileName, true, cancellationToken);
-        }
-
-        /// <summary>As above; without the parts' geometry when <paramref name="loadGeometry"/> is false.</summary>
+        /// <summary>Loads the station on the calling thread (the load raises project events the UI answers); without the parts' geometry when <paramref name="loadGeometry"/> is false.</summary>
         public static Task<Station> LoadStationAsync(string fileName, bool loadGeometry, CancellationToken cancellationToken)
         {
             if (cancellationToken.IsCancellationRequested)

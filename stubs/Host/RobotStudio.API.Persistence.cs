@@ -35,10 +35,5 @@ namespace RobotStudio.API.Persistence
             else
                 _disabled.Add(type);
         }
-
-        public static bool IsStreamTypeEnabled(Type type)
-        {
-            return !_disabled.Contains(type);
-        }
     }
 }

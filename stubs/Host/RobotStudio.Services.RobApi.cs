@@ -44,11 +44,6 @@ namespace RobotStudio.Services.RobApi
 
         public bool IsConnected { get; private set; }
 
-        public void Disconnect()
-        {
-            IsConnected = false;
-        }
-
         public RobServices GetRobServices()
         {
             return _services;

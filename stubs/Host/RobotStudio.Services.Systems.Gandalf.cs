@@ -63,8 +63,6 @@ namespace RobotStudio.Services.Systems.Gandalf
     {
         private static readonly List<RpkInfo> _installed = new List<RpkInfo>();
 
-        public static IReadOnlyList<RpkInfo> Installed => _installed;
-
         public static Task<IEnumerable<RpkInfo>> GetAllAsync(string id, string version)
         {
             IEnumerable<RpkInfo> found = _installed.Where(r => Matches(r, id, version)).ToArray();

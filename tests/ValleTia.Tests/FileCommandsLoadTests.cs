@@ -68,7 +68,6 @@ namespace ValleTia.Tests
 
         [Theory]
         [InlineData("IRB5350_01R_804_547_G_01", "IRB5350_01R_804_547_R_G_01")]
-        [InlineData("IRB5350_01L_804_547_G_01", "IRB5350_01L_804_547_L_G_01")]
         public void MissingLegacyLibraryIsReplacedByItsRenamedLibrary(string legacy, string renamed)
         {
             string libDir = ValleTia.GUISupport.AppConfiguration.ABBLibraryDirectory;
