@@ -299,8 +299,8 @@ namespace ValleTia.StationManagement
             {
               // The program memory images are removed from the packed copy; the backup, when
               // requested, carries the program state instead.
-              File.Delete(Path.Combine(absolutePath, @"INTERNAL\ctrl.bin"));
-              File.Delete(Path.Combine(absolutePath, @"INTERNAL\image.bin"));
+              File.Delete(Path.Combine(absolutePath, "INTERNAL", "ctrl.bin"));
+              File.Delete(Path.Combine(absolutePath, "INTERNAL", "image.bin"));
             }
             catch (Exception)
             {

@@ -878,7 +878,7 @@ namespace ValleTia.StationManagement {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Solution successfully packed using method Save and compress, at.
+        ///   Looks up a localized string similar to Readme.txt.
         /// </summary>
         internal static string PACKNGO_README {
             get {

@@ -266,6 +266,9 @@ namespace ABB.Robotics.RobotStudio.Stations
                 LibraryLocations.StationFolder = null;
             }
             LibraryLocations.ResolveSystemPaths(station, Path.GetDirectoryName(Path.GetFullPath(fileName)));
+            // The host starts the station's controllers: each started one is connected to its system folder.
+            foreach (RsIrc5Controller controller in station.Irc5Controllers.Where(c => c.SystemState == SystemState.Started))
+                controller.ControllerConnection = new ControllerConnection(new RobControllerConnection(controller.SystemId, controller.SystemPath));
             if (!loadGeometry)
                 ProjectFileLoading.RemoveGeometry(station);
             station.FileName = Path.GetFullPath(fileName);

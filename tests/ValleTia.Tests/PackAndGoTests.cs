@@ -70,6 +70,8 @@ namespace ValleTia.Tests
                 Directory.CreateDirectory(Path.Combine(sysDir, "HOME"));
                 File.WriteAllText(Path.Combine(sysDir, "INTERNAL", "program.id"), rw + Environment.NewLine);
                 File.WriteAllText(Path.Combine(sysDir, "HOME", "prog.mod"), "MODULE " + sysDir.GetHashCode());
+                File.WriteAllText(Path.Combine(sysDir, "INTERNAL", "ctrl.bin"), "program memory");
+                File.WriteAllText(Path.Combine(sysDir, "INTERNAL", "image.bin"), "program memory");
                 new XElement("SystemProperties", new XElement("UsedMedia",
                     new XElement("Media", new XAttribute("name", "RobotWare"), new XAttribute("path", rw), new XAttribute("version", "RobotWare_6.12.0"))))
                     .Save(Path.Combine(sysDir, "system.xml"));
@@ -227,6 +229,8 @@ namespace ValleTia.Tests
                 Assert.Equal(File.ReadAllText(Path.Combine(cell.Root, "Src", "Sys", "HOME", "prog.mod")), File.ReadAllText(Path.Combine(sysDir, "HOME", "prog.mod")));
                 Assert.StartsWith(Path.Combine(cell.Root, "MediaPool", "RobotWare_6.12.0"), File.ReadAllLines(Path.Combine(sysDir, "INTERNAL", "program.id"))[0]);
                 Assert.Equal("cell notes", File.ReadAllText(Path.Combine(cell.Target, "Docs", "notes.txt")));
+                // The readme of the package is not unpacked.
+                Assert.Empty(Directory.GetFiles(cell.Target));
             }
         }
 
@@ -367,6 +371,9 @@ namespace ValleTia.Tests
         {
             using (var cell = new Cell())
             {
+                string file = cell.Station.FileName;
+                Cell.CloseStation();
+                ValleTia.FileCommands.FileCommandServices.OpenStation(file, true);
                 var command = CommandBarButton.FromID("FilePackAndGo");
                 if (!command.HasExecuteHandler)
                     typeof(UnpackWizard).Assembly.GetType("ValleTia.StationManagement.PackAndGoCommands").GetMethod("InitializeFull").Invoke(null, null);
@@ -384,12 +391,13 @@ namespace ValleTia.Tests
                 using (var zip = Ionic.Zip.ZipFile.Read(cell.Archive))
                 {
                     var names = zip.Entries.Select(e => e.FileName).ToList();
-                    foreach (string name in new[] { "Stations/Cell.rsstn", "Libraries/Box.rslib", "Systems/Sys/system.xml", "Backups/Sys/BACKINFO/version.xml", "Docs/notes.txt", "Metadata.xml" })
+                    foreach (string name in new[] { "Stations/Cell.rsstn", "Libraries/Box.rslib", "Systems/Sys/system.xml", "Backups/Sys/BACKINFO/version.xml", "Docs/notes.txt", "Metadata.xml", "Readme.txt" })
                         Assert.Contains(name, names);
+                    Assert.DoesNotContain(names, n => n.StartsWith("Systems/") && n.EndsWith(".bin"));
                     Assert.All(zip.Entries.Where(e => !e.IsDirectory), e => Assert.NotEqual(Ionic.Zip.EncryptionAlgorithm.None, e.Encryption));
                 }
-                Assert.Equal(cell.Station, Station.ActiveStation);
-                Assert.Equal(Path.Combine(cell.Root, "Src", "Sys"), cell.Station.Irc5Controllers.Single().SystemPath);
+                Assert.Equal(file, Station.ActiveStation.FileName);
+                Assert.Equal(Path.Combine(cell.Root, "Src", "Sys"), Station.ActiveStation.Irc5Controllers.Single().SystemPath);
             }
         }
 
