@@ -169,16 +169,18 @@ namespace ValleTia.Tests
             {
                 CommandBarGalleryPopup gallery = CommandBarGalleryPopup.FromID("LibGalleryBaseComponents");
                 gallery.RaiseUpdateContent();
-                var components = gallery.GalleryControls.SkipWhile(c => c.Caption != "Components").ToList();
-                Assert.Equal(new[] { "Components", "Fence Panel", "Table" }, components.Select(c => c.Caption).OrderBy(c => c).ToArray());
+                // The components are a popup of their own, kept when the recent entries are rebuilt.
+                Func<List<CommandBarControl>> components = () => gallery.Controls.OfType<CommandBarGalleryPopup>().Single(p => p.Caption == "Components").GalleryControls.ToList();
+                Assert.Equal(new[] { "Fence Panel", "Table" }, components().Select(c => c.Caption).OrderBy(c => c).ToArray());
 
-                Button(components, "Table").Raise(ExecuteCommandReason.User).Wait();
+                Button(components(), "Table").Raise(ExecuteCommandReason.User).Wait();
 
                 Assert.Equal(new[] { "Table" }, Names(station));
                 string table = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Library", "Components", "Table.rslib");
                 Assert.Equal(table, ValleTia.GUISupport.AppConfiguration.GetMRUList("BaseComponent").First());
                 gallery.RaiseUpdateContent();
                 Assert.Equal("Table", gallery.GalleryControls[1].Caption);
+                Assert.Equal(new[] { "Fence Panel", "Table" }, components().Select(c => c.Caption).OrderBy(c => c).ToArray());
             }
             finally
             {
@@ -312,6 +314,11 @@ namespace ValleTia.Tests
             Pump(window);
 
             Assert.Equal(new[] { "Gear rack", "Gearwheel plastic" }, Texts(window));
+
+            search.Text = "title=\"gear rack\"";
+            Call(window, "DoSearch");
+            Pump(window);
+            Assert.Equal(new[] { "Gear rack" }, Texts(window));
         }
 
         [Fact]

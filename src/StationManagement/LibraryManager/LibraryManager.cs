@@ -1529,9 +1529,9 @@ namespace ValleTia.StationManagement.LibraryManager
 				// strips it again, except when it is the closing quote.
 				string term = searchString.Substring(start, i - start + 1);
 				term = inQuote ? term.Trim('"') : term.Trim(logicWhite.ToCharArray());
-				// After a term ending in '=' the next term is kept even when empty, so "size="
-				// followed by an empty quoted value still yields a target term.
-				if (skipting || !string.IsNullOrEmpty(term))
+				// After a term ending in '=' the next term is kept even when empty, so "size=" followed
+				// by an empty quoted value yields that value, not the empty text before its quote.
+				if (skipting && (inQuote || searchString[i] != '"') || !string.IsNullOrEmpty(term))
 				{
 					char sep = searchString[i];
 					// A field separator is re-attached to its term so BuildPredicate can tell
@@ -1542,8 +1542,8 @@ namespace ValleTia.StationManagement.LibraryManager
 					terms.Add(term);
 				}
 				// The flag is taken from the term just produced and applies only to the one term
-				// that follows.
-				skipting = term.EndsWith("=");
+				// that follows; an opening quote right after '=' passes it on to the quoted term.
+				skipting = term.EndsWith("=") || skipting && term.Length == 0 && !inQuote && searchString[i] == '"';
 
 				// A closing quote ends quoted mode. An opening quote starts it for the next scan.
 				// Parentheses become their own terms, and they are added after the term they
