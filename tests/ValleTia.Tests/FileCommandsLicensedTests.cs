@@ -72,8 +72,8 @@ namespace ValleTia.Tests
                 Assert.False(Station.ActiveStation.IsDirty);
                 Assert.Contains("NewPart", File.ReadAllText(file));
                 var wait = System.Diagnostics.Stopwatch.StartNew();
-                while (File.Exists(Path.Combine(backups, "Saved_20000102-000000.rsstn")) == false && wait.ElapsedMilliseconds < 5000
-                    || Directory.GetFiles(backups).Length > 2 && wait.ElapsedMilliseconds < 5000)
+                // The oldest backup goes once the new one is written.
+                while ((File.Exists(Path.Combine(backups, "Saved_20000101-000000.rsstn")) || Directory.GetFiles(backups).Length != 2) && wait.ElapsedMilliseconds < 5000)
                     Thread.Sleep(20);
                 string[] kept = Directory.GetFiles(backups).Select(Path.GetFileName).OrderBy(n => n).ToArray();
                 Assert.Equal(2, kept.Length);
