@@ -29,8 +29,17 @@ namespace RobotStudio.Services.RobApi
         private readonly RobServices _services;
 
         public RobControllerConnection(string systemId, string systemPath)
-            : this(systemId, systemPath, new Version(6, 0))
+            : this(systemId, systemPath, SystemRobotWareVersion(systemPath))
         {
+        }
+
+        // The RobotWare a system was made with: the version of the RobotWare media its system.xml names.
+        private static Version SystemRobotWareVersion(string systemPath)
+        {
+            string systemXml = Path.Combine(systemPath, "system.xml");
+            XElement media = File.Exists(systemXml) ? XDocument.Load(systemXml).Descendants("Media").FirstOrDefault(m => (string)m.Attribute("name") == "RobotWare") : null;
+            Version version;
+            return media != null && Version.TryParse(((string)media.Attribute("version") ?? "").TrimStart("RobotWare_ ".ToCharArray()), out version) ? version : new Version(6, 0);
         }
 
         public RobControllerConnection(string systemId, string systemPath, Version robotWareVersion)

@@ -398,6 +398,10 @@ namespace ValleTia.Tests
                 }
                 Assert.Equal(file, Station.ActiveStation.FileName);
                 Assert.Equal(Path.Combine(cell.Root, "Src", "Sys"), Station.ActiveStation.Irc5Controllers.Single().SystemPath);
+                UnpackData data;
+                Assert.True(cell.Open(out data, () => "pw").Success);
+                Assert.Equal("6.12.0", data.Systems.Single().OriginalRobotWare.Name);
+                data.ClearTemp();
             }
         }
 
