@@ -172,7 +172,7 @@ namespace ValleTia.ClipboardManager
             // No means no prompt was shown or the user chose not to reposition, so the old global
             // placement is restored after the move.
             DialogResult dr = DialogResult.No;
-            MathRep.Matrix4 globalMatrix = MathRep.Matrix4.Identity;
+            MathRep.Matrix4 globalMatrix = gfx.Transform.GlobalMatrix;
 
             if (oldParent is IHasTransform)
             {

@@ -98,9 +98,9 @@ namespace ValleTia.ClipboardManager
                     RsInstruction instToPaste = objectToPaste.Object as RsInstruction;
                     if (instToPaste == null)
                     {
-                        // Stops at the first unsupported object. Path calls added before it stay
-                        // in place, and the collected instructions are not moved.
-                        return;
+                        // An object that is neither a path nor an instruction is skipped, so the
+                        // path calls and the instructions are all pasted.
+                        continue;
                     }
 
                     instructionsToPaste.Add(instToPaste);
@@ -117,9 +117,8 @@ namespace ValleTia.ClipboardManager
 
         public bool CanDelete(List<object> objectsToDelete)
         {
-            // Only the first object is checked, and it is assumed to stand for the whole
-            // selection.
-            return CanDelete(objectsToDelete[0] as RsPathProcedure);
+            // Every object must be a path that can be deleted.
+            return objectsToDelete.All(o => o is RsPathProcedure && CanDelete((RsPathProcedure)o));
         }
 
         public void Delete(bool isMoving, List<object> objectsToDelete)

@@ -17,9 +17,8 @@ namespace ValleTia.ClipboardManager
 
 		public bool CanPaste(List<PasteObjectData> objectsToPaste, object pasteTarget, PasteInfo pasteInfo)
 		{
-			// Only the first item is checked, so the list must not be empty and later items decide
-			// nothing.
-			return this.CanPaste(objectsToPaste[0], pasteTarget as SpecialNodeTargets, pasteInfo);
+			// Every item must be pasteable here.
+			return objectsToPaste.TrueForAll(item => this.CanPaste(item, pasteTarget as SpecialNodeTargets, pasteInfo));
 		}
 
 		private bool CanPaste(PasteObjectData objectToPaste, SpecialNodeTargets pasteTarget, PasteInfo pasteInfo)

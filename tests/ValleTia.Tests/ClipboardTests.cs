@@ -434,6 +434,12 @@ namespace ValleTia.Tests
             Assert.Equal(100, copy.Transform.GlobalMatrix.Translation.x, 6);
             Assert.Same(_station, box.Parent);
 
+            // A component with no parent keeps its own place in the group.
+            var loose = new Part { Name = "Loose" };
+            loose.Transform.Matrix = Translation(50, 0, 0);
+            ProjectObjectClipboardHandler.CopyObjects(new object[] { loose }, group);
+            Assert.Equal(50, group.GraphicComponents["Loose"].Transform.GlobalMatrix.Translation.x, 6);
+
             var paths = new object[] { PathProc("Path_10"), PathProc("Path_20") };
             var drop = new SpecialNodePaths(_task2);
             Assert.True(ProjectObjectClipboardHandler.CanPaste(paths, drop, true, false));
