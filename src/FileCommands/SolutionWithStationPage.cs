@@ -36,8 +36,7 @@ namespace ValleTia.FileCommands
 
         private void Options_SectionChanged(object sender, SectionChangedEventArgs e)
         {
-            // Only directory settings affect the default location and name. The page may already
-            // be disposed when this event arrives.
+            // Only directory settings affect the default location and name.
             if (e.Section == "RobotStudio.Directories" && !this.IsDisposed)
             {
                 this.InitControls();
@@ -129,7 +128,8 @@ namespace ValleTia.FileCommands
             finally
             {
                 // Runs on the early return too, so the undo step opened above is always closed.
-                Project.UndoContext.CancelUndoStep(CancelUndoStepType.Rollback);
+                // Cancelling the whole undo step keeps the new station, which cannot be undone.
+                Project.UndoContext.CancelUndoStep(CancelUndoStepType.CancelAll);
                 Project.UndoContext.EndUndoStep();
             }
 
@@ -195,6 +195,7 @@ namespace ValleTia.FileCommands
             // A new delegate for the same target and method compares equal, so this removes the
             // one added in the constructor.
             StationOperation.LockedChanged -= new Action(StationOperation_LockedChanged);
+            Options.SectionChanged -= Options_SectionChanged;
         }
 
         private void InitializeComponent()

@@ -234,7 +234,9 @@ namespace ValleTia.FileCommands
             {
                 // Runs on failure, return or exception, so the progress bar never stays behind.
                 ProgressPane.RemoveProgressBar();
-                Project.UndoContext.CancelUndoStep(CancelUndoStepType.Rollback);
+                // Cancelling the whole undo step keeps the new station and controller, which
+                // cannot be undone.
+                Project.UndoContext.CancelUndoStep(CancelUndoStepType.CancelAll);
                 Project.UndoContext.EndUndoStep();
             }
 
@@ -301,6 +303,7 @@ namespace ValleTia.FileCommands
             // Same target and method compare equal, so this removes the delegate added in the
             // constructor.
             StationOperation.LockedChanged -= new Action(StationOperation_LockedChanged);
+            Options.SectionChanged -= Options_SectionChanged;
         }
 
         public void InitializeComponent()

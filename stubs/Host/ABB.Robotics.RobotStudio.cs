@@ -519,9 +519,9 @@ namespace ABB.Robotics.RobotStudio
         {
             WriteFile(fileName);
             FileName = fileName;
-            IsDirty = false;
             if (string.IsNullOrEmpty(Name))
                 Name = Path.GetFileNameWithoutExtension(fileName);
+            IsDirty = false;
             return true;
         }
 

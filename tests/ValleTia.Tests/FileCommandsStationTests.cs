@@ -98,6 +98,28 @@ namespace ValleTia.Tests
             Assert.Equal(station, Station.ActiveStation.FileName);
             Assert.True(File.Exists(station));
             Assert.Equal(station, RecentList().First());
+            Assert.False(Station.ActiveStation.IsDirty);
+
+            // The template page keeps the controller it created in the new station.
+            string templates = Path.Combine(Dir, "Templates");
+            Directory.CreateDirectory(Path.Combine(templates, "IRC5_Template"));
+            string oldTemplates = ControllerHelper.TemplateDirectory;
+            ControllerHelper.TemplateDirectory = templates;
+            try
+            {
+                using (var page = new SolutionWithTemplatePage())
+                {
+                    page.CreateControl();
+                    All(page).OfType<ListBox>().Single().SelectedIndex = 0;
+                    Assert.True(page.CanApply);
+                    Assert.True(page.ApplyAsync().Result);
+                }
+            }
+            finally
+            {
+                ControllerHelper.TemplateDirectory = oldTemplates;
+            }
+            Assert.Equal("IRC5_Template", Station.ActiveStation.Irc5Controllers.Single().Name);
         }
     }
 }
