@@ -83,10 +83,8 @@ namespace ValleTia.StationManagement
               // include external media pools
               if (!includeExternalMedia || line.ToUpper().Contains(@"ROBOTWARE_")) // don't include containing robotware
               {
-                // The Contains check on the whole string avoids listing the same line twice when
-                // controllers share media, but it also drops a line that is a substring of one
-                // already listed.
-                if (!resultsNonGandalf.Contains(line))
+                // Each line is listed once; it is compared with whole lines already listed.
+                if (!resultsNonGandalf.Split(new[] { System.Environment.NewLine }, StringSplitOptions.None).Contains(line))
                   resultsNonGandalf += line + System.Environment.NewLine;
                 write.WriteLine(line);
               }
@@ -110,7 +108,7 @@ namespace ValleTia.StationManagement
                 }
                 else // if we couldn't locate the directory
                 {
-                  if (!resultsNonGandalf.Contains(line))
+                  if (!resultsNonGandalf.Split(new[] { System.Environment.NewLine }, StringSplitOptions.None).Contains(line))
                     resultsNonGandalf += line + System.Environment.NewLine;
                   write.WriteLine(line);
                 }
@@ -200,11 +198,12 @@ namespace ValleTia.StationManagement
       var savedLibraries = new HashSet<Project>();
       //this collection is used to restore the original paths of systems
       var pathRestoreCollection = new List<Action>();
+      string tempPath = null;
 
       try
       {
         // create a temporary work dir
-        var tempPath = Path.Combine(System.IO.Path.GetTempPath(), Path.GetRandomFileName());
+        tempPath = Path.Combine(System.IO.Path.GetTempPath(), Path.GetRandomFileName());
         Directory.CreateDirectory(tempPath);
 
         // copy solution file first
@@ -309,7 +308,11 @@ namespace ValleTia.StationManagement
             }
 
             // add the media pool
-            mediaPoolString = AddMediaPoolsAsync(includeExternalMedia, controller, absolutePath, tempPath).PumpingResult();
+            // Each controller adds the media it needs to the list; a line already listed is not
+            // repeated.
+            foreach (string line in AddMediaPoolsAsync(includeExternalMedia, controller, absolutePath, tempPath).PumpingResult().Split(new[] { System.Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries))
+              if (!mediaPoolString.Split(new[] { System.Environment.NewLine }, StringSplitOptions.None).Contains(line))
+                mediaPoolString += line + System.Environment.NewLine;
 
             // change system path
             string origPath = controller.SystemPath;
@@ -492,6 +495,10 @@ namespace ValleTia.StationManagement
 
         foreach (var action in pathRestoreCollection)
           action();
+
+        // The work folder is also removed after a failure or an early return.
+        if (tempPath != null && Directory.Exists(tempPath))
+          FileServices.TryDeleteDirectory(tempPath);
 
         // Discards the undo step that holds the temporary path and library changes.
         Project.UndoContext.CancelUndoStep(CancelUndoStepType.AbortCurrentStep);

@@ -158,6 +158,8 @@ namespace ValleTia.StationManagement
             // Reverse lookup from format to label. First throws if the format has no entry in
             // _formatMap.
             comboBoxFileFormat.Text = _formatMap.Where((kv) => kv.Value == fileFormat).Select((kv) => kv.Key).First();
+            // The same format raises no change, so the codec list is rebuilt here for m_curCodec.
+            comboBoxFileFormat_SelectedIndexChanged(comboBoxFileFormat, EventArgs.Empty);
             checkBoxMouseCursor.Checked = (bool)Options.GetValue("RobotStudio", "Recorder.IncludeMouseCursor");
             // This must stay the last step: each value set above raises a change handler that sets
             // Modified to true.
@@ -210,8 +212,9 @@ namespace ValleTia.StationManagement
         private void radioButton_CheckedChanged(object sender, EventArgs e)
         {
             // groupBox1 holds the width and height fields, which only take effect when the limit
-            // is chosen. Both radio buttons share this handler.
-            groupBox1.Enabled = radioButtonLimit.Checked;
+            // is chosen, and stay disabled with the rest of the page when recording is not
+            // available. Both radio buttons share this handler.
+            groupBox1.Enabled = radioButtonLimit.Checked && ScreenRecorder.Enabled;
             Modified = true;
         }
 

@@ -227,6 +227,7 @@ namespace ValleTia.StationManagement
             showScreenTips = UIEnvironment.ShowScreenTips;
             currentFile = CreateFileName();
             ScreenRecorder.IncludeMouseCursor = (bool)ABB.Robotics.RobotStudio.Options.GetValue("RobotStudio", "Recorder.IncludeMouseCursor");
+            ScreenRecorder.FrameRate = (int)ABB.Robotics.RobotStudio.Options.GetValue("RobotStudio", "Recorder.FrameRate");
             ScreenRecorder.Start(currentFile, UIEnvironment.MainWindow.Handle, true);
         }
 
@@ -256,6 +257,7 @@ namespace ValleTia.StationManagement
 
             currentFile = CreateFileName();
             ScreenRecorder.IncludeMouseCursor = (bool)ABB.Robotics.RobotStudio.Options.GetValue("RobotStudio", "Recorder.IncludeMouseCursor");
+            ScreenRecorder.FrameRate = (int)ABB.Robotics.RobotStudio.Options.GetValue("RobotStudio", "Recorder.FrameRate");
             ScreenRecorder.Start(currentFile, w.Control.Handle, true);
 		}
        

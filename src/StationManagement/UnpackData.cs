@@ -180,7 +180,7 @@ namespace ValleTia.StationManagement
 				Name = Name.Substring(9).TrimStart('_', ' ');
 			}
 
-			int[] numbers = name.Split(new[] { ' ', '_', '.' })
+			int[] numbers = Name.Split(new[] { ' ', '_', '.' })
 				.Select(s =>
 				{
 					int n;

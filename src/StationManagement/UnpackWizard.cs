@@ -479,6 +479,8 @@ namespace ValleTia.StationManagement
             catch(Exception ex)
             {
                 ApplicationLogger.LogException(ex);
+                // Cancel closes the wizard, which the disabled buttons would otherwise keep open.
+                advancedWizard1.CancelButtonEnabled = true;
             }
         }
 

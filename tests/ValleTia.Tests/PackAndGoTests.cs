@@ -208,6 +208,9 @@ namespace ValleTia.Tests
         {
             using (var cell = new Cell())
             {
+                // A RobotWare version written with no separator after the prefix reads the same.
+                string systemXml = Path.Combine(cell.Root, "Src", "Sys", "system.xml");
+                File.WriteAllText(systemXml, File.ReadAllText(systemXml).Replace("version=\"RobotWare_", "version=\"RobotWare"));
                 cell.Pack();
                 UnpackData data;
                 var opened = cell.Open(out data);
@@ -216,6 +219,7 @@ namespace ValleTia.Tests
                 var sys = Assert.Single(data.Systems);
                 Assert.Equal("Sys", sys.BackupName);
                 Assert.Equal("6.12.0", sys.OriginalRobotWare.Name);
+                Assert.Equal(new Version(6, 12, 0, 0), sys.OriginalRobotWare.version);
 
                 Station stn = cell.Unpack(data, LibraryLoadPolicy.AutoLoadStation);
 

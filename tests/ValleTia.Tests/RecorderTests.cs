@@ -169,6 +169,11 @@ namespace ValleTia.Tests
                 // No frame was dropped, so no dropped-frames warning is logged.
                 Assert.Equal(0, ScreenRecorder.DroppedFrames);
                 Assert.DoesNotContain(LogSince(log), t => t.Contains("Dropped frames"));
+
+                // A later recording of the application runs at the configured frame rate again.
+                Command("FileCaptureAppStart").Execute();
+                Assert.Equal(Get("Recorder.FrameRate"), ScreenRecorder.FrameRate);
+                Command("FileCaptureStop").Execute();
             }
             finally
             {

@@ -97,6 +97,9 @@ namespace ValleTia.StationManagement.FileCommands
 					{
 						fi = new FileInfo(file);
 						docInfo = await DocumentInfo.FromFileAsync(file);
+						// A load that ends after another file was selected shows nothing.
+						if (listView1.SelectedItems.Count != 1 || (string)listView1.SelectedItems[0].Tag != file)
+							return;
 					}
 					catch
 					{ }

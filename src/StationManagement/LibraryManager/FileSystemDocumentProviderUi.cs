@@ -62,8 +62,8 @@ namespace ValleTia.StationManagement.LibraryManager
     public bool Apply()
     {
       _provider.DisplayName = textBoxName.Text.Trim();
-      // The separator is trimmed before the whitespace, so "C:\lib\" is stored as "C:\lib".
-      _provider.Url = textBoxDir.Text.TrimEnd(System.IO.Path.DirectorySeparatorChar).Trim();
+      // The whitespace is trimmed before the separator, so "C:\lib\ " is stored as "C:\lib".
+      _provider.Url = textBoxDir.Text.Trim().TrimEnd(System.IO.Path.DirectorySeparatorChar);
       _provider.Filter = comboBoxFilter.Text.Trim();
       CommandBarPopup menu = comboBoxMenu.SelectedItem as CommandBarPopup;
       // With no menu selected, an empty id is stored.

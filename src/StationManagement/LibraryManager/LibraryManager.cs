@@ -1133,8 +1133,9 @@ namespace ValleTia.StationManagement.LibraryManager
 								Process.Start(doc.Url);
 							}
 						}
-						catch (Exception)
+						catch (Exception ex)
 						{
+							ApplicationLogger.LogException(ex);
 						}
 					}
 				}
@@ -2072,8 +2073,18 @@ namespace ValleTia.StationManagement.LibraryManager
 		//----------------------------------------------------------------------------
 		void editProcess_Exited(object sender, EventArgs e)
 		{
-			// When the editor exits, its watcher is disposed and its temp folder deleted.
+			// The exit event comes on a worker thread, so it is marshalled to the UI thread that
+			// owns the editor list.
+			if (InvokeRequired)
+			{
+				Invoke(new EventHandler(editProcess_Exited), new object[] { sender, e });
+				return;
+			}
+			// When the editor exits, its watcher is disposed and its temp folder deleted. An
+			// editor already released with the old station is not in the list any more.
 			EditData ed = _editors.FirstOrDefault(e1 => e1.editProcess == sender);
+			if (ed == null)
+				return;
 			ed.Dispose();
 			_editors.Remove(ed);
 		}

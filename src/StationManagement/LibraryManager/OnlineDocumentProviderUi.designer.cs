@@ -56,6 +56,7 @@ namespace ValleTia.StationManagement.LibraryManager
             checkBoxGallery.Checked = _provider.GalleryStyle != GalleryStyle.None;
             radioButtonMenus.Checked = _provider.GalleryStyle == GalleryStyle.Studio;
             radioButtonFlat.Checked = _provider.GalleryStyle == GalleryStyle.Flat;
+            checkBoxGallery_CheckedChanged(checkBoxGallery, EventArgs.Empty);
             checkBoxSearch.Checked = _provider.IncludeInSearch;
 
             if (textBoxName.Left < label1.Right)
