@@ -1,6 +1,3 @@
-using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Stations;
-using ValleTia.GUISupport.Clipboard;
 using ValleTia.AttachmentManager;
 using ValleTia.SpecialNodes;
 

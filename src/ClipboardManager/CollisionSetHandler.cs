@@ -1,7 +1,5 @@
-using System.Collections.Generic;
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Stations;
-using ValleTia.GUISupport.Clipboard;
 
 namespace ValleTia.ClipboardManager
 {

@@ -1,15 +1,6 @@
-using System;
 using System.Collections.Generic;
 using ABB.Robotics.RobotStudio.Stations;
-using ABB.Robotics.RobotStudio;
-using ABB.Robotics.GenericGraphics;
-using ABB.Robotics;
 using ValleTia.GUISupport.Clipboard;
-using ABB.Robotics.RobotStudio.Environment;
-using ABB.Robotics.Math;
-using System.Windows.Forms;
-using ValleTia.StationManagement.Clipboard;
-using ValleTia.MathMX;
 
 namespace ValleTia.ClipboardManager
 {

@@ -1,10 +1,6 @@
-using System.Collections.Generic;
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Stations;
-using ValleTia.GUISupport.Clipboard;
 using ValleTia.AttachmentManager;
-using ValleTia.SpecialNodes;
-using ABB.Robotics.GenericGraphics;
 using ValleTia.StationLogic;
 
 namespace ValleTia.ClipboardManager

@@ -1,9 +1,5 @@
 using ABB.Robotics.RobotStudio.Stations;
-using System;
-using System.Collections.Generic;
 using System.Windows.Forms;
-using ValleTia.GUISupport.Clipboard;
-using ValleTia.GUISupport;
 using ValleTia.StationLogic;
 
 using MathRep = ABB.Robotics.Math;

@@ -1,6 +1,4 @@
 using ValleTia.GUISupport.Clipboard;
-using RobotStudio.API.Internal;
-using System;
 using System.Collections.Generic;
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Stations;

@@ -1,5 +1,4 @@
 using ABB.Robotics.RobotStudio.Stations;
-using RobotStudio.API.Internal;
 
 using System;
 using System.Collections.Generic;

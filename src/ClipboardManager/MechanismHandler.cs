@@ -1,8 +1,5 @@
 using ValleTia.Controller.SystemFromLayout;
 using ABB.Robotics.RobotStudio.Stations;
-using RobotStudio.API.Internal;
-using ValleTia.GUISupport;
-using ValleTia.GUISupport.Clipboard;
 
 namespace ValleTia.ClipboardManager
 {

@@ -1,7 +1,5 @@
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Stations;
-using RobotStudio.API.Internal;
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using ValleTia.GUISupport.Clipboard;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using ValleTia.GUISupport.Clipboard;
 using ValleTia.SpecialNodes;
 using ValleTia.StationManagement.Clipboard;
-using ABB.Robotics.Math;
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Stations;
 using ABB.Robotics.RobotStudio.Stations.Forms;

@@ -1,13 +1,4 @@
-using System;
 using System.Windows.Forms;
-using ABB.Robotics;
-using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Stations;
-using ValleTia.AttachmentManager;
-using ValleTia.GUISupport.Clipboard;
-using ValleTia.RobApiExtensions;
-using ValleTia.SpecialNodes;
-using Environment=RobotStudio.API.Internal.Environment;
 using ABB.Robotics.RobotStudio.Environment;
 using ValleTia.StationManagement.Clipboard;
 

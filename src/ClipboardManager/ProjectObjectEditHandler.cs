@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using ValleTia.GUISupport.Clipboard;
 using ABB.Robotics.RobotStudio;

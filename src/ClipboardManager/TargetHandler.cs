@@ -1,13 +1,10 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
 using ABB.Robotics.RobotStudio.Stations;
-using ABB.Robotics.Math;
 
 using ValleTia.ElementCommands;
 using ValleTia.GUISupport.Clipboard;
-using ValleTia.StationLogic;
 
 namespace ValleTia.ClipboardManager
 {

@@ -1,13 +1,9 @@
 using System;
-using System.Windows.Forms;
 using System.Collections.Generic;
 
 using RobotStudio.API.Internal;
 
-using ABB.Robotics.RobotStudio;
-
 using ABB.Robotics.RobotStudio.Stations;
-using ABB.Robotics.RobotStudio.Stations.Forms;
 
 using ValleTia.GUISupport.Clipboard;
 
