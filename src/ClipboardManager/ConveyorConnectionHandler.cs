@@ -57,9 +57,9 @@ namespace ValleTia.ClipboardManager
         public void Delete(bool isMoving, List<object> objectsToDelete)
         {
             // The isMoving flag is not used, so a move deletes the connection just like a delete.
-            foreach (object Object in objectsToDelete)
+            foreach (object obj in objectsToDelete)
             {
-                ConveyorConnection ConveyorConnection = (ConveyorConnection)Object;
+                ConveyorConnection ConveyorConnection = (ConveyorConnection)obj;
                 Delete(ConveyorConnection);
             }
         }

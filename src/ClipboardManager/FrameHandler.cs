@@ -26,7 +26,7 @@ namespace ValleTia.ClipboardManager
             return false;
         }
 
-        public static bool CanPaste(Frame frame, object target, bool copy, bool FromClipboard)
+        public static bool CanPaste(Frame frame, object target, bool copy, bool fromClipboard)
         {
             // The station always accepts frames; any other target only accepts a moved frame that
             // can be attached there, never a copy and never a frame from the clipboard.
@@ -34,7 +34,7 @@ namespace ValleTia.ClipboardManager
                 return true;
             if (copy == true)
                 return false;
-            if (FromClipboard == true)
+            if (fromClipboard == true)
                 return false;
             return AttachHandler.CanAttach(frame, target);
         }

@@ -88,7 +88,7 @@ namespace ValleTia.ClipboardManager
 
         //-- CanPaste
 
-        public static bool CanPaste(GraphicComponent gfxComp, object target, bool copy, bool FromClipboard)
+        public static bool CanPaste(GraphicComponent gfxComp, object target, bool copy, bool fromClipboard)
         {
             // On a move, walking up from the target to the root finds the component among the
             // target's ancestors when the target is the component itself or lies inside it, and
@@ -106,7 +106,7 @@ namespace ValleTia.ClipboardManager
 
             if (gfxComp is Mechanism)
             {
-                return MechanismHandler.CanPaste(gfxComp as Mechanism, target, copy, FromClipboard);  
+                return MechanismHandler.CanPaste(gfxComp as Mechanism, target, copy, fromClipboard);  
             }
 
             if (target is Station)
@@ -134,7 +134,7 @@ namespace ValleTia.ClipboardManager
             }
             // Attaching to a mechanism is only checked for a cut and paste inside the station; a
             // copy or a paste from the clipboard is refused further down.
-            if ((target is Mechanism) && !copy && (!FromClipboard))//Check target mechanisms only on cut-paste
+            if ((target is Mechanism) && !copy && (!fromClipboard))//Check target mechanisms only on cut-paste
             {
                 return AttachmentManager.AttachHandler.CanAttach(gfxComp, target);
             }
@@ -148,10 +148,10 @@ namespace ValleTia.ClipboardManager
 
             // Any other graphic component becomes a target only on an in-station move that the
             // attachment manager accepts.
-            return target is GraphicComponent && !copy && !FromClipboard && AttachmentManager.AttachHandler.CanAttach(gfxComp, target);
+            return target is GraphicComponent && !copy && !fromClipboard && AttachmentManager.AttachHandler.CanAttach(gfxComp, target);
         }
 
-        public static bool CanPaste(Body bdy, object target, bool copy, bool FromClipboard)
+        public static bool CanPaste(Body bdy, object target, bool copy, bool fromClipboard)
         {
             if (ObjectServices.IsLibraryOrChild(target))
             {
@@ -242,13 +242,13 @@ namespace ValleTia.ClipboardManager
                 return;
             }
 
-            Body _body = pi.Copy ? bdy.Copy() as Body : bdy;
+            Body pastedBody = pi.Copy ? bdy.Copy() as Body : bdy;
 
-            (target as Part).Bodies.Add(_body);
+            (target as Part).Bodies.Add(pastedBody);
 
             if (pi.RepositionAnswer == DialogResult.No)
             {
-                _body.Transform.GlobalMatrix = globalMatrix;
+                pastedBody.Transform.GlobalMatrix = globalMatrix;
             }
         }
         #endregion

@@ -27,13 +27,13 @@ namespace ValleTia.ClipboardManager
         }
 
 
-        public static bool CanPaste(Mechanism obj, object target, bool copy, bool FromClipboard)
+        public static bool CanPaste(Mechanism obj, object target, bool copy, bool fromClipboard)
         {
             if (target is Station)
             {
                 return true;
             }
-            else if ((target is Mechanism) && !copy && (!FromClipboard)) //Check target mechanisms only on cut-paste
+            else if ((target is Mechanism) && !copy && (!fromClipboard)) //Check target mechanisms only on cut-paste
             { 
                 return AttachmentManager.AttachHandler.CanAttach(obj, target);
             }

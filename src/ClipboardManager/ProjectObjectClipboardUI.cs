@@ -56,10 +56,10 @@ namespace ValleTia.ClipboardManager
             MessageBoxButtons buttons = targetsMoved ? MessageBoxButtons.YesNo : MessageBoxButtons.OK;
             MessageBoxIcon icon = targetsMoved ? MessageBoxIcon.Question : MessageBoxIcon.Information;
             string caption = targetsMoved ? ClipboardRes.REPOS_TITLE : ClipboardRes.CONFIRM_OBJECT_DELETE_TITLE;
-            DialogResult dr1 = MessageBox.Show(strMsg, caption, buttons, icon);
+            DialogResult result = MessageBox.Show(strMsg, caption, buttons, icon);
             // OK from the information box is reported as No so callers see only Yes or No.
-            if (dr1 != DialogResult.OK)
-                return dr1;
+            if (result != DialogResult.OK)
+                return result;
             else
                 return DialogResult.No;
 

@@ -81,9 +81,9 @@ namespace ValleTia.ClipboardManager
             }
             else if (obj is RsDataDeclaration)
             {
-                string Name = (obj as RsDataDeclaration).Name;
+                string name = (obj as RsDataDeclaration).Name;
                 // wobj0 and tool0 are reserved names and keep them.
-                if (Name != "wobj0" && Name != "tool0")
+                if (name != "wobj0" && name != "tool0")
                 {
                     return true; 
                 }

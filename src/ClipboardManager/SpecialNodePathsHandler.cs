@@ -52,10 +52,10 @@ namespace ValleTia.ClipboardManager
             foreach (KeyValuePair<RsTask, List<RsPathProcedure>> item in tasksAndTheirPathProcs)
             {
                 RsTask pasteTaskOrigin = item.Key;
-                RsPathProcedure[] pathToPaste = item.Value.ToArray();
+                RsPathProcedure[] pathsToPaste = item.Value.ToArray();
                 // The target task is taken from the node's parent; a node without a task parent
                 // gives null here.
-                MovePathToTaskCommandHandler.Execute(pasteTaskTarget, pathToPaste, pasteTaskOrigin, pasteInfo.Copy, pasteInfo.FromClipboard);
+                MovePathToTaskCommandHandler.Execute(pasteTaskTarget, pathsToPaste, pasteTaskOrigin, pasteInfo.Copy, pasteInfo.FromClipboard);
             }
 		}
 

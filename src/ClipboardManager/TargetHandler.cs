@@ -26,12 +26,12 @@ namespace ValleTia.ClipboardManager
             return objectsToPaste.All(pod => pod.Object is RsTarget);
         }
 
-        public void Paste(List<PasteObjectData> objectToPaste, object pasteTarget, PasteInfo pasteInfo)
+        public void Paste(List<PasteObjectData> objectsToPaste, object pasteTarget, PasteInfo pasteInfo)
         {
             // The pasted targets take over the work object of the target they are dropped on.
             RsWorkObject oldWorkobject = (pasteTarget as RsTarget).WorkObject;
             // Items that are not targets are dropped by OfType.
-            var targetsToPaste = objectToPaste.Select(pod => pod.Object).OfType<RsTarget>();
+            var targetsToPaste = objectsToPaste.Select(pod => pod.Object).OfType<RsTarget>();
             MoveTargetToWorkobjectCommandHandler.Execute(oldWorkobject, targetsToPaste.ToList(), pasteInfo.Copy);
         }
 

@@ -21,9 +21,9 @@ namespace ValleTia.ClipboardManager
 
         public bool CanDelete(List<object> objectsToDelete)
         {
-            foreach (RsTask i in objectsToDelete)
+            foreach (RsTask task in objectsToDelete)
             {
-                if (!this.CanDelete(i))
+                if (!this.CanDelete(task))
                 {
                     return false;
                 }
@@ -57,15 +57,15 @@ namespace ValleTia.ClipboardManager
 
         public void Delete(bool isMoving, List<object> objectsToDelete)
         {
-			foreach (RsTask i in objectsToDelete)
+			foreach (RsTask task in objectsToDelete)
 			{
-				Mechanism mechanism = i.Mechanism;
+				Mechanism mechanism = task.Mechanism;
 
                 // Only tasks directly under the station are removed; others are skipped without
                 // notice.
-                if (i.Parent is Station)
+                if (task.Parent is Station)
                 {
-                    ControllerHelper.RemoveTaskFromStation(i);
+                    ControllerHelper.RemoveTaskFromStation(task);
                 }
 			}
         }

@@ -43,7 +43,7 @@ namespace ValleTia.ClipboardManager
             return false;
         }
 
-        public void Paste(List<PasteObjectData> objectToPaste, object pasteTarget, PasteInfo pasteInfo)
+        public void Paste(List<PasteObjectData> objectsToPaste, object pasteTarget, PasteInfo pasteInfo)
         {
             throw new Exception("The method or operation is not implemented.");
         }
@@ -51,9 +51,9 @@ namespace ValleTia.ClipboardManager
         public bool CanDelete(List<object> objectsToDelete)
         {
             // One protected tool in the list blocks deleting all of them.
-            foreach (RsToolData i in objectsToDelete)
+            foreach (RsToolData toolData in objectsToDelete)
             {
-                if (!this.CanDelete(i))
+                if (!this.CanDelete(toolData))
                 {
                     return false;
                 }

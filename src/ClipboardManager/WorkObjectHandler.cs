@@ -26,27 +26,27 @@ namespace ValleTia.ClipboardManager
         public bool CanDelete(List<object> objectsToDelete)
         {
             // A copy is made so the caller's list is left unchanged by the substitution.
-            List<object> objectsToDelete2 = new List<object>(objectsToDelete);
-            this.SubstituteSpecialNodeWobjFrame(ref objectsToDelete2);
-            foreach (RsWorkObject i in objectsToDelete2)
+            List<object> workObjectsToDelete = new List<object>(objectsToDelete);
+            this.SubstituteSpecialNodeWobjFrame(ref workObjectsToDelete);
+            foreach (RsWorkObject workObject in workObjectsToDelete)
             {
-                if (!this.CanDelete(i))
+                if (!this.CanDelete(workObject))
                 {
                     return false;
                 }
             }
 
             // A list that ends up empty cannot be deleted.
-            return objectsToDelete2.Count > 0;
+            return workObjectsToDelete.Count > 0;
         }
 
         public void Delete(bool isMoving, List<object> objectsToDelete)
         {
-            List<object> objectsToDelete2 = new List<object>(objectsToDelete);
-            this.SubstituteSpecialNodeWobjFrame(ref objectsToDelete2);
-            foreach (RsWorkObject i in objectsToDelete2)
+            List<object> workObjectsToDelete = new List<object>(objectsToDelete);
+            this.SubstituteSpecialNodeWobjFrame(ref workObjectsToDelete);
+            foreach (RsWorkObject workObject in workObjectsToDelete)
             {
-                this.Delete(isMoving, i);
+                this.Delete(isMoving, workObject);
             }
         }
 
@@ -111,16 +111,16 @@ namespace ValleTia.ClipboardManager
 
         private void Delete(bool isMoving, RsWorkObject workObjectToDelete)
         {
-            RsTask rst = workObjectToDelete.Parent as RsTask;
+            RsTask task = workObjectToDelete.Parent as RsTask;
 			// Referencing instructions and targets in the work object decide what the confirmation
 			// dialog offers.
 			bool haveReferences =  workObjectToDelete.GetReferencingInstructions().Length != 0;
-			bool haveTartets = rst.FindTargetsByWorkObject(workObjectToDelete).Length != 0;
+			bool haveTargets = task.FindTargetsByWorkObject(workObjectToDelete).Length != 0;
 
 			// The flag is true only when the user answers No in the reposition dialog.
 			bool reposTargetsDialogRetVal = 
 				DialogResult.No == ProjectObjectClipboardUI.DialogRepositionTargetAfterWobjDelete(
-				workObjectToDelete.Name, haveReferences, haveTartets);
+				workObjectToDelete.Name, haveReferences, haveTargets);
 
             ElementCommandServices.RemoveWorkObject(workObjectToDelete, reposTargetsDialogRetVal);
         }
