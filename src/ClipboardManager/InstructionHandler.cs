@@ -92,13 +92,13 @@ namespace ValleTia.ClipboardManager
 
             // The target instruction's parent is a path procedure, and that path's parent is the
             // task.
-            var parentPath = pasteTarget.Parent.Parent; // Task of pasteTarget
+            var parentTask = pasteTarget.Parent.Parent; // Task of pasteTarget
 
             // -- path calls can only be pasted within the same task.
             var pathCallInstr = objectToPaste.Object as RsPathCallInstruction;
             // A path call names a procedure within its own task, so it cannot be pasted into
             // another task.
-            if (pathCallInstr != null && pathCallInstr.Parent.Parent != parentPath)
+            if (pathCallInstr != null && pathCallInstr.Parent.Parent != parentTask)
             {
                 return false;
             }
@@ -118,14 +118,14 @@ namespace ValleTia.ClipboardManager
             // already belong to.
             if (targetToPaste != null && pasteInfo.Copy == false)
             {
-                return (parentPath == targetToPaste.Parent && parentPath == activeStation.ActiveTask);
+                return (parentTask == targetToPaste.Parent && parentTask == activeStation.ActiveTask);
             }
 
             // -- Always allow JointTarget to move, not copy in same Task
             var jointTarget = objectToPaste.Object as RsJointTarget;
             if (jointTarget!= null && pasteInfo.Copy == false)
             {
-                return (parentPath == jointTarget.Parent && parentPath == activeStation.ActiveTask);
+                return (parentTask == jointTarget.Parent && parentTask == activeStation.ActiveTask);
             }
 
             return false;

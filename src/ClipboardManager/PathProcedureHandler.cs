@@ -44,7 +44,7 @@ namespace ValleTia.ClipboardManager
                 return true;
             }
 
-            ProjectObject parentPath = pasteTarget.Parent; // Task of pasteTarget
+            ProjectObject parentTask = pasteTarget.Parent; // Task of pasteTarget
 
             // -- can always paste into path's of same type.
             var pathToPaste = objectToPaste.Object as RsPathProcedure;
@@ -52,7 +52,7 @@ namespace ValleTia.ClipboardManager
             {
                 // Paths can only be dropped onto paths in the same task, where each dropped path
                 // becomes a call instruction.
-                return pathToPaste.Parent == parentPath;
+                return pathToPaste.Parent == parentTask;
             }
 
             var activeStation = Station.ActiveStation;
@@ -61,14 +61,14 @@ namespace ValleTia.ClipboardManager
             var targetToPaste = objectToPaste.Object as RsTarget;
             if (targetToPaste != null && pasteInfo.Copy == false)
             {
-                return (parentPath == targetToPaste.Parent && parentPath == activeStation.ActiveTask);
+                return (parentTask == targetToPaste.Parent && parentTask == activeStation.ActiveTask);
             }
 
             // -- Always allow JointTarget to move, not copy in same Task
             var jointTarget = objectToPaste.Object as RsJointTarget;
             if (jointTarget != null && pasteInfo.Copy == false)
             {
-                return (parentPath == jointTarget.Parent && parentPath == activeStation.ActiveTask);
+                return (parentTask == jointTarget.Parent && parentTask == activeStation.ActiveTask);
             }
 
             return false;

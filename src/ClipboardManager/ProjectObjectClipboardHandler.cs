@@ -654,9 +654,9 @@ namespace ValleTia.ClipboardManager
             }
             else if (obj is PhysicsConstraint)
             {
-                var station = ((PhysicsConstraint)obj).Parent;
-                if (station is Station)
-                    ((Station)station).PhysicsConstraints.Remove((PhysicsConstraint)obj);
+                var parent = ((PhysicsConstraint)obj).Parent;
+                if (parent is Station)
+                    ((Station)parent).PhysicsConstraints.Remove((PhysicsConstraint)obj);
             }
 
             // Always runs after any type-specific removal above, whatever the object type.

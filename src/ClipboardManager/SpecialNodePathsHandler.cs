@@ -28,25 +28,25 @@ namespace ValleTia.ClipboardManager
             foreach (PasteObjectData item in objectsToPaste)
             {
                 RsPathProcedure pathToPaste = item.Object as RsPathProcedure;
-                RsTask pasteTask = (item.OriginalParent as RsTask);
+                RsTask pasteTaskOrigin = (item.OriginalParent as RsTask);
                 // A drag within one task (not copy, not from the clipboard) only reorders by
                 // removing and adding again.
-                if (pasteTaskTarget == pasteTask && pasteInfo.Copy == false &&
+                if (pasteTaskTarget == pasteTaskOrigin && pasteInfo.Copy == false &&
                         pasteInfo.FromClipboard == false)
                 {
                     //Remove > Add fixes sort order issue
-                    pasteTask.PathProcedures.Remove(pathToPaste);
-                    pasteTask.PathProcedures.Add(pathToPaste);
+                    pasteTaskOrigin.PathProcedures.Remove(pathToPaste);
+                    pasteTaskOrigin.PathProcedures.Add(pathToPaste);
                 }
                 else
                 {
                     // Remaining paths are grouped by source task so the command runs once per task
                     // with all its paths.
-                    if (tasksAndTheirPathProcs.ContainsKey(pasteTask) == false)
+                    if (tasksAndTheirPathProcs.ContainsKey(pasteTaskOrigin) == false)
                     {
-                        tasksAndTheirPathProcs.Add(pasteTask, new List<RsPathProcedure>());
+                        tasksAndTheirPathProcs.Add(pasteTaskOrigin, new List<RsPathProcedure>());
                     }
-                    tasksAndTheirPathProcs[pasteTask].Add(pathToPaste);
+                    tasksAndTheirPathProcs[pasteTaskOrigin].Add(pathToPaste);
                 }
             }
             foreach (KeyValuePair<RsTask, List<RsPathProcedure>> item in tasksAndTheirPathProcs)

@@ -29,10 +29,10 @@ namespace ValleTia.ClipboardManager
         public void Paste(List<PasteObjectData> objectsToPaste, object pasteTarget, PasteInfo pasteInfo)
         {
             // The pasted targets take over the work object of the target they are dropped on.
-            RsWorkObject oldWorkobject = (pasteTarget as RsTarget).WorkObject;
+            RsWorkObject newWorkObject = (pasteTarget as RsTarget).WorkObject;
             // Items that are not targets are dropped by OfType.
             var targetsToPaste = objectsToPaste.Select(pod => pod.Object).OfType<RsTarget>();
-            MoveTargetToWorkobjectCommandHandler.Execute(oldWorkobject, targetsToPaste.ToList(), pasteInfo.Copy);
+            MoveTargetToWorkobjectCommandHandler.Execute(newWorkObject, targetsToPaste.ToList(), pasteInfo.Copy);
         }
 
         public bool CanDelete(List<object> objectsToDelete)
