@@ -5,7 +5,7 @@ using ValleTia.GUISupport.Clipboard;
 namespace ValleTia.ClipboardManager
 {
 	/// <summary>
-	/// Inherits IClipboardAction, and implements actions related to ConveyorConnection
+	/// Implements IEditRenameAction and IEditAction for ConveyorConnection
 	/// </summary>
 	public class ConveyorConnectionHandler : IEditRenameAction, IEditAction
 	{
@@ -24,7 +24,7 @@ namespace ValleTia.ClipboardManager
 		/// <summary>
 		/// Checks whether it is allowed to paste the selected objects to passed target
 		/// </summary>
-		/// <param name="ObjectsToPaste">Contains the objects to paste (not used)</param>
+		/// <param name="objectsToPaste">Contains the objects to paste (not used)</param>
 		/// <param name="pasteTarget">The paste target passed from client</param>
 		/// <param name="pasteInfo">Information about paste behaviour (not used)</param>
 		/// <returns>Always false, conveyor connections cannot be pasted</returns>
@@ -36,7 +36,7 @@ namespace ValleTia.ClipboardManager
 		/// <summary>
 		/// Does nothing, conveyor connections cannot be pasted
 		/// </summary>
-		/// <param name="ObjectsToPaste">Contains the objects to paste (not used)</param>
+		/// <param name="objectsToPaste">Contains the objects to paste (not used)</param>
 		/// <param name="pasteTarget">The paste target passed from client</param>
 		/// <param name="pasteInfo">Information about paste behaviour (not used)</param>
 		public void Paste(System.Collections.Generic.List<PasteObjectData> objectsToPaste, object pasteTarget, PasteInfo pasteInfo)
@@ -59,8 +59,7 @@ namespace ValleTia.ClipboardManager
             // The isMoving flag is not used, so a move deletes the connection just like a delete.
             foreach (object obj in objectsToDelete)
             {
-                ConveyorConnection ConveyorConnection = (ConveyorConnection)obj;
-                Delete(ConveyorConnection);
+                Delete((ConveyorConnection)obj);
             }
         }
 		

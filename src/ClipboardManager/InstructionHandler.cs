@@ -73,8 +73,7 @@ namespace ValleTia.ClipboardManager
         #region Implementation
         bool CanDelete(RsInstruction instr)
         {
-            ProjectObject pr = instr.Parent;
-            return pr is RsPathProcedure;
+            return instr.Parent is RsPathProcedure;
         }
 
         void Delete(RsInstruction instr)

@@ -633,7 +633,7 @@ namespace ValleTia.ClipboardManager
                 Station station = cp.Parent as Station;
                 if (station != null)
                 {
-                    station.ClipPlanes.Remove((ClipPlane)obj);
+                    station.ClipPlanes.Remove(cp);
                 }
                 // Every graphic view showing this clip plane has it cleared, so no view still uses
                 // a plane that has left the station.

@@ -106,8 +106,8 @@ namespace ValleTia.ClipboardManager
             }
             else if (obj is Light)
             {
-                // A light whose Type is 0 cannot be renamed.
-                return (obj as Light).Type != 0;
+                // The default light cannot be renamed.
+                return (obj as Light).Type != LightType.Default;
             }
             else if (obj is ProjectObjectTag) 
             { 

@@ -59,8 +59,6 @@ namespace ValleTia.ClipboardManager
         {
 			foreach (RsTask task in objectsToDelete)
 			{
-				Mechanism mechanism = task.Mechanism;
-
                 // Only tasks directly under the station are removed; others are skipped without
                 // notice.
                 if (task.Parent is Station)
