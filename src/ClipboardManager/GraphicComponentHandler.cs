@@ -184,7 +184,7 @@ namespace ValleTia.ClipboardManager
                     // Global pose the object had under its old parent. For example, with the old
                     // parent at x = 100 and a local offset of x = 20, it is x = 120, and it is
                     // reapplied under the new parent.
-                    globalMatrix = (oldParent as ABB.Robotics.RobotStudio.Stations.IHasTransform).Transform.GlobalMatrix * gfx.Transform.Matrix;
+                    globalMatrix = oldPt.Transform.GlobalMatrix * gfx.Transform.Matrix;
                 }
             }
 
@@ -231,7 +231,7 @@ namespace ValleTia.ClipboardManager
                             pi.RepositionAnswer = GUISupport.Clipboard.ClipboardUI.DialogRepositionObjects();
                         }
                     }
-                    globalMatrix = (oldParent as ABB.Robotics.RobotStudio.Stations.IHasTransform).Transform.GlobalMatrix * bdy.Transform.Matrix;
+                    globalMatrix = oldPt.Transform.GlobalMatrix * bdy.Transform.Matrix;
                 }
             }
 

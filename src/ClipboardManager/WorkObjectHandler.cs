@@ -118,11 +118,11 @@ namespace ValleTia.ClipboardManager
 			bool haveTargets = task.FindTargetsByWorkObject(workObjectToDelete).Length != 0;
 
 			// The flag is true only when the user answers No in the reposition dialog.
-			bool reposTargetsDialogRetVal = 
+			bool keepLocalPositions = 
 				DialogResult.No == ProjectObjectClipboardUI.DialogRepositionTargetAfterWobjDelete(
 				workObjectToDelete.Name, haveReferences, haveTargets);
 
-            ElementCommandServices.RemoveWorkObject(workObjectToDelete, reposTargetsDialogRetVal);
+            ElementCommandServices.RemoveWorkObject(workObjectToDelete, keepLocalPositions);
         }
 
 		/// <summary>
