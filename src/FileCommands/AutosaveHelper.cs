@@ -1,7 +1,6 @@
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
-using ValleTia.GUISupport;
 using ValleTia.StationManagement.FileCommands;
 using System;
 using System.Windows.Forms;

@@ -9,7 +9,6 @@ using ValleTia.StationManagement;
 using ValleTia.StationManagement.FileCommands;
 using RobotStudio.API.Internal;
 using RobotStudio.API.Persistence;
-using RobotStudio.Services.Modeling;
 using RobotStudio.Services.RobApi;
 using RobotStudio.UI.Graphics;
 using System;

@@ -3,7 +3,6 @@ using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using ValleTia.GUISupport;
 using RobotStudio.API.Internal;
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -1,12 +1,10 @@
 using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Controllers;
 using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using ValleTia.GUISupport;
 using ValleTia.StationLogic;
 using ValleTia.StationManagement.FileCommands;
 using System;
-using AppSpec = ABB.Robotics.RobotStudio.Diagnostics.ApplicationLogger;
 
 namespace ValleTia.FileCommands {
     /// <summary>

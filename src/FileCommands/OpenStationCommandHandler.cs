@@ -1,4 +1,3 @@
-using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Environment;
 using RobotStudio.API.Internal;
 using System;

@@ -1,7 +1,6 @@
 using ABB.Robotics.RobotStudio;
 using System;
 using System.IO;
-using ABB.Robotics.RobotStudio.Controllers;
 using ValleTia.GUISupport;
 using ValleTia.StationManagement.FileCommands;
 

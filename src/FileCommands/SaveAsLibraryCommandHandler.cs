@@ -5,15 +5,12 @@ using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Environment;
 using System.Windows.Forms;
 using System.IO;
-using RobotStudio.API.Internal; 
 using ABB.Robotics.RobotStudio.Stations;
 using ABB.Robotics.RobotStudio.Stations.Forms;
 using ABB.Robotics.RobotStudio.Diagnostics;
 using ValleTia.GUISupport;
-using Diag = System.Diagnostics;
 using ValleTia.StationManagement;
 using ValleTia.StationManagement.FileCommands;
-using System.Xml.Serialization;
 
 namespace ValleTia.FileCommands
 {

@@ -1,14 +1,11 @@
 using System;
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Environment;
-using ABB.Robotics.RobotStudio.Stations;
 using ABB.Robotics.RobotStudio.Stations.Forms;
 using ABB.Robotics.RobotStudio.Diagnostics;
 using ValleTia.GUISupport;
-using ValleTia.ClipboardManager;
 using RobotStudio.API.Internal;
 using ValleTia.StationManagement.FileCommands;
-using System.Windows.Forms;
 using ABB.Robotics.RobotStudio.Services;
 using ABB.Robotics.RobApi;
 

@@ -4,11 +4,9 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using RobotStudio.API.Internal;
 using ValleTia.GUISupport;
-using ValleTia.Controller.SystemFromLayout;
 using ValleTia.StationManagement.FileCommands;
 
 namespace ValleTia.FileCommands
