@@ -49,7 +49,7 @@ namespace ValleTia.FileCommands
 			if (!AutosaveHelper.m_bAutosaveEnabled)
 				return;
 			DateTime now = DateTime.Now;
-			if ((now - AutosaveHelper.m_lastTime).TotalMinutes < (double)AutosaveHelper.m_nInterval)
+			if ((now - AutosaveHelper.m_lastTime).TotalMinutes < AutosaveHelper.m_nInterval)
 				return;
 			// A project that has never been saved to disk is skipped, and any failure while
 			// checking the file counts as a skip.
@@ -81,10 +81,9 @@ namespace ValleTia.FileCommands
 			Cursor current = Cursor.Current;
 			Cursor.Current = Cursors.WaitCursor;
 			UIEnvironment.StatusBar.Text = FileCommandsRes.AUTOSAVING;
-			uint num = 384;
 			// Forces the main window to repaint now, so the wait cursor and status text show
 			// before the blocking save.
-			Win32.RedrawWindow(UIEnvironment.MainWindow.Handle, IntPtr.Zero, IntPtr.Zero, num);
+			Win32.RedrawWindow(UIEnvironment.MainWindow.Handle, IntPtr.Zero, IntPtr.Zero, 384);
 			if (Project.ActiveProject.AutoSave())
 				ABB.Robotics.RobotStudio.Logger.AddMessage(new LogMessage(FileCommandsRes.AUTOSAVE_COMPLETE));
 			UIEnvironment.StatusBar.Text = "";

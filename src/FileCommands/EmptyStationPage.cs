@@ -11,7 +11,7 @@ namespace ValleTia.FileCommands
 {
 	public class EmptyStationPage : UserControl, IDialogPage, IDialogPageBase
 	{
-		private Container components = (Container)null;
+		private Container components = null;
 
 		public string Caption
 		{
@@ -52,7 +52,7 @@ namespace ValleTia.FileCommands
 		{
 			if (this.CanApplyChanged == null)
 				return;
-			this.CanApplyChanged((object)this, EventArgs.Empty);
+			this.CanApplyChanged(this, EventArgs.Empty);
 		}
 
 		protected override void Dispose(bool disposing)
@@ -86,7 +86,7 @@ namespace ValleTia.FileCommands
 			}
 			catch (Exception ex)
 			{
-				ABB.Robotics.RobotStudio.Logger.AddMessage((LogMessage)new ExceptionLogMessage(FileCommandsRes.CREATE_STATION_FAILED, ex));
+				ABB.Robotics.RobotStudio.Logger.AddMessage(new ExceptionLogMessage(FileCommandsRes.CREATE_STATION_FAILED, ex));
 			}
 			finally
 			{

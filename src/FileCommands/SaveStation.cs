@@ -65,7 +65,7 @@ namespace ValleTia.FileCommands
         /// </summary>
         public static void Register()
         {
-            CommandBarButton ctrlSaveStationAs = (CommandBarButton)CommandBarButton.FromID("FileSaveAs");
+            CommandBarButton ctrlSaveStationAs = CommandBarButton.FromID("FileSaveAs");
             ctrlSaveStationAs.UpdateCommandUI += new UpdateCommandUIEventHandler(SaveStationAsCommandHandler_UpdateCommandUI);
             ctrlSaveStationAs.ExecuteCommand += new ExecuteCommandEventHandler(SaveStationAsCommandHandler_ExecuteCommand);
         }

@@ -364,7 +364,7 @@ namespace ValleTia.FileCommands
             // 
             resources.ApplyResources(this.createSystemCtrl1, "createSystemCtrl1");
             this.createSystemCtrl1.CanApply = false;
-            ((Control)this.createSystemCtrl1).Name = "createSystemCtrl1";
+            this.createSystemCtrl1.Name = "createSystemCtrl1";
             this.createSystemCtrl1.Activated += new EventHandler(this.createSystemFromTemplate_Activated);
             this.createSystemCtrl1.CanApplyChanged += new EventHandler(this.createSystemFromTemplate_CanApplyChanged);
             // 
