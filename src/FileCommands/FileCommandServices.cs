@@ -573,11 +573,11 @@ namespace ValleTia.FileCommands
       }
       string baseName = stn.FileInfo != null ? System.IO.Path.GetFileNameWithoutExtension(stn.FileInfo.Name) : stn.Name;
       int lastUnderscoreIndex = baseName.LastIndexOf('_');
-      int lastUnderscoreIndexIntValue;
+      int numberAfterUnderscore;
 
-      if (lastUnderscoreIndex != -1 && Int32.TryParse(baseName.Substring(lastUnderscoreIndex + 1), out lastUnderscoreIndexIntValue))
+      if (lastUnderscoreIndex != -1 && Int32.TryParse(baseName.Substring(lastUnderscoreIndex + 1), out numberAfterUnderscore))
       {
-        baseName = baseName.Substring(0, lastUnderscoreIndex) + "_" + (++lastUnderscoreIndexIntValue).ToString();
+        baseName = baseName.Substring(0, lastUnderscoreIndex) + "_" + (++numberAfterUnderscore).ToString();
       }
       else if (!string.IsNullOrEmpty(baseName))
       {
@@ -808,18 +808,18 @@ namespace ValleTia.FileCommands
       var templateFile = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(e.FileName), "LibraryTemplates.xml");
       if (System.IO.File.Exists(templateFile))
       {
-        string f = System.IO.Path.GetFileName(e.FileName);
-        string f2 = System.IO.Path.Combine(AppConfiguration.GetDocumentFolder(FolderType.Cache, true), "Generated");
+        string libraryFileName = System.IO.Path.GetFileName(e.FileName);
+        string generatedFolder = System.IO.Path.Combine(AppConfiguration.GetDocumentFolder(FolderType.Cache, true), "Generated");
 
-        System.IO.Directory.CreateDirectory(f2);
+        System.IO.Directory.CreateDirectory(generatedFolder);
         var opt = new LibraryCompiler.Options
         {
           RemoveGeometry = true,
           OptimizeGraphics = true,
         };
-        if (LibraryCompiler.CompileVariant(templateFile, f, f2, opt, null))
+        if (LibraryCompiler.CompileVariant(templateFile, libraryFileName, generatedFolder, opt, null))
         {
-          e.FileName = System.IO.Path.Combine(f2, f);
+          e.FileName = System.IO.Path.Combine(generatedFolder, libraryFileName);
           e.Cancel = false;
           return;
         }
@@ -1070,7 +1070,7 @@ namespace ValleTia.FileCommands
     internal static class StationBackupCreator
     {
       static object _backupLock = new Object();
-      static string _temporaryExtention = ".ncpl";
+      static string _temporaryExtension = ".ncpl";
       static string _stationBackupsFolder = "StationBackups";
 
       public static async void BackUpStationAsync(string fileName)
@@ -1107,11 +1107,11 @@ namespace ValleTia.FileCommands
           if (!System.IO.Directory.Exists(backupStationFolder))
             System.IO.Directory.CreateDirectory(backupStationFolder);
 
-          string backupFileNameNoExtention = CreateBackupNameWithOutExtention(fileName, backupStationFolder);
-          string backupFileName = backupFileNameNoExtention + _temporaryExtention;
+          string backupFileNameNoExtension = CreateBackupNameWithoutExtension(fileName, backupStationFolder);
+          string backupFileName = backupFileNameNoExtension + _temporaryExtension;
 
           System.IO.File.Copy(fileName, backupFileName); // copy from original
-          string newBackupFileName = backupFileNameNoExtention + System.IO.Path.GetExtension(fileName);
+          string newBackupFileName = backupFileNameNoExtension + System.IO.Path.GetExtension(fileName);
 
           if (System.IO.File.Exists(backupFileName))
           {
@@ -1145,53 +1145,53 @@ namespace ValleTia.FileCommands
       // deletes tmp files if any
       static void DeleteTmpFiles(string backupPath)
       {
-        var tmpFiles = System.IO.Directory.GetFiles(backupPath, "*" + _temporaryExtention);
+        var tmpFiles = System.IO.Directory.GetFiles(backupPath, "*" + _temporaryExtension);
         foreach (string file in tmpFiles)
         {
           System.IO.File.Delete(file);
         }
       }
 
-      static string CreateBackupNameWithOutExtention(string fileName, string backupPath)
+      static string CreateBackupNameWithoutExtension(string fileName, string backupPath)
       {
-        string fileNameWithoutExtention = System.IO.Path.GetFileNameWithoutExtension(fileName);
+        string fileNameWithoutExtension = System.IO.Path.GetFileNameWithoutExtension(fileName);
         string currentDateTimeString = System.DateTime.Now.ToString("yyyyMMdd-HHmmss", System.Globalization.CultureInfo.InvariantCulture);
-        string fileNameStub = fileNameWithoutExtention + "_" + currentDateTimeString;
-        string backupFileNameNoExtention = System.IO.Path.Combine(backupPath, fileNameStub);
+        string fileNameStub = fileNameWithoutExtension + "_" + currentDateTimeString;
+        string backupFileNameNoExtension = System.IO.Path.Combine(backupPath, fileNameStub);
 
         // check if a backup with the same name already exists
-        if (System.IO.File.Exists(backupFileNameNoExtention + System.IO.Path.GetExtension(fileName)))
+        if (System.IO.File.Exists(backupFileNameNoExtension + System.IO.Path.GetExtension(fileName)))
         {
           var existingBackups = System.IO.Directory.GetFiles(backupPath, "*" + fileNameStub + "*" + " ");
-          int lastIndexOfUnderscore = 0;
+          int highestRevision = 0;
 
           foreach (var entry in existingBackups)
           {
-            string existingFileNameNoExtention = System.IO.Path.GetFileNameWithoutExtension(entry);
+            string existingFileNameNoExtension = System.IO.Path.GetFileNameWithoutExtension(entry);
             int revIndex = -1;
-            if (existingFileNameNoExtention.Length - 2 > 0 && existingFileNameNoExtention[existingFileNameNoExtention.Length - 2] == '_')
+            if (existingFileNameNoExtension.Length - 2 > 0 && existingFileNameNoExtension[existingFileNameNoExtension.Length - 2] == '_')
             {
-              revIndex = existingFileNameNoExtention.Length - 2;
+              revIndex = existingFileNameNoExtension.Length - 2;
             }
-            if (existingFileNameNoExtention.Length - 3 > 0 && existingFileNameNoExtention[existingFileNameNoExtention.Length - 3] == '_')
+            if (existingFileNameNoExtension.Length - 3 > 0 && existingFileNameNoExtension[existingFileNameNoExtension.Length - 3] == '_')
             {
-              revIndex = existingFileNameNoExtention.Length - 3;
+              revIndex = existingFileNameNoExtension.Length - 3;
             }
 
             int currentUnderscoreVersionInt;
-            Int32.TryParse(existingFileNameNoExtention.Substring(revIndex + 1), out currentUnderscoreVersionInt);
+            Int32.TryParse(existingFileNameNoExtension.Substring(revIndex + 1), out currentUnderscoreVersionInt);
 
-            if (revIndex != -1 && Int32.TryParse(existingFileNameNoExtention.Substring(revIndex + 1), out currentUnderscoreVersionInt) && currentUnderscoreVersionInt > lastIndexOfUnderscore)
+            if (revIndex != -1 && Int32.TryParse(existingFileNameNoExtension.Substring(revIndex + 1), out currentUnderscoreVersionInt) && currentUnderscoreVersionInt > highestRevision)
             {
-              lastIndexOfUnderscore = currentUnderscoreVersionInt;
+              highestRevision = currentUnderscoreVersionInt;
             }
           }
 
-          lastIndexOfUnderscore++;
-          backupFileNameNoExtention = System.IO.Path.Combine(backupPath, fileNameStub) + "_" + lastIndexOfUnderscore;
+          highestRevision++;
+          backupFileNameNoExtension = System.IO.Path.Combine(backupPath, fileNameStub) + "_" + highestRevision;
         }
 
-        return backupFileNameNoExtention;
+        return backupFileNameNoExtension;
       }
     }
 
