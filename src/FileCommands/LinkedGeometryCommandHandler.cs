@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using AppSpec = ABB.Robotics.RobotStudio.Diagnostics.ApplicationLogger;
+using ABB.Robotics.RobotStudio.Diagnostics;
 
 namespace ValleTia.FileCommands
 {
@@ -150,7 +150,7 @@ namespace ValleTia.FileCommands
           }
           catch (Exception ex)
           {
-            AppSpec.LogException(string.Format(FileCommandsRes.FailedToImport, geoSource), ex);
+            ApplicationLogger.LogException(string.Format(FileCommandsRes.FailedToImport, geoSource), ex);
             nrFailed++;
             continue;
           }
@@ -262,27 +262,27 @@ namespace ValleTia.FileCommands
     static void AddOrEditLinkedGeometry(bool edit)
     {
       Part part = Selection.SelectedObjects.SingleSelectedObject as Part;
-      ShellOpenFileDialog d = new ShellOpenFileDialog();
-      d.DefaultExt = "sat";
-      d.SetFilter(ImportGeometryCommandHandler.BuildFileFilter());
+      ShellOpenFileDialog dialog = new ShellOpenFileDialog();
+      dialog.DefaultExt = "sat";
+      dialog.SetFilter(ImportGeometryCommandHandler.BuildFileFilter());
       if (edit)
       {
-        d.InitialDirectory = Path.GetDirectoryName(part.Source);
-        d.DefaultFileName = part.Source;
+        dialog.InitialDirectory = Path.GetDirectoryName(part.Source);
+        dialog.DefaultFileName = part.Source;
       }
       else
       {
-        d.InitialDirectory = AppConfiguration.GetLastUsedPath("GeometryFiles", AppConfiguration.GetDocumentFolder(FolderType.CustomSoftware, true));
+        dialog.InitialDirectory = AppConfiguration.GetLastUsedPath("GeometryFiles", AppConfiguration.GetDocumentFolder(FolderType.CustomSoftware, true));
       }
-      d.AddPlaces(AppConfiguration.GetDocumentFolders(FolderType.CustomSoftware, true).ToArray());
-      d.AddPlaces(AppConfiguration.UserProjectDirectory);
-      if (d.ShowDialog() == DialogResult.OK)
+      dialog.AddPlaces(AppConfiguration.GetDocumentFolders(FolderType.CustomSoftware, true).ToArray());
+      dialog.AddPlaces(AppConfiguration.UserProjectDirectory);
+      if (dialog.ShowDialog() == DialogResult.OK)
       {
-        part.Source = d.FileName;
+        part.Source = dialog.FileName;
         // An old timestamp makes any existing file count as newer, so the UpdateLinkedGeometry
         // call below always loads the chosen file.
         part.SourceDateTime = new DateTime(1900, 1, 1);
-        AppConfiguration.SetLastUsedPath("GeometryFiles", Path.GetDirectoryName(d.FileName));
+        AppConfiguration.SetLastUsedPath("GeometryFiles", Path.GetDirectoryName(dialog.FileName));
         // This reloads the current selection, which is still the single part just edited.
         UpdateLinkedGeometry();
       }

@@ -27,12 +27,12 @@ namespace ValleTia.FileCommands {
         }
 
         static void LoadLibraryCommandHandler_ExecuteCommand(object sender, ExecuteCommandEventArgs e) {
-            ShellOpenProjectDialog savelib = new ShellOpenProjectDialog(ProjectFileTypes.Library);
-            savelib.MultiSelect = true;
-            DialogCheckBox c = new DialogCheckBox(Strings.LoadGeometry, true);
-            savelib.AddControl(c);
+            ShellOpenProjectDialog openLibraryDialog = new ShellOpenProjectDialog(ProjectFileTypes.Library);
+            openLibraryDialog.MultiSelect = true;
+            DialogCheckBox loadGeometryCheckBox = new DialogCheckBox(Strings.LoadGeometry, true);
+            openLibraryDialog.AddControl(loadGeometryCheckBox);
 
-            if (savelib.ShowDialog(UIEnvironment.MainWindow) == System.Windows.Forms.DialogResult.OK) {
+            if (openLibraryDialog.ShowDialog(UIEnvironment.MainWindow) == System.Windows.Forms.DialogResult.OK) {
                 IHasGraphicComponents dest = Project.ActiveProject as IHasGraphicComponents;
                 // The component variant imports into whatever the active document window holds
                 // instead of the station.
@@ -41,10 +41,10 @@ namespace ValleTia.FileCommands {
                 }
                 // The import runs as a completion task, so components may still be loading when
                 // the Object Browser is activated below.
-                e.CompletionTask = ComponentServices.ImportComponents(savelib.FileNames, c.Checked, dest);
-                ABB.Robotics.RobotStudio.Environment.Window ow = UIEnvironment.Windows["ObjectBrowser"];
-                if (ow != null) {
-                    ABB.Robotics.RobotStudio.Environment.Window.ActiveWindow = ow;
+                e.CompletionTask = ComponentServices.ImportComponents(openLibraryDialog.FileNames, loadGeometryCheckBox.Checked, dest);
+                ABB.Robotics.RobotStudio.Environment.Window objectBrowser = UIEnvironment.Windows["ObjectBrowser"];
+                if (objectBrowser != null) {
+                    ABB.Robotics.RobotStudio.Environment.Window.ActiveWindow = objectBrowser;
                 }
             }
         }

@@ -32,14 +32,14 @@ namespace ValleTia.FileCommands {
                 }
                 var fileDialog = new ShellOpenProjectDialog(filters);
                 fileDialog.MultiSelect = performMultiFileSelect;
-                DialogCheckBox c = null;
+                DialogCheckBox loadGeometryCheckBox = null;
                 if (!performMultiFileSelect) {
                     // The geometry checkbox is shown only in single-file mode; with no checkbox
                     // geometry is always loaded.
-                    fileDialog.AddControl(c = new DialogCheckBox(Strings.LoadGeometry, true));
+                    fileDialog.AddControl(loadGeometryCheckBox = new DialogCheckBox(Strings.LoadGeometry, true));
                 }
                 if (fileDialog.ShowDialog(UIEnvironment.MainWindow) == DialogResult.OK) {
-                    bool loadGeometry = c == null || c.Checked;
+                    bool loadGeometry = loadGeometryCheckBox == null || loadGeometryCheckBox.Checked;
                     foreach (string fileName in performMultiFileSelect ? fileDialog.FileNames : Enumerable.Repeat(fileDialog.FileName, 1)) {
                         // Extension compared in lower case, so ".MOD" and ".mod" both open in the
                         // controller view.

@@ -50,8 +50,8 @@ namespace ValleTia.FileCommands
 
         static void SaveAsLibraryCommandHandler_ExecuteCommand(object sender, ExecuteCommandEventArgs e)
         {
-            GraphicComponent c = Selection.SelectedObjects.SingleSelectedObject as GraphicComponent;
-            GraphicComponentLibrary rsLib = c.Library;
+            GraphicComponent component = Selection.SelectedObjects.SingleSelectedObject as GraphicComponent;
+            GraphicComponentLibrary rsLib = component.Library;
             // Collects the full paths of every library used anywhere in the station, nested
             // instances included, so the dialog can refuse to overwrite one of them. The query is
             // deferred and runs on each check.
@@ -74,17 +74,17 @@ namespace ValleTia.FileCommands
                 folder = AppConfiguration.GetDocumentFolder(FolderType.Library, true);
             ShellSaveFileDialog sfd = new ShellSaveFileDialog();
             sfd.InitialDirectory = folder;
-            sfd.DefaultFileName = c.Name;
+            sfd.DefaultFileName = component.Name;
             sfd.DefaultExt = "rslib";
             sfd.SetFilter(Strings.Filter_rslib);
             sfd.AddPlaces(AppConfiguration.GetDocumentFolders(FolderType.Library, true).ToArray());
             sfd.AddPlaces(AppConfiguration.UserProjectDirectory);
 
             // Get document info
-            DocumentInfo di = rsLib != null ? rsLib.DocumentInfo : c.GetDocumentInfo();
+            DocumentInfo di = rsLib != null ? rsLib.DocumentInfo : component.GetDocumentInfo();
 
             // Create text boxes
-            DialogTextBox title = new DialogTextBox(di != null ? di.Title : c.Name);
+            DialogTextBox title = new DialogTextBox(di != null ? di.Title : component.Name);
             DialogTextBox author = new DialogTextBox(di != null ? di.Author : System.Environment.UserName);
             DialogTextBox revision = new DialogTextBox(di != null ? di.Revision : "01");
             DialogTextBox comments = new DialogTextBox(di != null ? di.Comments : "");
@@ -140,7 +140,7 @@ namespace ValleTia.FileCommands
                 {
                     // Turns the component's definition into a library; this is the change that a
                     // failed save discards from undo.
-                    rsLib = c.MoveDefinitionToLibrary();
+                    rsLib = component.MoveDefinitionToLibrary();
                     
                 }
 
@@ -150,7 +150,7 @@ namespace ValleTia.FileCommands
                     try
                     {
                         // This might throw an exception
-                        di.Preview = GraphicControl.ActiveGraphicControl.ScreenShot(c, 150, 100, ABB.Robotics.RobotStudio.Stations.ScreenshotOptions.All);
+                        di.Preview = GraphicControl.ActiveGraphicControl.ScreenShot(component, 150, 100, ABB.Robotics.RobotStudio.Stations.ScreenshotOptions.All);
                     }
                     catch
                     { }
