@@ -1,13 +1,9 @@
 namespace ValleTia.ProjectBrowser
 {
-  using ABB.Robotics.RobotStudio;
   using ABB.Robotics.RobotStudio.Stations;
   using ValleTia.GUISupport;
-  using ValleTia.StationManagement;
   using ValleTia.StationManagement.Browsers;
-  using RobotStudio.API.Internal;
   using RobotStudio.API.Internal.Forms;
-  using Res = ValleTia.StationManagement.Resources;
   using ABB.Robotics.RobotStudio.Stations.Forms;
   using ABB.Robotics.RobotStudio.Environment;
 

@@ -1,13 +1,9 @@
 using ABB.Robotics.RobotStudio.Stations;
-using ValleTia.StationManagement;
 using RobotStudio.API.Internal;
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using ABB.Robotics.RobotStudio.Stations.Forms;
 using Res = ValleTia.StationManagement.Resources;
-using Micro = ABB.Robotics.Math;
 
 namespace ValleTia.ProjectBrowser
 {

@@ -1,14 +1,10 @@
 namespace ValleTia.ProjectBrowser
 {
   using ABB.Robotics.RobotStudio.Environment;
-  using ABB.Robotics.RobotStudio.Stations;
   using ValleTia.GUISupport;
   using ValleTia.ObjectToolControls;
-  using ValleTia.StationManagement;
   using ValleTia.StationManagement.Browsers;
-  using RobotStudio.API.Internal;
   using RobotStudio.API.Internal.Forms;
-  using Res = ValleTia.StationManagement.Resources;
 
   class LayoutBrowser : StationBrowserBase, IStationBrowser, IDelayLoadedWindowControl
   {

@@ -1,17 +1,13 @@
 using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Quantity;
 using ABB.Robotics.RobotStudio.Stations;
 using ABB.Robotics.RobotStudio.UI;
 using ValleTia.AttachmentManager;
-using ValleTia.GUISupport;
 using ValleTia.SpecialNodes;
-using ValleTia.StationManagement;
 using ValleTia.StationManagement.Browsers;
 using RobotStudio.API.Internal;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Path = System.IO.Path;
 

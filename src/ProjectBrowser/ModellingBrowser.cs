@@ -1,9 +1,7 @@
-using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Environment;
 using RobotStudio.UI.Modeling;
 using ValleTia.GUISupport;
 using ValleTia.StationManagement.Browsers;
-using RobotStudio.API.Internal;
 using RobotStudio.API.Internal.Forms;
 
 namespace ValleTia.ProjectBrowser

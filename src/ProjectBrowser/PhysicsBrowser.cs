@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Stations;
 using ABB.Robotics.RobotStudio.Environment;
 using RobotStudio.Services.Physics;
@@ -10,7 +9,6 @@ using ValleTia.GUISupport;
 using ValleTia.SpecialNodes;
 using ValleTia.StationManagement;
 using ValleTia.StationManagement.Browsers;
-using RobotStudio.UI.Physics;
 
 namespace ValleTia.ProjectBrowser
 {

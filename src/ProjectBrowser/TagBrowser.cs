@@ -11,8 +11,6 @@ using ValleTia.StationManagement.Browsers;
 using RobotStudio.API.Internal;
 using RobotStudio.API.Internal.Forms;
 using ABB.Robotics.RobotStudio.Diagnostics;
-using ValleTia.ObjectToolControls;
-using ValleTia.ElementToolControls;
 using ABB.Robotics.RobotStudio;
 
 namespace ValleTia.ProjectBrowser
