@@ -373,20 +373,20 @@ namespace ValleTia.ProjectBrowser
 			else if (obj is RsTask)
 			{
 				RsTask task = (RsTask)obj;
-				SpecialNodeDataDeclarations SpecialNodeDataDeclarations = GetSpecialNodeDataDeclarations(task);
-				SpecialNodeTargets SpecialNodeTargets = GetSpecialNodeTargets(task);
-				SpecialNodePaths SpecialNodePaths = GetSpecialNodePaths(task);
+				SpecialNodeDataDeclarations dataDeclarationsNode = GetSpecialNodeDataDeclarations(task);
+				SpecialNodeTargets targetsNode = GetSpecialNodeTargets(task);
+				SpecialNodePaths pathsNode = GetSpecialNodePaths(task);
 
 				// Task children are always these three special nodes in this fixed order.
-				return new object[] { SpecialNodeDataDeclarations, SpecialNodeTargets, SpecialNodePaths };
+				return new object[] { dataDeclarationsNode, targetsNode, pathsNode };
 			}
 
 			else if (obj is RsWorkObject)
 			{
 				RsWorkObject wobj = (RsWorkObject)obj;
-				SpecialNodeWobjObjectFrame SpecialNodeWobjOFrame = GetSpecialNodeWobjObjectFrame(wobj);
+				SpecialNodeWobjObjectFrame objectFrameNode = GetSpecialNodeWobjObjectFrame(wobj);
 
-				return new object[] { SpecialNodeWobjOFrame };
+				return new object[] { objectFrameNode };
 			}
 
 			else if (obj is RsPathProcedure)
@@ -394,18 +394,18 @@ namespace ValleTia.ProjectBrowser
 
 			else if (obj is SpecialNodeTargets)
 			{
-				var sntargets = (SpecialNodeTargets)obj;
-				RsTask task = sntargets.Parent as RsTask;
+				var targetsNode = (SpecialNodeTargets)obj;
+				RsTask task = targetsNode.Parent as RsTask;
 
-				var l = new List<object>();
+				var children = new List<object>();
 				// The joint target node is shown only when the task declares at least one joint
 				// target, and it sits before the work objects.
 				if (task.FindDataDeclarationsByType(typeof(RsJointTarget)).Any())
 				{
-					l.Add(GetSpecialNodeJointTargets(sntargets));
+					children.Add(GetSpecialNodeJointTargets(targetsNode));
 				}
-				l.AddRange(GetUIVisibleObjects(sntargets.GetNodeChildren()));
-				return l;
+				children.AddRange(GetUIVisibleObjects(targetsNode.GetNodeChildren()));
+				return children;
 			}
 			else if (obj is SpecialNodeBase)
 				//special nodes
@@ -515,7 +515,7 @@ namespace ValleTia.ProjectBrowser
 					else if (obj is RsDataDeclaration)
 					{
 						RsDataDeclaration decl = (RsDataDeclaration)obj;
-						string localModifier = ((RsDataDeclaration)decl).Local ? "LOCAL " : string.Empty;
+						string localModifier = decl.Local ? "LOCAL " : string.Empty;
 						return String.Format("{0}{1}/{2}/{3}",
 							localModifier, decl.Parent.ToString(), decl.ModuleName, decl.Name);
 					}
@@ -752,9 +752,9 @@ namespace ValleTia.ProjectBrowser
 				{
 					RsWorkObject wobj = obj as RsWorkObject;
 
-					SpecialNodeWobjObjectFrame SpecialNodeWobjOFrame = GetSpecialNodeWobjObjectFrame(wobj);
+					SpecialNodeWobjObjectFrame objectFrameNode = GetSpecialNodeWobjObjectFrame(wobj);
 					// The frame node text is rebuilt from the new work object name.
-					SpecialNodeWobjOFrame.Name = newName + ProjectBrowser.OF;		//modify the name of the ObjectFrame for the wobjs
+					objectFrameNode.Name = newName + ProjectBrowser.OF;		//modify the name of the ObjectFrame for the wobjs
 
 					NamingManager.UpdateAllMoveInstructions(wobj, newName);
 				}
@@ -1277,7 +1277,7 @@ namespace ValleTia.ProjectBrowser
 			wobjNotFound = null;
 			argName = string.Empty;
 			RsPathProcedure proc = moveInstr.Parent as RsPathProcedure;
-			RsTask task = proc.Parent as RsTask; ;
+			RsTask task = proc.Parent as RsTask;
 
 			// Starts at NotVerified, so an instruction with neither a ToPoint nor a joint-position
 			// argument reports NotVerified rather than Verified.
@@ -1291,10 +1291,10 @@ namespace ValleTia.ProjectBrowser
 					// The lookup runs from the procedure's module, so data declared LOCAL in
 					// another module reads as not found and the instruction is marked as using a
 					// different module.
-					RsDataDeclaration instructionArgument = task.FindDataDeclarationFromModuleScope(argName, proc.ModuleName);
-					if (instructionArgument != null)
+					RsDataDeclaration argumentDeclaration = task.FindDataDeclarationFromModuleScope(argName, proc.ModuleName);
+					if (argumentDeclaration != null)
 					{
-						RsRobTarget robTargetArgument = instructionArgument as RsRobTarget;
+						RsRobTarget robTargetArgument = argumentDeclaration as RsRobTarget;
 						if (robTargetArgument != null)
 							status = robTargetArgument.ConfigurationStatus;
 					}
