@@ -693,8 +693,7 @@ namespace ValleTia.ProjectBrowser
 		{
 			// The whole rename, including the reference updates, is one undo step. On failure the
 			// step is discarded, and EndUndoStep still runs through finally.
-			string label = ProjectBrowser.RENAME_OBJECT;
-			Project.UndoContext.BeginUndoStep(label);
+			Project.UndoContext.BeginUndoStep(ProjectBrowser.RENAME_OBJECT);
 			ProjectObject prjObj;
 
 			try
@@ -1194,11 +1193,10 @@ namespace ValleTia.ProjectBrowser
 				string text = "";
 				if (fiStn == null)
 				{
-					string unsavedStationName = ProjectBrowser.UNSAVED_STATION;
 					// An unsaved station shows the bracketed placeholder. Otherwise the text is
 					// the file name, then the read-only mark, then "*" when there are unsaved
 					// changes.
-					return "[" + unsavedStationName + "]";
+					return "[" + ProjectBrowser.UNSAVED_STATION + "]";
 				}
 				text = Path.GetFileNameWithoutExtension(fiStn.FullName);
 				if (stn.ReadOnly)

@@ -264,8 +264,7 @@ namespace ValleTia.ProjectBrowser
             {
                 // A station never saved has no file, so a placeholder in brackets is shown, e.g.
                 // "[Unsaved]".
-                string unsaved = ProjectBrowser.UNSAVED_STATION;
-                result = "[" + unsaved + "]";
+                result = "[" + ProjectBrowser.UNSAVED_STATION + "]";
             }
             else
             {
@@ -361,7 +360,7 @@ namespace ValleTia.ProjectBrowser
 
         public virtual TreeImageOverlay GetNodeImageOverlay(object obj)
         {
-            TreeImageOverlay overlay = 0;
+            TreeImageOverlay overlay = TreeImageOverlay.None;
             PropertyInfo pi;
             bool isVisible;
 
@@ -516,11 +515,9 @@ namespace ValleTia.ProjectBrowser
                 return;
             }
 
-            string desc = ProjectBrowser.RENAME_OBJECT;
-
             // Every path ends the undo step in finally; a failed rename rolls back first, so a
             // partial rename does not remain in the undo history.
-            UndoContext.BeginUndoStep(desc);
+            UndoContext.BeginUndoStep(ProjectBrowser.RENAME_OBJECT);
 
             try
             {
@@ -614,9 +611,7 @@ namespace ValleTia.ProjectBrowser
         {
             if (target is SpecialNodeBase)
             {
-                string desc = ProjectBrowser.DRAG_DROP_OPERATION;
-
-                UndoContext.BeginUndoStep(desc);
+                UndoContext.BeginUndoStep(ProjectBrowser.DRAG_DROP_OPERATION);
 
                 try
                 {
