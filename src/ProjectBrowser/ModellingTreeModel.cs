@@ -34,8 +34,8 @@ namespace ValleTia.ProjectBrowser
             // When groups are hidden, the station's children are the flattened list of parts. An
             // attribute change on any container can change what that list holds, so the station's
             // children are rebuilt, not just the changed node's.
-            var ihasgc = e.ChangedObject as IHasGraphicComponents;
-            if (ihasgc != null && e.ChangeType == ProjectObjectChangeType.AttributeChange
+            var container = e.ChangedObject as IHasGraphicComponents;
+            if (container != null && e.ChangeType == ProjectObjectChangeType.AttributeChange
                 && _station != null && !ShowGroups)
             {
                 this.InvalidateNodeChildren(_station);
