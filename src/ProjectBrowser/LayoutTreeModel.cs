@@ -267,21 +267,21 @@ namespace ValleTia.ProjectBrowser
 
         private SpecialNodeCollisionObjects[] GetSpecialNodeCollisionObjects(CollisionSet collisionSet)
         {
-            SpecialNodeCollisionObjects[] storedNode;
-            if (!_collisionObjectMap.TryGetValue(collisionSet, out storedNode))
+            SpecialNodeCollisionObjects[] storedNodes;
+            if (!_collisionObjectMap.TryGetValue(collisionSet, out storedNodes))
             {
                 // The array is indexed by the CollisionSetObjectType value cast to int, with one
                 // slot each for A and B.
-                storedNode = new SpecialNodeCollisionObjects[2];
-                storedNode[(int)CollisionSetObjectType.A] = new SpecialNodeCollisionObjects(collisionSet, CollisionSetObjectType.A);
-                storedNode[(int)CollisionSetObjectType.B] = new SpecialNodeCollisionObjects(collisionSet, CollisionSetObjectType.B);
+                storedNodes = new SpecialNodeCollisionObjects[2];
+                storedNodes[(int)CollisionSetObjectType.A] = new SpecialNodeCollisionObjects(collisionSet, CollisionSetObjectType.A);
+                storedNodes[(int)CollisionSetObjectType.B] = new SpecialNodeCollisionObjects(collisionSet, CollisionSetObjectType.B);
 
-                storedNode[(int)CollisionSetObjectType.A].Name = StationManagement.Browsers.ProjectBrowser.COLLISION_OBJECTSA_NODE_NAME;
-                storedNode[(int)CollisionSetObjectType.B].Name = StationManagement.Browsers.ProjectBrowser.COLLISION_OBJECTSB_NODE_NAME;
+                storedNodes[(int)CollisionSetObjectType.A].Name = StationManagement.Browsers.ProjectBrowser.COLLISION_OBJECTSA_NODE_NAME;
+                storedNodes[(int)CollisionSetObjectType.B].Name = StationManagement.Browsers.ProjectBrowser.COLLISION_OBJECTSB_NODE_NAME;
 
-                _collisionObjectMap.Add(collisionSet, storedNode);
+                _collisionObjectMap.Add(collisionSet, storedNodes);
             }
-            return storedNode;
+            return storedNodes;
         }
 
         /// <inheritdoc />
