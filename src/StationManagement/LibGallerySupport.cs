@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Xml;
 using ValleTia.GUISupport;
 using ValleTia.StationLogic;
-using ABB.Robotics.Math;
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Documents;
 using ABB.Robotics.RobotStudio.Environment;

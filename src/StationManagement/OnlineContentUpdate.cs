@@ -1,5 +1,4 @@
 using ABB.Robotics.RobotStudio.Documents;
-using RobotStudio.API.Internal;
 
 namespace ValleTia.StationManagement
 {

@@ -1,4 +1,3 @@
-using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using ValleTia.GUISupport;

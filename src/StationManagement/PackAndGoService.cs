@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Linq;
-using System.Xml.XPath;
-using System.Xml.Serialization;
 using System.Threading.Tasks;
 
 using ABB.Robotics.RobotStudio;
@@ -23,7 +19,6 @@ using RobotStudio.API.Internal;
 using RobotStudio.API.Persistence;
 using RobotStudio.API.Internal.ExtensionManagement;
 using RobotStudio.Services.Controller;
-using RobotStudio.Services.RobApi;
 using RobotStudio.Services.Systems;
 using RobotStudio.Services.Systems.Gandalf;
 using RobotStudio.Services.Systems.SystemBuilder;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using RobotStudio.API.Internal;
-using RobotStudio.API;
 using RobotStudio.API.Persistence;
 
 namespace ValleTia.StationManagement

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Windows;
-using System.Windows.Controls;
 using RobotStudio.API.Internal;
 
 namespace ValleTia.StationManagement.GraphicConverter

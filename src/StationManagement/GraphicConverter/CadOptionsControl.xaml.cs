@@ -1,8 +1,3 @@
-using System.Windows;
-using System.Windows.Controls;
-using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Stations;
-using RobotStudio.API.Internal;
 
 namespace ValleTia.StationManagement.GraphicConverter
 {

@@ -1,11 +1,8 @@
-using System.Windows;
 using System.Windows.Controls;
 using RobotStudio.Services.GraphicConverters.Collada;
 using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using RobotStudio.API.Internal;
-using RobotStudio.Services.GraphicConverters;
 
 namespace ValleTia.StationManagement.GraphicConverter
 {

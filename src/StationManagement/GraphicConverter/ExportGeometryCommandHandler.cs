@@ -1,15 +1,9 @@
 using System;
-using System.Drawing;
-using System.Windows;
 using System.Windows.Forms.Integration;
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using RobotStudio.API.Internal;
-using RobotStudio.Services.GraphicConverters;
-using ABB.Robotics.RobotStudio.Stations.Forms;
-using RobotStudio.Services.GraphicConverters.Support2d;
-using System.Windows.Forms;
 
 namespace ValleTia.StationManagement.GraphicConverter
 {

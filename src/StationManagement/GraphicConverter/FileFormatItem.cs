@@ -1,5 +1,3 @@
-using ABB.Robotics.RobotStudio.Stations;
-using RobotStudio.API.Internal;
 
 namespace ValleTia.StationManagement.GraphicConverter
 {

@@ -1,4 +1,3 @@
-using System.Windows;
 using System.Windows.Controls;
 using ABB.Robotics.RobotStudio.Stations;
 

@@ -1,10 +1,7 @@
 using System;
-using System.ComponentModel;
-using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 
-using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Documents;
 using ABB.Robotics.RobotStudio.Environment;
 

@@ -10,14 +10,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.IO;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.Linq;
-using ABB.Robotics.RobotStudio.UI;
 using ABB.Robotics.RobotStudio.Diagnostics;
-using ABB.Robotics.Math;
 namespace ValleTia.StationManagement.LibraryManager
 {
 	public class LibraryManager : UserControl

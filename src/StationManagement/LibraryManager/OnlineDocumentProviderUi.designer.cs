@@ -1,13 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
-using System.Data;
-using System.Text;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
 
-using RobotStudio.API.Internal;
 using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Documents;
 

@@ -2,15 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using
-    ABB.Robotics.RobotStudio;
-using
-    ABB.Robotics.RobotStudio.Environment;
+using ABB.Robotics.RobotStudio;
+using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Documents;
-using
-    ABB.Robotics.RobotStudio.Stations;
-using
-    ValleTia.GUISupport;
+using ValleTia.GUISupport;
 using Project = ABB.Robotics.RobotStudio.Project;
 using RobotStudio.API.Internal;
 

@@ -4,8 +4,6 @@ using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using ValleTia.GUISupport;
 using ValleTia.StationLogic;
-using ValleTia.StationLogic.Extensions;
-using RobotStudio.API.Internal;
 using System;
 using System.Diagnostics;
 using System.IO;
