@@ -392,19 +392,19 @@ namespace ValleTia.StationManagement.LibraryManager
 				double scaleX = (double)imageList1.ImageSize.Width / (double)image.Width;
 				double scaleY = (double)imageList1.ImageSize.Height / (double)image.Height;
 
-				Bitmap image2;
+				Bitmap listImage;
 
 				// if same aspect, use image
 				if (scaleX == scaleY)
 				{
 					// With the same aspect ratio the image is stretched straight to the list's
 					// image size.
-					image2 = new Bitmap(image, imageList1.ImageSize);
+					listImage = new Bitmap(image, imageList1.ImageSize);
 				}
 				else
 				{
 					// else create new image of requested size
-					image2 = new Bitmap(imageList1.ImageSize.Width, imageList1.ImageSize.Height);
+					listImage = new Bitmap(imageList1.ImageSize.Width, imageList1.ImageSize.Height);
 
 					// Images are only enlarged by a factor of 2 or more; smaller factors, and any
 					// shrinking, draw at the original size, centered and cut off if larger.
@@ -417,12 +417,12 @@ namespace ValleTia.StationManagement.LibraryManager
 					// (8,4).
 					Point location = new Point((imageList1.ImageSize.Width - scaledImageSize.Width) / 2, (imageList1.ImageSize.Height - scaledImageSize.Height) / 2);
 
-					System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(image2);
+					System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(listImage);
 					g.DrawImage(image, location.X, location.Y, scaledImageSize.Width, scaledImageSize.Height);
 					g.Dispose();
 				}
 
-				imageList1.Images.Add(key, image2);
+				imageList1.Images.Add(key, listImage);
 			}
 		}
 
@@ -543,18 +543,18 @@ namespace ValleTia.StationManagement.LibraryManager
 			}
 
 			// Open folder and Properties need exactly one selected item.
-			ListViewItem lvi2 = listViewResults.SelectedItems.Count == 1 ? listViewResults.SelectedItems[0] : null;
-			tsOpenFolder.Enabled = lvi2 != null;
-			if (lvi2 != null)
+			ListViewItem selectedItem = listViewResults.SelectedItems.Count == 1 ? listViewResults.SelectedItems[0] : null;
+			tsOpenFolder.Enabled = selectedItem != null;
+			if (selectedItem != null)
 			{
-				DocumentInfo di = lvi2.Tag as DocumentInfo;
+				DocumentInfo di = selectedItem.Tag as DocumentInfo;
 				// Only check if online. Otherwise we download documents that may not even exist in the environment.
 				if (di == null || di.Online && (di.Online && !di.Downloaded))
 				{
 					tsOpenFolder.Enabled = false;
 				}
 			}
-			tsProperties.Enabled = lvi2 != null && lvi2.Tag is DocumentInfo;
+			tsProperties.Enabled = selectedItem != null && selectedItem.Tag is DocumentInfo;
 		}
 
 		//----------------------------------------------------------------------------
@@ -924,20 +924,20 @@ namespace ValleTia.StationManagement.LibraryManager
 
 			ListViewItem item = new ListViewItem(title);
 			string s;
-			List<string> sb = new List<string>();
+			List<string> details = new List<string>();
 			if (!string.IsNullOrEmpty(docInfo.Author))
-				sb.Add(docInfo.Author);
+				details.Add(docInfo.Author);
 			if (!string.IsNullOrEmpty(docInfo.Revision))
 			{
 				int n;
 				// Purely numeric revisions get a "rev " prefix; for example "3" shows as "rev 3",
 				// while "B2" is shown as it is.
-				sb.Add((int.TryParse(docInfo.Revision, out n) ? "rev " : "") + docInfo.Revision);
+				details.Add((int.TryParse(docInfo.Revision, out n) ? "rev " : "") + docInfo.Revision);
 			}
 			if (!string.IsNullOrEmpty(docInfo.Comments))
-				sb.Add(docInfo.Comments);
-			if (sb.Count > 0)
-				item.SubItems.Add(string.Join("; ", sb.ToArray()));
+				details.Add(docInfo.Comments);
+			if (details.Count > 0)
+				item.SubItems.Add(string.Join("; ", details.ToArray()));
 
 			// Size is shown in whole KB and rounded down, so 1500 bytes shows as 1 KB.
 			s = string.Format("{0}; {1} KB", docInfo.LastWrite.ToShortDateString(), docInfo.FileSize / 1024);
@@ -1224,8 +1224,8 @@ namespace ValleTia.StationManagement.LibraryManager
 
 			// The location filter only applies while the advanced panel is shown; null searches
 			// all providers.
-			DocumentProvider loc2 = panelAdvanced.Visible ? comboBoxLocation.SelectedItem as DocumentProvider : null;
-			_currentSearch = new SearchSpec(loc2, string.Empty, predicate, true, this);
+			DocumentProvider location = panelAdvanced.Visible ? comboBoxLocation.SelectedItem as DocumentProvider : null;
+			_currentSearch = new SearchSpec(location, string.Empty, predicate, true, this);
 
 			// "Search within results" filters the items already listed instead of querying again,
 			// and finishes at once without waiting for idle.
@@ -1514,7 +1514,7 @@ namespace ValleTia.StationManagement.LibraryManager
 
 			int start = 0;
 			bool inQuote = false;
-			bool skipting = false;
+			bool keepEmptyTerm = false;
 			while (start < searchString.Length)
 			{
 				// Outside quotes the scan stops at the next separator; inside quotes it stops only
@@ -1529,7 +1529,7 @@ namespace ValleTia.StationManagement.LibraryManager
 				term = inQuote ? term.Trim('"') : term.Trim(logicWhite.ToCharArray());
 				// After a term ending in '=' the next term is kept even when empty, so "size=" followed
 				// by an empty quoted value yields that value, not the empty text before its quote.
-				if (skipting && (inQuote || searchString[i] != '"') || !string.IsNullOrEmpty(term))
+				if (keepEmptyTerm && (inQuote || searchString[i] != '"') || !string.IsNullOrEmpty(term))
 				{
 					char sep = searchString[i];
 					// A field separator is re-attached to its term so BuildPredicate can tell
@@ -1541,7 +1541,7 @@ namespace ValleTia.StationManagement.LibraryManager
 				}
 				// The flag is taken from the term just produced and applies only to the one term
 				// that follows; an opening quote right after '=' passes it on to the quoted term.
-				skipting = term.EndsWith("=") || skipting && term.Length == 0 && !inQuote && searchString[i] == '"';
+				keepEmptyTerm = term.EndsWith("=") || keepEmptyTerm && term.Length == 0 && !inQuote && searchString[i] == '"';
 
 				// A closing quote ends quoted mode. An opening quote starts it for the next scan.
 				// Parentheses become their own terms, and they are added after the term they
@@ -1788,11 +1788,11 @@ namespace ValleTia.StationManagement.LibraryManager
 					!isReadOnly;
 
 				// Embedded files are always "PackAndGo"
-				tsPackAndGo.Checked = pd.Type == ProjectDocumentType.EmbeddedFile || ((int)pd.Flags & 2) != 0;
+				tsPackAndGo.Checked = pd.Type == ProjectDocumentType.EmbeddedFile || (pd.Flags & ProjectDocumentFlags.PackAndGo) != 0;
 
 				// Only folders can be made recursive
 				tsRecursive.Enabled = pd.Type == ProjectDocumentType.Folder && tsPackAndGo.Enabled && tsPackAndGo.Checked;
-				tsRecursive.Checked = ((int)pd.Flags & 4) != 0;
+				tsRecursive.Checked = (pd.Flags & ProjectDocumentFlags.Recursive) != 0;
 			}
 
 			tsRemove.Enabled = listViewResults.SelectedItems.Count > 0;
@@ -1898,7 +1898,7 @@ namespace ValleTia.StationManagement.LibraryManager
 				// always closed.
 				if (pd == null)
 					return;
-				if (((int)pd.Flags & 2) != 0)
+				if ((pd.Flags & ProjectDocumentFlags.PackAndGo) != 0)
 					pd.Flags &= ~ProjectDocumentFlags.PackAndGo;
 				else
 					pd.Flags |= ProjectDocumentFlags.PackAndGo;
@@ -1918,7 +1918,7 @@ namespace ValleTia.StationManagement.LibraryManager
 				ProjectDocument pd = listViewResults.SelectedItems[0].Tag as ProjectDocument;
 				if (pd == null)
 					return;
-				if (((int) pd.Flags & 4) != 0)
+				if ((pd.Flags & ProjectDocumentFlags.Recursive) != 0)
 					pd.Flags &= ~ProjectDocumentFlags.Recursive;
 				else
 					pd.Flags |= ProjectDocumentFlags.Recursive;
