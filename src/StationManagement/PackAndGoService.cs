@@ -56,8 +56,7 @@ namespace ValleTia.StationManagement
 
       if (File.Exists(gandalfSpecification))
       {
-        var resultsGandalf = await AddDistributionPackagesAsync(gandalfSpecification, targetDir);
-        return resultsGandalf;
+        return await AddDistributionPackagesAsync(gandalfSpecification, targetDir);
       }
 
       //pre-gandalf handling of MediaPools
@@ -568,8 +567,8 @@ namespace ValleTia.StationManagement
       // recursivly save the subobjects
       if (obj is IHasGraphicComponents)
       {
-        foreach (GraphicComponent obj2 in ((IHasGraphicComponents)obj).GraphicComponents)
-          PackLibraries(obj2, savedLibraries, targetDir, libOptions, includeABBLibs);
+        foreach (GraphicComponent child in ((IHasGraphicComponents)obj).GraphicComponents)
+          PackLibraries(child, savedLibraries, targetDir, libOptions, includeABBLibs);
       }
     }
 
@@ -715,13 +714,13 @@ namespace ValleTia.StationManagement
           }
         }
         // don't need preview file in activeworkfolder
-        string fileName = Path.Combine(new string[] { Path.Combine(data.TempUnpackPath, "Preview.png") });
+        string fileName = Path.Combine(data.TempUnpackPath, "Preview.png");
         if (File.Exists(fileName))
         {
           File.Delete(fileName);
         }
         // don't need metadata file in activeworkfolder
-        fileName = Path.Combine(new string[] { Path.Combine(data.TempUnpackPath, "Metadata.xml") });
+        fileName = Path.Combine(data.TempUnpackPath, "Metadata.xml");
         if (File.Exists(fileName))
         {
           File.Delete(fileName);
@@ -799,15 +798,15 @@ namespace ValleTia.StationManagement
             var root = XDocument.Load(systemXml).Root.Element("UsedMedia");
 
             if (root != null)
-              foreach (var robotWare in root.Elements("Media"))
+              foreach (var mediaElement in root.Elements("Media"))
               {
-                if (robotWare.Attribute("name").Value == "RobotWare")
+                if (mediaElement.Attribute("name").Value == "RobotWare")
                 {
-                  originalRobotWare = new UnpackMediaData(robotWare.Attribute("path").Value, robotWare.Attribute("version").Value);
+                  originalRobotWare = new UnpackMediaData(mediaElement.Attribute("path").Value, mediaElement.Attribute("version").Value);
                 }
                 else
                 {
-                  UnpackMediaData media = new UnpackMediaData(robotWare.Attribute("path").Value);
+                  UnpackMediaData media = new UnpackMediaData(mediaElement.Attribute("path").Value);
                   string internalMediaPoolLocation = Path.Combine(data.TempUnpackPath, MediaPoolDir, media.Name);
                   // An external pool bundled in the archive is pointed at where it will sit after
                   // copying into targetDir; otherwise the recorded path is kept if it exists, or
@@ -901,8 +900,8 @@ namespace ValleTia.StationManagement
           }
 
           // create the system data object
-          var bd = new UnpackSystemData(Path.GetFileName(systemFolder), backupName, originalRobotWare, originalExternalOptions);
-          data.Systems.Add(bd);
+          var systemData = new UnpackSystemData(Path.GetFileName(systemFolder), backupName, originalRobotWare, originalExternalOptions);
+          data.Systems.Add(systemData);
         }
       }
 
@@ -960,8 +959,8 @@ namespace ValleTia.StationManagement
         }
 
         // find all systems we need to restore backups on
-        var bcs = from sd in data.Systems where (sd.RestoreBackup && !string.IsNullOrEmpty(sd.BackupName)) select sd;
-        if (bcs.Count() > 0)
+        var backupSystems = from sd in data.Systems where (sd.RestoreBackup && !string.IsNullOrEmpty(sd.BackupName)) select sd;
+        if (backupSystems.Count() > 0)
         {
           if (progress != null)
             progress(Resources.UNPACK_PROGRESS_BACKUP);
@@ -969,7 +968,7 @@ namespace ValleTia.StationManagement
           var tasks = new List<Task>();
           // Restores run concurrently, and each one handles its own failure, so one failed restore
           // does not stop the others.
-          foreach (var sd in bcs)
+          foreach (var sd in backupSystems)
             tasks.Add(RestoreBackup(sd, targetDir, data.NewFormat, progress));
 
           await Task.WhenAll(tasks);
@@ -1122,7 +1121,7 @@ namespace ValleTia.StationManagement
       }
 
       // delete the controller image
-      var imagePath = Path.Combine(Path.Combine(targetPath, newFormat ? SystemDirNew : SystemDirOld, sd.SystemName, "INTERNAL\\image.bin"));
+      var imagePath = Path.Combine(targetPath, newFormat ? SystemDirNew : SystemDirOld, sd.SystemName, "INTERNAL\\image.bin");
       if (File.Exists(imagePath))
         File.Delete(imagePath);
     }
@@ -1226,7 +1225,7 @@ namespace ValleTia.StationManagement
         }
         catch (IOException)
         {
-          // 12 seconds for deleting a facory system
+          // 12 seconds for deleting a factory system
           if (i == 5)
             throw;
           else

@@ -193,9 +193,9 @@ namespace ValleTia.StationManagement
 				// With four or more numbers, the larger of the third and fourth becomes the build
 				// part and the smaller the revision: [6, 12, 2, 1] gives 6.12.2.1. With three
 				// numbers, [6, 12, 3] gives 6.12.3.0.
-				int patch = numbers.Length > 3 ? Math.Max(numbers[2], numbers[3]) : (numbers.Length > 2 ? numbers[2] : 0);
-				int minor = numbers.Length > 3 ? Math.Min(numbers[2], numbers[3]) : 0;
-				version = new Version(numbers[0], numbers[1], patch, minor);
+				int build = numbers.Length > 3 ? Math.Max(numbers[2], numbers[3]) : (numbers.Length > 2 ? numbers[2] : 0);
+				int revision = numbers.Length > 3 ? Math.Min(numbers[2], numbers[3]) : 0;
+				version = new Version(numbers[0], numbers[1], build, revision);
 			}
 			else
 			{

@@ -380,11 +380,11 @@ namespace ValleTia.StationManagement
                     else if(radioButtonLibPG.Checked) text += "\t" + radioButtonLibPG.Text + Environment.NewLine;
                 }
 
-                foreach (UnpackSystemData pSys in _data.Systems)
+                foreach (UnpackSystemData systemData in _data.Systems)
                 {
-                    text += string.Format(Resources.UNPACK_CAPTION_SYSTEM, pSys.SystemName) + ":" + Environment.NewLine;
-                    text += "\t" + Resources.UNPACK_MSG_ROBOTWARE + ": " + pSys.SelectedRobotWare + Environment.NewLine;
-                    if(pSys.RestoreBackup)
+                    text += string.Format(Resources.UNPACK_CAPTION_SYSTEM, systemData.SystemName) + ":" + Environment.NewLine;
+                    text += "\t" + Resources.UNPACK_MSG_ROBOTWARE + ": " + systemData.SelectedRobotWare + Environment.NewLine;
+                    if(systemData.RestoreBackup)
                     {
                         text += "\t" + checkBoxBackups.Text + Environment.NewLine;
                     }
@@ -494,43 +494,43 @@ namespace ValleTia.StationManagement
         /// </summary>
         private void UpdateNextButtonEnabled()
         {
-            bool bRes = true;
+            bool nextEnabled = true;
             this.errorProvider1.Clear();
 
             if(advancedWizard1.CurrentPage == wizardPageSource) 
             {
                 #region Source Directory
-                bRes = !string.IsNullOrEmpty(textBoxSource.Text);
-                if(bRes && !System.IO.File.Exists(textBoxSource.Text))
+                nextEnabled = !string.IsNullOrEmpty(textBoxSource.Text);
+                if(nextEnabled && !System.IO.File.Exists(textBoxSource.Text))
                 {
                     this.errorProvider1.SetError(textBoxSource, Resources.FileNotFound);
-                    bRes = false;
+                    nextEnabled = false;
                 }
                 #endregion
  
                 #region Target directory
                 // The length limit is known only after an open; _result is null before then and
                 // after any source change, so this check is skipped.
-                if(bRes && _result != null && textBoxTarget.Text.Length > _result.MaxTargetPathLength)
+                if(nextEnabled && _result != null && textBoxTarget.Text.Length > _result.MaxTargetPathLength)
                 {
                     this.errorProvider1.SetError(textBoxTarget, Resources.TooLongPath);
-                    bRes = false;
+                    nextEnabled = false;
                 }
 
-                if(bRes && !FileServices.IsValidDirectory(this.textBoxTarget.Text, false, true, true))
+                if(nextEnabled && !FileServices.IsValidDirectory(this.textBoxTarget.Text, false, true, true))
                 {
                     this.errorProvider1.SetError(textBoxTarget, Resources.InvalidDirectory);
-                    bRes = false;
+                    nextEnabled = false;
                 }
 
-                if(bRes && this.checkConvertToSolution.Checked && Directory.Exists(this.textBoxTarget.Text) && Directory.GetFileSystemEntries(this.textBoxTarget.Text).Length > 0)
+                if(nextEnabled && this.checkConvertToSolution.Checked && Directory.Exists(this.textBoxTarget.Text) && Directory.GetFileSystemEntries(this.textBoxTarget.Text).Length > 0)
                 {
                     this.errorProvider1.SetError(textBoxTarget, Resources.DestinationExists);
-                    bRes = false;
+                    nextEnabled = false;
                 }
 
                 // check for invalid VC path
-                if (bRes)
+                if (nextEnabled)
                 {
                     // A VC path error blocks Next only when the archive has a "Systems/" entry.
                     // Next stays disabled even if neither flag matches and no error text is set.
@@ -565,7 +565,7 @@ namespace ValleTia.StationManagement
                                 this.errorProvider1.SetError(textBoxTarget, Resources.InvalidVCPath);
                             }
 
-                            bRes = false;
+                            nextEnabled = false;
                         }
                     }
                 }
@@ -577,22 +577,22 @@ namespace ValleTia.StationManagement
                 var mediaInfo = _data.Systems[_currentSystem].SelectedRobotWare;
                 if (mediaInfo != null)
                 {
-                    bRes = true;
+                    nextEnabled = true;
                     // Next needs a selected version compatible with the version the system was
                     // packed with.
                     if (!RobotWareHelper.CheckVersionCompatibility(new RobotStudio.Services.RobApi.RobMediaVersion(_data.Systems[_currentSystem].OriginalRobotWare.version), mediaInfo.Version))
                     {
-                        bRes = false;
+                        nextEnabled = false;
                         this.errorProvider1.SetError(this.robotWareSelector, Resources.IncompatibleVersion);
                     }
                 }
                 else
                 {
-                    bRes = false;
+                    nextEnabled = false;
                     this.errorProvider1.SetError(this.robotWareSelector, Resources.UnpackNoRobotWareSelected);
                 }
             }
-            advancedWizard1.NextButtonEnabled = bRes;
+            advancedWizard1.NextButtonEnabled = nextEnabled;
         }
 
         private void UpdateSystemPage(int n)
