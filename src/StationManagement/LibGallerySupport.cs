@@ -18,8 +18,8 @@ namespace ValleTia.StationManagement
 	{
 		public static void Initialize()
 		{
-			((CommandBarPopup)CommandBarGalleryPopup.FromID("LibGalleryABB")).UpdateContent += LibGallerySupport_UpdateContent;
-			((CommandBarPopup)CommandBarGalleryPopup.FromID("LibGalleryBaseComponents")).UpdateContent += LibGallerySupport_UpdateContent;
+			CommandBarGalleryPopup.FromID("LibGalleryABB").UpdateContent += LibGallerySupport_UpdateContent;
+			CommandBarGalleryPopup.FromID("LibGalleryBaseComponents").UpdateContent += LibGallerySupport_UpdateContent;
 
 			CommandBarPopup.FromID("MenuComponents").UpdateContent += MenuComponents_UpdateContent;
 			CommandBarPopup.FromID("MenuGeometry").UpdateContent += MenuComponents_UpdateContent;

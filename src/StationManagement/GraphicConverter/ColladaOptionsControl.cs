@@ -32,9 +32,9 @@ namespace ValleTia.StationManagement.GraphicConverter
 		/// </summary>
 		public void AdjustSettings(ProjectObject prjObject)
 		{
-			IGfxObject ctrl = prjObject as IGfxObject;
+			IGfxObject gfxObject = prjObject as IGfxObject;
 			this.CheckBox_1.IsEnabled =
-				(ctrl == null) || GfxProperties.GetVisible(ctrl, false);
+				(gfxObject == null) || GfxProperties.GetVisible(gfxObject, false);
 
 			if (!this.CheckBox_1.IsEnabled)
 			{

@@ -15,7 +15,7 @@ namespace ValleTia.StationManagement.GraphicConverter
 	{
 		public static void Register()
 		{
-			CommandBarButton cmd = CommandBarButton.FromID("FileExportGeometry") as CommandBarButton;
+			CommandBarButton cmd = CommandBarButton.FromID("FileExportGeometry");
 			cmd.UpdateCommandUI += new UpdateCommandUIEventHandler(ExportGeometryCommandHandler_UpdateCommandUI);
 			cmd.ExecuteCommand += new ExecuteCommandEventHandler(ExportGeometryCommandHandler_ExecuteCommand);
 
@@ -116,11 +116,11 @@ namespace ValleTia.StationManagement.GraphicConverter
 			ToolControlServices.ShowToolControl(eh, null, null);
 			// The tool closes when the active project changes. The handler on this static event is
 			// removed when the host is disposed, so a closed pane is not kept alive.
-			EventHandler CloseTool = (s, ee) => { ToolControlServices.CloseActiveToolControl(); };
-			Project.ActiveProjectChanged += CloseTool;
+			EventHandler closeTool = (s, ee) => { ToolControlServices.CloseActiveToolControl(); };
+			Project.ActiveProjectChanged += closeTool;
 			eh.Disposed += (s, g) => 
 			{
-				Project.ActiveProjectChanged -= CloseTool;
+				Project.ActiveProjectChanged -= closeTool;
 			};
 		}
 
