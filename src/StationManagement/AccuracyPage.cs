@@ -2,7 +2,6 @@ namespace ValleTia.StationManagement
 {
 	using System;
 	using System.ComponentModel;
-	using System.Drawing;
 	using System.Windows.Forms;
 
 

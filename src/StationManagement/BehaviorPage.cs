@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Environment;
 
 namespace ValleTia.StationManagement
 {

@@ -1,12 +1,7 @@
-using ValleTia.StationManagement;
 using System;
 using System.ComponentModel;
-using System.Drawing;
 using System.Windows.Forms;
-using ABB.Robotics;
 using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Environment;
-using Gui = ABB.Robotics.RobotStudio.UI;
 
 
 namespace ValleTia.StationManagement

@@ -6,7 +6,6 @@ namespace ValleTia.StationManagement
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
-    using System.Drawing;
     using System.IO;
     using System.Linq;
     using System.Windows.Forms;

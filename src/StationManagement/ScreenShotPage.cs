@@ -1,12 +1,7 @@
 using System;
-using System.Collections.Generic;
-using System.Text;
 using System.Windows.Forms;
 using System.ComponentModel;
 using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Environment;
-using ABB.Robotics.RobotStudio.Stations;
-using RobotStudio.UI.Simulation;
 using ValleTia.GUISupport;
 
 namespace ValleTia.StationManagement { 

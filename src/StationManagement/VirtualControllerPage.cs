@@ -1,8 +1,4 @@
-using System;
-using System.Windows.Forms;
 using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Environment;
-using ABB.Robotics.RobotStudio.Stations;
 namespace ValleTia.StationManagement
 {
     /// <summary>

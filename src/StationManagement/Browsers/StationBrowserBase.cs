@@ -1,22 +1,11 @@
-using ABB.Robotics.RobotStudio.Controls;
 using ABB.Robotics.RobotStudio.Environment;
-using ABB.Robotics.RobotStudio.Stations.Forms;
-using ValleTia.GUISupport;
-using RobotStudio.API.Internal;
-using ValleTia.StationManagement;
 using RobotStudio.API.Internal.Forms;
 using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Windows;
 using System.Windows.Forms;
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.UI;
-using ABB.Robotics;
 using System.Linq;
 using ABB.Robotics.RobotStudio.Stations;
-using Micro = ABB.Robotics.Math;
-using Res = ValleTia.StationManagement.Resources;
 using System.Windows.Forms.Integration;
 
 namespace ValleTia.StationManagement.Browsers

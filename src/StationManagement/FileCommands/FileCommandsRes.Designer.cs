@@ -1,5 +1,4 @@
 namespace ValleTia.StationManagement.FileCommands {
-    using System.Reflection;
     
     
     /// <summary>

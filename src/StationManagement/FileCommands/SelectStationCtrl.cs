@@ -1,12 +1,8 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
-using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Diagnostics;
-using ABB.Robotics.RobotStudio.Stations;
 using RobotStudio.API.Internal;
 using ValleTia.GUISupport;
 
