@@ -38,7 +38,7 @@ namespace ValleTia.StationManagement
 			ABB.Robotics.RobotStudio.Options.SetValue("RobotStudio","Simulator.Resolution",this._resolutions[this.trackBarStep.Value]);
 			// This inverts the ×10 in Reset. For example, slider 15 is stored as 1.5 and labelled
 			// 150%.
-			ABB.Robotics.RobotStudio.Options.SetValue("RobotStudio","Simulator.Speed",(double)this.trackBarSpeed.Value*0.1);
+			ABB.Robotics.RobotStudio.Options.SetValue("RobotStudio","Simulator.Speed",this.trackBarSpeed.Value*0.1);
 			ABB.Robotics.RobotStudio.Options.SetValue("RobotStudio","Simulator.FullSpeed",this.checkBoxFullSpeed.Checked);
 
 			Modified = false;
@@ -103,7 +103,7 @@ namespace ValleTia.StationManagement
 		
 		private void trackBarSpeed_ValueChanged(object sender, System.EventArgs e)
 		{
-			this.labelSpeed.Text = ((int)(10*this.trackBarSpeed.Value)).ToString() + "%";
+			this.labelSpeed.Text = (10*this.trackBarSpeed.Value).ToString() + "%";
 			Modified = true;
 		}
 

@@ -244,8 +244,8 @@ namespace ValleTia.StationManagement
             // Galleries and menus are shown only while the active project is a Station. With no
             // project or a non-station project they are hidden and the combos are disabled.
             var mode = (Project.ActiveProject is Station) ? CommandBarPopupEnableMode.AlwaysShow : CommandBarPopupEnableMode.AlwaysHide;
-            ((CommandBarPopup)CommandBarGalleryPopup.FromID("RobotSystemGallery")).Enabled = mode;
-            ((CommandBarPopup)CommandBarGalleryPopup.FromID("LibGalleryABB")).Enabled = mode;
+            CommandBarGalleryPopup.FromID("RobotSystemGallery").Enabled = mode;
+            CommandBarGalleryPopup.FromID("LibGalleryABB").Enabled = mode;
             CommandBarPopup.FromID("MenuComponents").Enabled = mode;
             CommandBarPopup.FromID("MenuGeometry").Enabled = mode;
 
@@ -264,8 +264,8 @@ namespace ValleTia.StationManagement
             if (!(window.Control is Browsers.IStationBrowser hasActiveProject))
             {
                 T newItem = new T();
-                hasActiveProject = (Browsers.IStationBrowser)(Control)newItem;
-                window.Control = (Control)newItem;
+                hasActiveProject = newItem;
+                window.Control = newItem;
             }
             Project activeProject = Project.ActiveProject;
             // The project may be null, and the browser is still told about it.
@@ -394,12 +394,11 @@ namespace ValleTia.StationManagement
                 mech?.Highlight(highlight);
                 // Besides the task's own mechanism, units found for the task are highlighted when
                 // their type is not Normal.
-                HighlightExternalAxes(obj as RsTask, highlight);
+                HighlightExternalAxes(task, highlight);
                 return;
             }
-            if (obj is RsIrc5Controller c)
+            if (obj is RsIrc5Controller controller)
             {
-                ABB.Robotics.RobotStudio.Stations.RsIrc5Controller controller = c;
                 // Only controllers that sit directly under a Station are handled.
                 if (!(controller.Parent is Station))
                     return;
@@ -444,8 +443,8 @@ namespace ValleTia.StationManagement
             else if (obj is SpecialNodes.SpecialNodeCollisionObjects)
             {
                 // Each child goes back through SpecialHighlight, so children get the same handling
-                // as a direct selection. The cast needs GetNodeChildren to return an object array.
-                object[] children = (object[])((SpecialNodes.SpecialNodeBase)obj).GetNodeChildren();
+                // as a direct selection.
+                object[] children = ((SpecialNodes.SpecialNodeBase)obj).GetNodeChildren();
                 foreach (object child in children)
                     SpecialHighlight(child, highlight);
             }
