@@ -18,10 +18,10 @@ namespace ValleTia.StationManagement
 			get { return "IOSimulatorWindow"; }
 		}
 
-		private static  int num = 0;
+		private static  int windowCount = 0;
 
 		public IOSimulatorWindow()
-			: base("IOSimulatorWindow" + (++num), "I/O Simulator")
+			: base("IOSimulatorWindow" + (++windowCount), "I/O Simulator")
 		{
 			Control = new IOSimulator();
 			Project.ActiveProjectChanged += Project_ActiveProjectChanged;
@@ -30,9 +30,9 @@ namespace ValleTia.StationManagement
 		
 		public static void Init()
 		{
-			CommandBarButton editStationInt = CommandBarButton.FromID("ControllerIOSimulator");
-			editStationInt.UpdateCommandUI += cmd_UpdateCommandUI;
-			editStationInt.ExecuteCommand += cmd_ExecuteCommand;
+			CommandBarButton ioSimulatorButton = CommandBarButton.FromID("ControllerIOSimulator");
+			ioSimulatorButton.UpdateCommandUI += cmd_UpdateCommandUI;
+			ioSimulatorButton.ExecuteCommand += cmd_ExecuteCommand;
 		}
 
 		static void cmd_UpdateCommandUI(object sender, UpdateCommandUIEventArgs e)

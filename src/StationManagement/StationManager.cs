@@ -261,15 +261,15 @@ namespace ValleTia.StationManagement
         {
             // A control that already implements IStationBrowser is kept and only its project is
             // replaced. Otherwise a new T is created once and installed in the window.
-            if (!(window.Control is Browsers.IStationBrowser hasActiveProject))
+            if (!(window.Control is Browsers.IStationBrowser browser))
             {
-                T newItem = new T();
-                hasActiveProject = newItem;
-                window.Control = newItem;
+                T newBrowser = new T();
+                browser = newBrowser;
+                window.Control = newBrowser;
             }
             Project activeProject = Project.ActiveProject;
             // The project may be null, and the browser is still told about it.
-            hasActiveProject.SetActiveProject(activeProject);
+            browser.SetActiveProject(activeProject);
         }
         private static void FillCombos()
         {

@@ -23,13 +23,13 @@ namespace ValleTia.StationManagement
 			RegisterCommand("CreateTagCtx");
 			RegisterCommand("RemoveFromTag");
 
-			CommandBarButtonGroup combTagList = CommandBarButtonGroup.FromID("TagsList");
-			combTagList.ExecuteCommand += tagListGroup_ExecuteCommand;
-			combTagList.DisplayCommandGroup += tagListGroup_DisplayCommandGroup;
+			CommandBarButtonGroup tagListGroup = CommandBarButtonGroup.FromID("TagsList");
+			tagListGroup.ExecuteCommand += tagListGroup_ExecuteCommand;
+			tagListGroup.DisplayCommandGroup += tagListGroup_DisplayCommandGroup;
 
-			CommandBarButtonGroup visCombo = CommandBarButtonGroup.FromID("TagVisibilityList");
-			visCombo.ExecuteCommand += tagVisibilityGroup_ExecuteCommand;
-			visCombo.DisplayCommandGroup += tagVisibilityGroup_DisplayCommandGroup;
+			CommandBarButtonGroup tagVisibilityGroup = CommandBarButtonGroup.FromID("TagVisibilityList");
+			tagVisibilityGroup.ExecuteCommand += tagVisibilityGroup_ExecuteCommand;
+			tagVisibilityGroup.DisplayCommandGroup += tagVisibilityGroup_DisplayCommandGroup;
 
 			_indeterminateImage = Images.Indeterminate;
 		}
@@ -51,8 +51,8 @@ namespace ValleTia.StationManagement
 					return Project.ActiveProject is Station;
 
 				case "RemoveFromTag":
-					Window theTagwindow = UIEnvironment.Windows["TagBrowser"];
-					TagBrowser tb = theTagwindow == null ? null : theTagwindow.Control as TagBrowser;
+					Window tagWindow = UIEnvironment.Windows["TagBrowser"];
+					TagBrowser tb = tagWindow == null ? null : tagWindow.Control as TagBrowser;
 					// Disabled when the tag browser window is not open.
 					return tb == null ? false : tb.CanRemoveSelectedItems();
 			}
