@@ -22,29 +22,29 @@ namespace ValleTia.StationManagement
         
         public static void Register()
         {
-            CommandBarButton button1 = CommandBarButton.FromID("FileCaptureAppStart");
-            button1.UpdateCommandUI += new UpdateCommandUIEventHandler(appStart_UpdateCommandUI);
-            button1.ExecuteCommand += new ExecuteCommandEventHandler(appStart_ExecuteCommand);
+            CommandBarButton appStartButton = CommandBarButton.FromID("FileCaptureAppStart");
+            appStartButton.UpdateCommandUI += new UpdateCommandUIEventHandler(appStart_UpdateCommandUI);
+            appStartButton.ExecuteCommand += new ExecuteCommandEventHandler(appStart_ExecuteCommand);
 
-            CommandBarButton button2 = CommandBarButton.FromID("FileCaptureDocStart");
-            button2.UpdateCommandUI += new UpdateCommandUIEventHandler(docStart_UpdateCommandUI);
-            button2.ExecuteCommand += new ExecuteCommandEventHandler(docStart_ExecuteCommand);
+            CommandBarButton docStartButton = CommandBarButton.FromID("FileCaptureDocStart");
+            docStartButton.UpdateCommandUI += new UpdateCommandUIEventHandler(docStart_UpdateCommandUI);
+            docStartButton.ExecuteCommand += new ExecuteCommandEventHandler(docStart_ExecuteCommand);
 
-            CommandBarButton button3 = CommandBarButton.FromID("FileCaptureStop");
-            button3.UpdateCommandUI += new UpdateCommandUIEventHandler(stop_UpdateCommandUI);
-            button3.ExecuteCommand += new ExecuteCommandEventHandler(stop_ExecuteCommand);
+            CommandBarButton stopButton = CommandBarButton.FromID("FileCaptureStop");
+            stopButton.UpdateCommandUI += new UpdateCommandUIEventHandler(stop_UpdateCommandUI);
+            stopButton.ExecuteCommand += new ExecuteCommandEventHandler(stop_ExecuteCommand);
 
-            CommandBarButton button4 = CommandBarButton.FromID("FileCapturePlay");
-            button4.UpdateCommandUI += new UpdateCommandUIEventHandler(play_UpdateCommandUI);
-            button4.ExecuteCommand += new ExecuteCommandEventHandler(play_ExecuteCommand);
+            CommandBarButton playButton = CommandBarButton.FromID("FileCapturePlay");
+            playButton.UpdateCommandUI += new UpdateCommandUIEventHandler(play_UpdateCommandUI);
+            playButton.ExecuteCommand += new ExecuteCommandEventHandler(play_ExecuteCommand);
 
-            CommandBarButton button5 = CommandBarButton.FromID("FileCaptureSimulation");
-            button5.UpdateCommandUI += new UpdateCommandUIEventHandler(recSim_UpdateCommandUI);
-            button5.ExecuteCommand += new ExecuteCommandEventHandler(recSim_ExecuteCommand);
+            CommandBarButton recordSimulationButton = CommandBarButton.FromID("FileCaptureSimulation");
+            recordSimulationButton.UpdateCommandUI += new UpdateCommandUIEventHandler(recSim_UpdateCommandUI);
+            recordSimulationButton.ExecuteCommand += new ExecuteCommandEventHandler(recSim_ExecuteCommand);
 
-            CommandBarButton button6 = CommandBarButton.FromID("OptionsScreenRecorder");
-            button6.UpdateCommandUI += new UpdateCommandUIEventHandler(settings_UpdateCommandUI);
-            button6.ExecuteCommand += new ExecuteCommandEventHandler(settings_ExecuteCommand);
+            CommandBarButton settingsButton = CommandBarButton.FromID("OptionsScreenRecorder");
+            settingsButton.UpdateCommandUI += new UpdateCommandUIEventHandler(settings_UpdateCommandUI);
+            settingsButton.ExecuteCommand += new ExecuteCommandEventHandler(settings_ExecuteCommand);
 
             // Option changes to the recorder section are applied at once through
             // Options_SectionChanged.
