@@ -320,8 +320,7 @@ namespace ValleTia.StationManagement {
 				Options.SetValue("RobotStudio", "Graphics.MultiSampleCount", ms);
 
 				// apply multi sampling change directly
-				System.Collections.Generic.IEnumerable<GraphicControl> graphicCtrls = GraphicControl.GetAllGraphicControls();
-				foreach (GraphicControl ctrl in graphicCtrls) {
+				foreach (GraphicControl ctrl in GraphicControl.GetAllGraphicControls()) {
 					ctrl.MultiSampleCount = ms;
 				}
 			}

@@ -44,8 +44,7 @@ namespace ValleTia.StationManagement
 
         private static bool OnUpdateCommandUI(UpdateCommandUIEventArgs e)
         {
-            string id = e.Id;
-            switch (id)
+            switch (e.Id)
             {
                 case "RapidEditorGoToVisualization":
                     RapidControllerTextEditorWindow textEditorWnd = DocumentWindow.ActiveDocumentWindow as RapidControllerTextEditorWindow;
@@ -78,8 +77,7 @@ namespace ValleTia.StationManagement
 
         private static async Task OnExecuteCommand(ExecuteCommandEventArgs e)
         {
-            string id = e.Id;
-            switch (id)
+            switch (e.Id)
             {
                 case "RapidEditorGoToVisualization":
                     RapidControllerTextEditorWindow textEditorWnd = DocumentWindow.ActiveDocumentWindow as RapidControllerTextEditorWindow;

@@ -39,8 +39,7 @@ namespace ValleTia.StationManagement
 		/// </summary>
 		static bool OnUpdateCommandUI(UpdateCommandUIEventArgs e)
 		{
-			string id = e.Id;
-			switch (id)
+			switch (e.Id)
 			{
 				case "CreateTagCtx":
 					if (Project.ActiveProject is Station)
