@@ -128,7 +128,7 @@ namespace ValleTia.StationManagement {
 			this.numGridSpace.StepSize = 1;
 			this.numGridSpace.UserEdited = false;
 			this.numGridSpace.Value = 0;
-			this.numGridSpace.ValueChanged += new System.EventHandler(this.numGridX_ValueChanged);
+			this.numGridSpace.ValueChanged += new System.EventHandler(this.numGridSpace_ValueChanged);
 			this.numGridSpace.IsValidChanged += new System.EventHandler(this.numericTextBox_IsValidChanged);
 			// 
 			// errorProviderNumTextBoxValidation
@@ -290,7 +290,7 @@ namespace ValleTia.StationManagement {
 			Modified = true;
 		}
 
-		private void numGridX_ValueChanged(object sender, System.EventArgs e) {
+		private void numGridSpace_ValueChanged(object sender, System.EventArgs e) {
 			// This keeps the grid spacing between 0.001 and 10, whatever the text box's own limits
 			// allow.
 			if (this.numGridSpace.Value < 0.001) {
