@@ -1341,8 +1341,7 @@ namespace ValleTia.StationManagement.LibraryManager
 					{
 						// Only available providers get a FolderInfo tag; items without one do
 						// nothing when activated.
-						FolderInfo selectMe = new FolderInfo(provider, string.Empty, string.Empty);
-						item.Tag = selectMe;
+						item.Tag = new FolderInfo(provider, string.Empty, string.Empty);
 					}
 					item.ToolTipText = provider.Url;
 
