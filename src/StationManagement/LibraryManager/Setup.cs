@@ -167,11 +167,11 @@ namespace ValleTia.StationManagement.LibraryManager
             DocumentManager.Providers.Add(sdl);
 
             //Add Solution Geometry provider
-            string extension = string.Join(";", ApiServices.GraphicConverter.GetExtensions().Select(ext => "*" + ext).ToArray());
+            string extFilter = string.Join(";", ApiServices.GraphicConverter.GetExtensions().Select(ext => "*" + ext).ToArray());
 
             // Geometry filter built from the converter's extensions, for example ".sat" and ".stl"
             // become "*.sat;*.stl".
-            SolutionDocumentProvider sgeo = new SolutionDocumentProvider("SolutionGeometry", "Geometry", Resources.SolutionGeometry, extension)
+            SolutionDocumentProvider sgeo = new SolutionDocumentProvider("SolutionGeometry", "Geometry", Resources.SolutionGeometry, extFilter)
             {
                 GalleryMenu = "MenuGeometry",
                 GalleryStyle = GalleryStyle.Standard,
@@ -213,9 +213,9 @@ namespace ValleTia.StationManagement.LibraryManager
             //Add Geometry Provider
             if (!DocumentManager.Providers.Contains("UserGeometry"))
             {
-                string extension = string.Join(";", ApiServices.GraphicConverter.GetExtensions().Select(ext => "*" + ext).ToArray());
+                string extFilter = string.Join(";", ApiServices.GraphicConverter.GetExtensions().Select(ext => "*" + ext).ToArray());
 
-                FileSystemDocumentProvider fsgeo = new FileSystemDocumentProvider("UserGeometry", AppConfiguration.GetDocumentFolder(FolderType.MyGeometry, false), Resources.UserGeometry, extension)
+                FileSystemDocumentProvider fsgeo = new FileSystemDocumentProvider("UserGeometry", AppConfiguration.GetDocumentFolder(FolderType.MyGeometry, false), Resources.UserGeometry, extFilter)
                 {
                     GalleryMenu = "MenuGeometry",
                     GalleryStyle = GalleryStyle.Standard
