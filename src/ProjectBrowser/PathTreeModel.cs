@@ -468,11 +468,11 @@ namespace ValleTia.ProjectBrowser
 							// Target tooltip format: "LOCAL name <task/module/robtarget, wobj>".
 							// The default wobj0 is shown by name only, with no task or module
 							// path.
-							string localModifier = ((RsDataDeclaration)robTarget).Local ? "LOCAL " : string.Empty;
+							string localModifier = robTarget.Local ? "LOCAL " : string.Empty;
 
-							tooltip = String.Format("{0}{1} <{2}/{3}/{4}", localModifier, target.Name, robTarget.Parent.ToString(), ((RsDataDeclaration)robTarget).ModuleName, robTarget.Name);
+							tooltip = String.Format("{0}{1} <{2}/{3}/{4}", localModifier, target.Name, robTarget.Parent.ToString(), robTarget.ModuleName, robTarget.Name);
 							tooltip += (String.Compare(wObj.Name, "wobj0", StringComparison.OrdinalIgnoreCase) == 0) ? String.Format(", {0}>", wObj.Name) :
-								String.Format(", {0}/{1}/{2}>", wObj.Parent.ToString(), ((RsDataDeclaration)wObj).ModuleName, wObj.Name);
+								String.Format(", {0}/{1}/{2}>", wObj.Parent.ToString(), wObj.ModuleName, wObj.Name);
 						}
 						else
 						{
@@ -492,11 +492,11 @@ namespace ValleTia.ProjectBrowser
 					{
 						RsWorkObject wobj = (RsWorkObject)obj;
 						string attachedToText = GetAttachedToText(wobj);
-						string localModifier = ((RsDataDeclaration)wobj).Local ? "LOCAL " : string.Empty;
+						string localModifier = wobj.Local ? "LOCAL " : string.Empty;
 
 						if (String.Compare(wobj.Name, "wobj0", StringComparison.OrdinalIgnoreCase) != 0)
 							return String.Format("{0}{1}/{2}/{3} {4}",
-								localModifier, wobj.Parent.ToString(), ((RsDataDeclaration)wobj).ModuleName, wobj.Name, attachedToText);
+								localModifier, wobj.Parent.ToString(), wobj.ModuleName, wobj.Name, attachedToText);
 						else
 							return String.Format("{0}",
 								wobj.Name);
@@ -504,10 +504,10 @@ namespace ValleTia.ProjectBrowser
 					else if (obj is RsToolData)
 					{
 						RsToolData tooldata = (RsToolData)obj;
-						string localModifier = ((RsDataDeclaration)tooldata).Local ? "LOCAL " : string.Empty;
+						string localModifier = tooldata.Local ? "LOCAL " : string.Empty;
 						if (String.Compare(tooldata.Name, "tool0", StringComparison.OrdinalIgnoreCase) != 0)
 							return String.Format("{0}{1}/{2}/{3}",
-								localModifier, tooldata.Parent.ToString(), ((RsDataDeclaration)tooldata).ModuleName, tooldata.Name);
+								localModifier, tooldata.Parent.ToString(), tooldata.ModuleName, tooldata.Name);
 						else
 							return String.Format("{0}",
 								tooldata.Name);
