@@ -565,11 +565,11 @@ namespace ValleTia.ProjectBrowser
 
         protected override DropTargetFeedback GetDropTargetFeedback(object target, object[] draggedObjects, bool copy)
         {
-            SpecialNodeBase root = target as SpecialNodeBase;
+            SpecialNodeBase targetNode = target as SpecialNodeBase;
 
-            if (root != null)
+            if (targetNode != null)
             {
-                if (!root.CanDrop(draggedObjects, copy))
+                if (!targetNode.CanDrop(draggedObjects, copy))
                 {
                     return DropTargetFeedback.NotAllowed;
                 }
