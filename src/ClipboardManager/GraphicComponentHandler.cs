@@ -95,9 +95,9 @@ namespace ValleTia.ClipboardManager
             // that paste is refused. A copy leaves the source untouched, so it skips this check.
             if (false == copy) // See if the component is trying to be pasted inside itself.
             {
-                for (ProjectObject go = target as ProjectObject; go != null; go = go.Parent)
+                for (ProjectObject ancestor = target as ProjectObject; ancestor != null; ancestor = ancestor.Parent)
                 {
-                    if (go == gfxComp)
+                    if (ancestor == gfxComp)
                     {
                         return false;
                     }

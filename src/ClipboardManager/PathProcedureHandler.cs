@@ -88,8 +88,8 @@ namespace ValleTia.ClipboardManager
                 if (path != null && path.Parent != null)
                 {
                     // -- General rule, assume copy
-                    RsPathCallInstruction calledPath = new RsPathCallInstruction(path.Name);
-                    target.Instructions.Add(calledPath);
+                    RsPathCallInstruction pathCall = new RsPathCallInstruction(path.Name);
+                    target.Instructions.Add(pathCall);
                 }
                 else
                 {

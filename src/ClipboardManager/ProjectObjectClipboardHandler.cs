@@ -224,10 +224,10 @@ namespace ValleTia.ClipboardManager
                 if (o is PhysicsConstraint)
                 {
                     //Can not delete temporary PhysicsConstraint
-                    GraphicComponent g = ((PhysicsConstraint)o).Parent as GraphicComponent;
+                    GraphicComponent parentComponent = ((PhysicsConstraint)o).Parent as GraphicComponent;
                     // A constraint whose parent component has a library is taken as temporary and
                     // cannot be deleted.
-                    if (g != null && g.Library != null)
+                    if (parentComponent != null && parentComponent.Library != null)
                         return false;
                     else
                         continue; //next iteration
