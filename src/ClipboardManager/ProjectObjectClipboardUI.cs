@@ -39,7 +39,6 @@ namespace ValleTia.ClipboardManager
             if (!instructionsModified && !targetsMoved)
                 return DialogResult.No;
 
-            string strCaption = string.Empty;
             string strMsg = string.Empty;
             if (instructionsModified)
                 strMsg = ClipboardRes.INSTRUCTIONS_CHANGED_TO_WOBJ0;
