@@ -917,8 +917,7 @@ namespace ValleTia.StationManagement
       {
         // Closing through the GUI command lets the user cancel; a station still open afterwards
         // aborts the unpack.
-        CommandBarButton commandBarButton = CommandBarButton.FromID("FileClose");
-        commandBarButton.Execute();
+        CommandBarButton.FromID("FileClose").Execute();
 
         if (Project.ActiveProject != null)
         {

@@ -412,8 +412,7 @@ namespace ValleTia.StationManagement
                 if(Project.ActiveProject != null)
                 {
                     // close current workspace
-                    CommandBarButton button = CommandBarButton.FromID("FileClose");
-                    button.Execute();
+                    CommandBarButton.FromID("FileClose").Execute();
 
                     // FileClose can be declined for a modified workspace; the project is then
                     // still open and nothing is unpacked.
