@@ -45,17 +45,17 @@ namespace ValleTia.StationManagement
 				}
 
 				control.Controls.Clear();
-				CommandBarControl[] equipment = new CommandBarControl[control.GalleryControls.Count];
-				for (int i = 0; i < equipment.Length; i++)
-				    equipment[i] = control.GalleryControls[i];
+				CommandBarControl[] galleryItems = new CommandBarControl[control.GalleryControls.Count];
+				for (int i = 0; i < galleryItems.Length; i++)
+				    galleryItems[i] = control.GalleryControls[i];
 				// Walks back from the end and removes items until the first separator it meets, so
 				// the fixed equipment built above stays and only provider items added after the
 				// separator are rebuilt each time the gallery opens.
-				for (int i = equipment.Length - 1; i >= 0; i--)
+				for (int i = galleryItems.Length - 1; i >= 0; i--)
 				{
-				    CommandBarControl button = equipment[i];
-				    if (button is CommandBarSeparator) break;
-				    control.GalleryControls.Remove(button);
+				    CommandBarControl item = galleryItems[i];
+				    if (item is CommandBarSeparator) break;
+				    control.GalleryControls.Remove(item);
 				}
 
 				foreach (DocumentProvider p in DocumentManager.Providers)
@@ -222,9 +222,9 @@ namespace ValleTia.StationManagement
 					providerGallery.GalleryControls.Add(categoryHeader);
 					// Remember the item count after the header so the header can be taken out
 					// again when browsing the folder added nothing below it.
-					int j = providerGallery.GalleryControls.Count;
+					int itemCount = providerGallery.GalleryControls.Count;
 					DocumentManager.BrowseSync(new BrowseSpec(pendingFolderInfo.Provider, pendingFolderInfo.Url, providerGallery));
-					if (providerGallery.GalleryControls.Count == j)
+					if (providerGallery.GalleryControls.Count == itemCount)
 					    providerGallery.GalleryControls.Remove(categoryHeader);   
 				}
 			}
