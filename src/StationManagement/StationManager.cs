@@ -341,7 +341,7 @@ namespace ValleTia.StationManagement
             ApiServices.Physics.Initialize();
             RobotStudio.UI.Physics.Setup.Initialize();
         }
-        // Initialize names of objects, so that Add-in support is able to show a relevant namn to the user by default.
+        // Initialize names of objects, so that Add-in support is able to show a relevant name to the user by default.
         private static void SetupDefaultNames()
         {
             APIHelper.RegisterTypeDisplayName(typeof(Part), Resources.Part);
@@ -390,8 +390,7 @@ namespace ValleTia.StationManagement
 
             if (obj is RsTask task)
             {
-                Mechanism mech = task.Mechanism;
-                mech?.Highlight(highlight);
+                task.Mechanism?.Highlight(highlight);
                 // Besides the task's own mechanism, units found for the task are highlighted when
                 // their type is not Normal.
                 HighlightExternalAxes(task, highlight);
@@ -429,8 +428,8 @@ namespace ValleTia.StationManagement
             }
             else if (obj is RsMoveInstruction moveInst)
             {
-                foreach (ProjectObject pathAndTarget in ElementServices.FindMoveInstructionTargets(moveInst))
-                    StationsHelper.Highlight(pathAndTarget, highlight);
+                foreach (ProjectObject target in ElementServices.FindMoveInstructionTargets(moveInst))
+                    StationsHelper.Highlight(target, highlight);
             }
             else if (obj is CollisionSet)
             {
@@ -457,8 +456,8 @@ namespace ValleTia.StationManagement
             }
             else if (obj is ProjectObjectTag tag)
             {
-                foreach (ProjectObject pathAndTarget in tag.GetObjects())
-                    StationsHelper.Highlight(pathAndTarget, highlight);
+                foreach (ProjectObject taggedObject in tag.GetObjects())
+                    StationsHelper.Highlight(taggedObject, highlight);
             }
         }
 
@@ -475,8 +474,7 @@ namespace ValleTia.StationManagement
                 // Units of type Normal are skipped here.
                 if (ext.MechanicalUnitType != MechanicalUnitType.Normal)
                 {
-                    Mechanism mech = ext.Mechanism;
-                    mech?.Highlight(highlight);
+                    ext.Mechanism?.Highlight(highlight);
                 }
             }
         }
