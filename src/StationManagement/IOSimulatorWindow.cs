@@ -94,8 +94,7 @@ namespace ValleTia.StationManagement
 
 		void SetSystem(ProjectObject system)
 		{
-			var control = Control as IOSimulator;
-			control.SetController(system);
+			(Control as IOSimulator).SetController(system);
 		}
 	}
 }

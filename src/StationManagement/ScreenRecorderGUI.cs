@@ -75,8 +75,7 @@ namespace ValleTia.StationManagement
         {
             if (!m_recordSimulation)
                 return;
-            SimulationState state = Simulator.State;
-            if (state == SimulationState.Stopping)
+            if (Simulator.State == SimulationState.Stopping)
             {
                 // Recording stops when the simulation begins stopping.
                 if (ScreenRecorder.State != RecorderState.Stopped && m_recordSimulation)
