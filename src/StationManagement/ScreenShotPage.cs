@@ -121,7 +121,7 @@ namespace ValleTia.StationManagement {
 		/// </summary>
 		private void checkBox_CheckedChanged(object sender, EventArgs e) {
 			Modified = true;
-			// If no options are selected, enable the Clipboard option.
+			// If no options are selected, check the box just cleared again.
 			if (!m_settingValues && !checkBoxClipboard.Checked && !checkBoxFile.Checked) {
 				((CheckBox)sender).Checked = true;
 			}
